@@ -1,0 +1,22 @@
+using System;
+using UniRx;
+using UnityEngine;
+
+namespace Interactables
+{
+    /// <summary>
+    /// canJoinTile tells whether the object can share a tile; alreadyInteracted guards against
+    /// repeat use.
+    /// </summary>
+    public interface IInteractable
+    {
+        bool canJoinTile { get; }
+        bool alreadyInteracted { get; }
+        event Action OnInteracted;
+        void ShowInteractIcon(bool state);
+        /// <summary>
+        /// Uses UniRx IObservable, not the System one, so subscribers need UniRx.
+        /// </summary>
+        UniRx.IObservable<Unit> InteractObservable();
+    }
+}

@@ -1,0 +1,6 @@
+using Zenject;
+
+/// <summary>
+/// Carries the PlayerUsedItem describing the item used.
+/// </summary>
+public class PlayerItemUsedSignal : Signal<PlayerItemUsedSignal, PlayerUsedItem> {}

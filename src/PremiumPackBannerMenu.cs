@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class PremiumPackBannerMenu : SimpleMenu<PremiumPackBannerMenu>
+{
+    public Button button;
+
+    private void Start()
+    {
+        // Hides this banner before opening the store.
+        button.onClick.AddListener(() =>
+        {
+            SimpleMenu<PremiumPackBannerMenu>.Hide();
+            SimpleMenu<StoreMenu>.Show();
+        });
+    }
+}

@@ -1,0 +1,6 @@
+using Zenject;
+
+/// <summary>
+/// Fires when a reward is collected. It has no payload.
+/// </summary>
+public class RewardCollectedSignal : Signal<RewardCollectedSignal> {}

@@ -1,0 +1,27 @@
+using Services;
+using UnityEngine;
+
+namespace SdkIntegration.Ads
+{
+    public class MockAdsManager : IAdsManager
+    {
+        private readonly LifeProductionService lifeProductionService;
+
+        public MockAdsManager(LifeProductionService lifeProductionService)
+        {
+            this.lifeProductionService = lifeProductionService;
+        }
+
+        public void RequestAdvanceLifeProduction(LifeProductionService lifeProduction1)
+        {
+            lifeProductionService.Advance();
+            if (Menu<MainMenu>.instance != null) Menu<MainMenu>.instance.PlayCoinsParticles();
+        }
+
+        public void RequestRewindTurn(IGameManager gameManager)
+        {
+            gameManager.UndoLastTurn();
+            SimpleMenu<GameoverMenu>.Hide();
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using ApplicationSetup.Stages;
+using UnityEngine;
+using UnityEngine.Purchasing;
+
+namespace SdkIntegration.Store
+{
+    public struct MyProduct
+    {
+        public MyProduct(string id, double unitPrice, int quantity,
+            string currencyCode, string transactionId, string receipt)
+        {
+            this.id = id;
+            this.unitPrice = unitPrice;
+            this.quantity = quantity;
+            this.currencyCode = currencyCode;
+            this.transactionId = transactionId;
+            this.receipt = receipt;
+        }
+
+        public string id;
+        public double unitPrice;
+        public int quantity;
+        public string currencyCode;
+        public string transactionId;
+        public string receipt;
+    }
+
+    public delegate void PurchaseDelegate(MyProduct purchaseProduct);
+
+    public interface IStore
+    {
+        event PurchaseDelegate OnPurchaseSuccess;
+        bool isReadyToShowPromotion { get; }
+        void BuyUnlimitedLives();
+        decimal GetItemPrice(string itemID);
+        void BuyChapter(Chapter chapter);
+        void RestorePurchases();
+        void BuyPack1000Coins();
+        void BuyPack3000Coins();
+        void BuyPack5000Coins();
+        void BuyLifeWithCoins(int lifes, int coins);
+        void BuyAmmoWithCoins(int amount, int price);
+        void BuyItem(string itemId);
+    }
+}

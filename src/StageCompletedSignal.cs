@@ -1,0 +1,6 @@
+using Zenject;
+
+/// <summary>
+/// Fires when a stage is completed. It has no payload.
+/// </summary>
+public class StageCompletedSignal : Signal<StageCompletedSignal> {}
