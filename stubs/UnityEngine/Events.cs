@@ -1,0 +1,42 @@
+// Stands for UnityEngine.Events: UnityEvent and UnityAction. Here: a plain list of runtime listeners,
+// called in the order they were added.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        [NonSerialized] internal readonly List<Delegate> listeners = new List<Delegate>();
+        public void RemoveAllListeners() => listeners.Clear();
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => listeners.Add(call);
+        public void RemoveListener(UnityAction call) => listeners.Remove(call);
+
+        public void Invoke()
+        {
+            foreach (UnityAction a in listeners.ToArray()) a();
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> a in listeners.ToArray()) a(arg0);
+        }
+    }
+}
