@@ -1,5 +1,5 @@
 using UnityEngine;
-using VoxelBusters.NativePlugins.CloudServices;
+using VoxelBusters.NativePlugins;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -10,9 +10,9 @@ namespace SdkIntegration.CloudSave
     /// </summary>
     public interface ICloudSave
     {
-        event InitialiseCompletion KeyValueStoreDidInitialiseEvent;
-        event SynchroniseCompletion KeyValueStoreDidSynchroniseEvent;
-        event KeyValueStoreChangedExternallyResponse KeyValueStoreDidChangeExternallyEvent;
+        event CloudServices.InitialiseCompletion KeyValueStoreDidInitialiseEvent;
+        event CloudServices.SynchroniseCompletion KeyValueStoreDidSynchroniseEvent;
+        event CloudServices.KeyValueStoreChangedExternallyResponse KeyValueStoreDidChangeExternallyEvent;
 
         //In this method call you have to configure the keyValueStore settings
         void Initialise();

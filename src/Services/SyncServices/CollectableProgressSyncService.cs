@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using SdkIntegration.CloudSave;
 using UnityEngine;
-using VoxelBusters.NativePlugins.CloudServices;
+using VoxelBusters.NativePlugins;
 using Zenject;
 
 namespace Services.SyncServices

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using SdkIntegration.CloudSave;
 using UnityEngine;
-using VoxelBusters.NativePlugins.CloudServices;
+using VoxelBusters.NativePlugins;
 using Zenject;
 
 namespace Services.SyncServices

@@ -1,0 +1,96 @@
+// Stands in for VoxelBusters Native Plugins' entry points other than the cloud store (CloudServices.cs):
+// no device UI here. The rate-my-app prompt asks its delegate, then writes the prompt's texts to the log;
+// the share sheet is written to the log and reported closed; there are no local notifications to cancel.
+using System;
+using UnityEngine;
+using VoxelBusters.NativePlugins;
+
+public static class NPBinding
+{
+    static NPBinding() { FrameLoop.Resetting += () => Utility.RateMyApp.Delegate = null; }
+
+    public static CloudServices CloudServices => CloudServices.Instance;
+    public static UtilityBinding Utility { get; } = new UtilityBinding();
+    public static NotificationBinding NotificationService { get; } = new NotificationBinding();
+    public static UIBinding UI { get; } = new UIBinding();
+    public static SharingBinding Sharing { get; } = new SharingBinding();
+
+    public class UtilityBinding
+    {
+        public RateMyApp RateMyApp { get; } = new RateMyApp();
+    }
+
+    public class NotificationBinding
+    {
+        public void CancelAllLocalNotification() => Debug.Log("NPBinding: no local notifications to cancel");
+    }
+
+    public class UIBinding
+    {
+        public void SetPopoverPointAtLastTouchPosition() { }
+    }
+
+    public class SharingBinding
+    {
+        public void ShowView(ShareSheet sheet, Action<string> onCompletion)
+        {
+            Debug.Log($"NPBinding: share \"{sheet.Text}\" {sheet.URL}" + (sheet.withScreenShot ? " with a screenshot" : ""));
+            onCompletion?.Invoke("closed");
+        }
+    }
+}
+
+namespace VoxelBusters.NativePlugins
+{
+    public interface IRateMyAppDelegate
+    {
+        bool CanShowRateMyAppDialog();
+        void OnBeforeShowingRateMyAppDialog();
+    }
+
+    public class RateMyApp
+    {
+        public IRateMyAppDelegate Delegate { get; set; }
+
+        /// <summary>Shows the prompt now if the delegate allows it (here: writes it to the log).</summary>
+        public void AskForReview()
+        {
+            if (Delegate != null && !Delegate.CanShowRateMyAppDialog())
+                return;
+            Delegate?.OnBeforeShowingRateMyAppDialog();
+            var s = NPSettings.Utility.RateMyApp;
+            Debug.Log($"RateMyApp: {s.Title} / {s.Message} [{s.RateItButtonText}] [{s.RemindMeLaterButtonText}] [{s.DontAskButtonText}]");
+        }
+    }
+
+    public class RateMyAppSettings
+    {
+        public int ShowFirstPromptAfterHours { get; set; }
+        public int SuccessivePromptAfterHours { get; set; }
+        public int SuccessivePromptAfterLaunches { get; set; }
+        public string Title { get; set; }
+        public string Message { get; set; }
+        public string DontAskButtonText { get; set; }
+        public string RemindMeLaterButtonText { get; set; }
+        public string RateItButtonText { get; set; }
+    }
+
+    /// <summary>The plugin's settings asset.</summary>
+    public static class NPSettings
+    {
+        public static UtilitySettings Utility { get; } = new UtilitySettings();
+
+        public class UtilitySettings
+        {
+            public RateMyAppSettings RateMyApp { get; } = new RateMyAppSettings();
+        }
+    }
+
+    public class ShareSheet
+    {
+        internal bool withScreenShot;
+        public string Text { get; set; }
+        public string URL { get; set; }
+        public void AttachScreenShot() => withScreenShot = true;
+    }
+}
