@@ -99,6 +99,7 @@ namespace UnityEngine
             Time.frameCount = 0;
             Time.levelLoadTime = 0;
             Input.Clear();
+            Physics.Clear();
             SceneManager.Clear();
             Resources.cache.Clear();
             Resetting?.Invoke();
