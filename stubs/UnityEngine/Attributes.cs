@@ -63,3 +63,9 @@ namespace UnityEngine.Serialization
         public FormerlySerializedAsAttribute(string oldName) { }
     }
 }
+
+namespace UnityEngine.Assertions
+{
+    /// <summary>Only gives the namespace a type: the scripts import it and use nothing from it.</summary>
+    internal static class Namespace { }
+}
