@@ -2,7 +2,6 @@
 // the frame loop (FrameLoop.cs) calls their messages by reflection; coroutines and Invoke run on it.
 using System;
 using System.Collections;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -57,8 +56,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) => routine?.Stop();
-        public void StopCoroutine(IEnumerator routine) => Lifecycle.routines.FirstOrDefault(c => c.Runs(routine))?.Stop();
-        public void StopAllCoroutines() => Lifecycle.StopRoutines(this);
 
         /// <summary>Calls the method of that name after <paramref name="time"/> seconds of scaled time.</summary>
         public void Invoke(string methodName, float time) => Lifecycle.invokes.Add((this, methodName, Time.time + time));

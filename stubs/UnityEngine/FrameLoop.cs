@@ -102,6 +102,7 @@ namespace UnityEngine
             Physics.Clear();
             SceneManager.Clear();
             Resources.cache.Clear();
+            PlayerPrefs.Forget();
             Resetting?.Invoke();
         }
 
@@ -168,7 +169,6 @@ namespace UnityEngine
         }
 
         internal bool Owned(MonoBehaviour b) => owner == b || ReferenceEquals(owner, b);
-        internal bool Runs(IEnumerator routine) => !done && stack.Reverse().FirstOrDefault() == routine;
         internal override Func<bool> Begin() => () => !done;
         internal void Stop() => done = true;
 
@@ -220,16 +220,16 @@ namespace UnityEngine
         internal static readonly List<(Object obj, float at)> pendingDestroy = new List<(Object, float)>();
         /// <summary>Above zero while a scene is being built: new objects wait to awake.</summary>
         internal static int holding;
-        static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<(Type, string, bool), MethodInfo> methods = new Dictionary<(Type, string, bool), MethodInfo>();
 
         static MethodInfo Find(Type type, string name, bool withArg)
         {
-            if (methods.TryGetValue((type, name + withArg), out var m)) return m;
+            if (methods.TryGetValue((type, name, withArg), out var m)) return m;
             for (var t = type; t != null && m == null; t = t.BaseType)
                 m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .Where(x => x.Name == name && x.GetParameters().Length <= (withArg ? 1 : 0))
                     .OrderByDescending(x => x.GetParameters().Length).FirstOrDefault();
-            return methods[(type, name + withArg)] = m;
+            return methods[(type, name, withArg)] = m;
         }
 
         /// <summary>Calls the message if the object's type defines it; an exception is logged, as Unity does.</summary>

@@ -6,9 +6,9 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public TouchPhase phase { get; set; }
-        public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
+        public TouchPhase phase { get; }
+        public Vector2 position { get; }
+        public Vector2 deltaPosition { get; }
     }
 
     public static class Input

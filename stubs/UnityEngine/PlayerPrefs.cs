@@ -26,6 +26,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Reads the file again on next use (FrameLoop.Reset).</summary>
+        internal static void Forget() => loadedFrom = null;
+
         static void Set(string key, object value)
         {
             Values[key] = value;

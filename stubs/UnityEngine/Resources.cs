@@ -29,14 +29,15 @@ namespace UnityEngine
 
     public static class Resources
     {
-        internal static readonly Dictionary<(string, Type), Object> cache = new Dictionary<(string, Type), Object>();
+        internal static readonly Dictionary<string, List<Object>> cache = new Dictionary<string, List<Object>>();
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path) => Load(path, typeof(Object));
 
         public static Object Load(string path, Type type)
         {
-            if (cache.TryGetValue((path, type), out var cached) && cached) return cached;
+            var known = cache.TryGetValue(path, out var list) ? list.Select(o => Match(o, type)).FirstOrDefault(o => o) : null;
+            if (known) return known;
             string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".json");
             string json = File.Exists(file) ? File.ReadAllText(file) : null;
             string last = path.Split('/').Last();
@@ -60,7 +61,17 @@ namespace UnityEngine
                 asset = (Object)Activator.CreateInstance(type, true);
             }
             asset.name = last;
-            return cache[(path, type)] = asset;
+            if (list == null) cache[path] = list = new List<Object>();
+            list.Add(asset);
+            return asset;
+        }
+
+        /// <summary>The cached asset as <paramref name="type"/>: itself, or its prefab's GameObject or component.</summary>
+        static Object Match(Object asset, Type type)
+        {
+            var go = asset as GameObject ?? (asset as Component)?.gameObject;
+            if (!asset || go == null) return type.IsInstanceOfType(asset) ? asset : null;
+            return type == typeof(GameObject) || type == typeof(Object) ? go : typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : null;
         }
 
         /// <summary>The concrete type of that name that derives from <paramref name="baseType"/>.</summary>

@@ -44,7 +44,7 @@ namespace UnityEngine.SceneManagement
         {
             string file = Path.Combine(AppContext.BaseDirectory, "Resources", "ScenesFromBuildSettings.json");
             var names = File.Exists(file) ? JObject.Parse(File.ReadAllText(file))["cachedScenesNames"]?.ToObject<string[]>() : null;
-            return (names ?? new string[0]).Select(Path.GetFileNameWithoutExtension).ToArray();
+            return (names ?? new string[0]).Select(n => Path.GetFileName(n).EndsWith(".unity") ? Path.GetFileNameWithoutExtension(n) : Path.GetFileName(n)).ToArray();
         }
 
         /// <summary>The load happens at the start of the next frame.</summary>
