@@ -1,3 +1,4 @@
+using System;
 using Entities;
 using UniRx;
 using UnityEngine;

@@ -44,7 +44,7 @@ public class FacebookLogin
     /// Every path completes the observer once; error paths emit false after the ErrorMenu
     /// observable finishes.
     /// </summary>
-    private void AuthCallback(IResult result, UniRx.IObserver<bool> observer)
+    private void AuthCallback(IResult result, IObserver<bool> observer)
     {
         if (string.IsNullOrEmpty(result.Error))
         {
@@ -89,7 +89,7 @@ public class FacebookLogin
         facebookLoginChangedSignal.Fire(IsLogged());
     }
 
-    public UniRx.IObservable<bool> DoLoginAsObservable()
+    public IObservable<bool> DoLoginAsObservable()
     {
         // Returns Disposable.Empty, so unsubscribing does not stop a login already in progress.
         return Observable.Create<bool>(observer =>

@@ -1,3 +1,4 @@
+using System;
 using Sirenix.OdinInspector;
 using System.Linq;
 using Extensions;

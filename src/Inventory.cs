@@ -314,10 +314,10 @@ public class Inventory : IInventory
         bullets += amount;
     }
 
-    public UniRx.IObservable<int> LifeAsObservable() => lifeSubject;
-    public UniRx.IObservable<int> MoneyAsObservable() => moneySubject;
-    public UniRx.IObservable<int> BulletsAsObservable() => bulletsSubject;
-    public UniRx.IObservable<bool> GotPistolAsObservable() => gotPistolSubject;
+    public IObservable<int> LifeAsObservable() => lifeSubject;
+    public IObservable<int> MoneyAsObservable() => moneySubject;
+    public IObservable<int> BulletsAsObservable() => bulletsSubject;
+    public IObservable<bool> GotPistolAsObservable() => gotPistolSubject;
 
     void InvokeLifeSubject(int newLife)
     {

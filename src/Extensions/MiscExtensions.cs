@@ -45,12 +45,12 @@ namespace Extensions
         /// The delegate parameter is a local copy, so += and -= only change that copy, not the
         /// caller's field.
         /// </summary>
-        public static UniRx.IObservable<Unit> ToObservable(this Action action)
+        public static IObservable<Unit> ToObservable(this Action action)
         {
             return Observable.FromEvent(e => action += e, e => action -= e);
         }
         
-        public static UniRx.IObservable<T> ToObservable<T>(this Action<T> action)
+        public static IObservable<T> ToObservable<T>(this Action<T> action)
         {
             return Observable.FromEvent<T>(e => action += e, e => action -= e);
         }

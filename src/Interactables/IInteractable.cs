@@ -17,6 +17,6 @@ namespace Interactables
         /// <summary>
         /// Uses UniRx IObservable, not the System one, so subscribers need UniRx.
         /// </summary>
-        UniRx.IObservable<Unit> InteractObservable();
+        IObservable<Unit> InteractObservable();
     }
 }
