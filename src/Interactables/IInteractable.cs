@@ -15,7 +15,7 @@ namespace Interactables
         event Action OnInteracted;
         void ShowInteractIcon(bool state);
         /// <summary>
-        /// Uses UniRx IObservable, not the System one, so subscribers need UniRx.
+        /// The interaction runs when the returned stream is subscribed.
         /// </summary>
         IObservable<Unit> InteractObservable();
     }
