@@ -70,9 +70,7 @@ public class ChapterDisplay : MonoBehaviour
 
     public static bool isHardcoreModeEnabled
     {
-	    // The getter always returns true, whatever the setter stored, so the toggle button always
-	    // takes the history-mode branch.
-	    get { return true; }
+	    get { return m_isHardcoreModeEnabled; }
 	    private set { m_isHardcoreModeEnabled = value; }
     }
 

@@ -3,6 +3,7 @@ using UnityEngine;
 using Facebook.Unity;
 using Firebase.Auth;
 using UniRx;
+using Menus;
 
 /// <summary>
 /// Creating this starts the Facebook SDK and subscribes to Firebase auth changes for its lifetime.

@@ -62,18 +62,11 @@ public class GameManager : MonoBehaviour, IGameManager
     [SerializeField] private UnityEvent InitialCutsceneEndEvent;
     [SerializeField] private UnityEvent InitialCutsceneSkipEvent;
 
-    [ShowInInspector] private List<IEnemy> enemies;
-
     [Title("Others")]
     [SerializeField] private GameObject[] manualRegistredEnemies = Array.Empty<GameObject>();
 
-    
-    
-    [ShowInInspector] 
-    [ReadOnly] 
-    private List<IEnemy> processingTurnEnemies;
-
-    private List<ITurnRewindable> turnRewindables;
+    [ShowInInspector]
+    private GameTurnManager turnManager;
 
     private FollowModule followModule;
 
@@ -87,7 +80,7 @@ public class GameManager : MonoBehaviour, IGameManager
     [Inject] private Inventory permanentInventory;
     [Inject] private StageCompletedSignal stageCompletedSignal;
     [Inject] private TemporaryInventory temporaryInventory;
-    [Inject] private TurnChangedSignal turnChangedSignal;
+    [Inject] private DiContainer container;
     
     [Inject] private Services.QuitToMainMenuService quitToMainMenuTracker;
     [Inject] private Services.SceneBuildIndexUtilService sceneBuildIndexUtilService;
@@ -97,8 +90,6 @@ public class GameManager : MonoBehaviour, IGameManager
     // FIM DAS VARIÁVEIS ZENJECT
     // =================    
     
-    private IDisposable enemiesProcessTurnDisposable;
-
     private string KEY_DIALOG;
     private string KEY_CUTSCENE;
     #endregion
@@ -145,9 +136,9 @@ public class GameManager : MonoBehaviour, IGameManager
             .Distinct()
             .ToArray();
 
-        enemies = mbs.FilterCast<IEnemy>().ToList();
-
-        turnRewindables = mbs.FilterCast<ITurnRewindable>().ToList();
+        turnManager = new GameTurnManager(player, mbs.FilterCast<ITurnRewindable>().ToArray(), mbs.FilterCast<IEnemy>().ToArray());
+        container.Inject(turnManager);
+        turnManager.OnTurnChanged += turn => OnTurnChanged?.Invoke(turn);
         
         // Cutscenes are stopped here so none plays before Start chooses the intro path.
         initialCutscenes.ForEach(p => p.Stop());
@@ -163,7 +154,7 @@ public class GameManager : MonoBehaviour, IGameManager
        followModule = UnityEngine.Object.FindObjectOfType<CameraController>().GetModule<FollowModule>();
         // Inscreve listeners para processar
         // regras do inicio do jogo + personagem principal
-        player.OnEndTurn += ProcessEnemiesTurn;
+        turnManager.Initialize();
         // Life is taken at the moment of death, but the menu appears 3.2 seconds later, so
         // OnPlayerDeath sees the reduced count. With 1 life left, it drops to 0 and the "life is
         // over" menu is shown.
@@ -296,98 +287,19 @@ public class GameManager : MonoBehaviour, IGameManager
            .AddTo(this);
     }
 
-    void ProcessEnemiesTurn()
-    {
-        OnTurnChanged?.Invoke(Turn.Enemies);
-        turnChangedSignal.Fire(Turn.Enemies);
-        
-        // Realiza cópia da lista para não correr o risco de alteração em runtime
-        processingTurnEnemies = enemies.ToList();
-
-        // Every enemy runs its turn at the same time. The OrderBy only makes non-Zombies subscribe
-        // first. Each enemy leaves processingTurnEnemies when its turn ends, so that list holds
-        // the enemies still acting.
-        enemiesProcessTurnDisposable = enemies
-            .OrderBy(enemy => enemy is Zombie)
-            .Select(enemy => enemy.ProcessTurn().DoOnTerminate(() => processingTurnEnemies.Remove(enemy)))
-            .WhenAll()
-            .DoOnTerminate(() =>
-            {
-                player.BeginTurn();
-                OnTurnChanged?.Invoke(Turn.Player);
-                turnChangedSignal.Fire(Turn.Player);
-            })
-            .Subscribe();
-    }
-
-    public void UnRegisterEnemy(IEnemy enemy)
-    {
-        enemies.Remove(enemy);
-        if (enemy is ITurnRewindable rewindable)
-        {
-            turnRewindables.Remove(rewindable);
-        }
-    }
+    public void UnRegisterEnemy(IEnemy enemy) => turnManager.UnRegisterEnemy(enemy);
 
     [ButtonGroup]
     [DisableInEditorMode]
-    public void SaveTurn()
-    {
-        // Iterating backwards keeps the loop valid if a callback removes its own entry through
-        // UnRegisterEnemy.
-        for (int i = turnRewindables.Count - 1; i >= 0; i--)
-        {
-            turnRewindables[i].SaveTurnData();
-        }
-    }
-    
+    public void SaveTurn() => turnManager.SaveTurn();
+
     [ButtonGroup]
     [DisableInEditorMode]
-    public void UndoLastTurn()
-    {
-        for (int i = turnRewindables.Count - 1; i >= 0; i--)
-        {
-            turnRewindables[i].UndoLastTurn();
-        }
-    }
+    public void UndoLastTurn() => turnManager.UndoLastTurn();
 
-    public bool SkipEnemiesTurn()
-    {
-        if (!CanSkipTurn())
-            return false;
+    public bool SkipEnemiesTurn() => turnManager.SkipEnemiesTurn();
 
-        if (enemiesProcessTurnDisposable != null)
-        {
-            enemiesProcessTurnDisposable.Dispose();
-            // Importante para nao executar novamente o 'player.BeginTurn();' 
-            enemiesProcessTurnDisposable = null;
-        }
-
-        bool allEnemiesSkipped = true;
-        
-        // Clone da lista para estar livre para fazer operações nela durante a iteração
-        var processingEnemies = processingTurnEnemies.OrderByDescending(enemy => enemy is Entities.Human.Human_V2).ToArray();
-        for (int i = 0; i < processingEnemies.Length; i++)
-        {
-            if (!processingEnemies[i].SkipTurnAnimation())
-            {
-                // Se um inimigo ainda nao tiver acabado a ação, nao pode retornar todos
-                allEnemiesSkipped = false;
-            }
-        }
-        
-        return allEnemiesSkipped;
-    }
-
-    public bool CanSkipTurn()
-    {
-        // Skipping is refused while any living Human_V2 is registered.
-        if(enemies.Any(e => e is Entities.Human.Human_V2 && !e.isDead)) {
-            return false;
-        }
-
-        return true;
-    }
+    public bool CanSkipTurn() => turnManager.CanSkipTurn();
 
     /// <summary>
     /// This loads the next level, not the main menu: the custom level if set, otherwise the next
@@ -510,7 +422,7 @@ public class GameManager : MonoBehaviour, IGameManager
         // With no lives left, restarting opens the store instead of reloading.
         if (inventory.life <= 0)
         {
-            InGameStoreMenu.Show();
+            SimpleMenu<StoreMenu>.Show();
         }
         else
         {

@@ -10,7 +10,6 @@ using Renbevan.LocalizationTool;
 using NotificationManager;
 using NotificationService;
 using SdkIntegration;
-using SdkIntegration.Ad_and_IAP;
 using SdkIntegration.Ads;
 using SdkIntegration.Analytics;
 using SdkIntegration.CloudSave;
@@ -145,7 +144,7 @@ public class GlobalContext : ScriptableObjectInstaller<GlobalContext> {
 
         Container.Bind<IStore>()
 #if UNITY_EDITOR && BYPASS_IAP || DEVELOPMENT_BUILD || ALL_OBJECT_UNLOCKED
-                 .To<TestStore>()
+                 .To<MockStore>()
 #else
                  .To<RealStore>()
 #endif
@@ -153,7 +152,7 @@ public class GlobalContext : ScriptableObjectInstaller<GlobalContext> {
 
         Container.Bind<IAdsManager>()
 #if UNITY_EDITOR && BYPASS_ADS
-                 .To<AdsManager_NoAds>()
+                 .To<MockAdsManager>()
 #else
                  .To<AdsManager_Appodeal>()
 #endif

@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Zenject;
+using Menus;
 
 /// <summary>
 /// One hardcore level slot. Clicking it opens its score report when available, or explains why it

@@ -182,7 +182,7 @@ public class Inventory : IInventory
 
     public bool hasInfiniteLives
     {
-        get => true;
+        get => m_infiniteLives;
         set
         {
             m_infiniteLives = value;
@@ -301,7 +301,7 @@ public class Inventory : IInventory
 
     public void SpendMoney(int amount)
     {
-        money += amount;
+        money -= amount;
     }
 
     public void AddBullet(int amount)
@@ -311,7 +311,7 @@ public class Inventory : IInventory
 
     public void SpendBullet(int amount)
     {
-        bullets += amount;
+        bullets -= amount;
     }
 
     public IObservable<int> LifeAsObservable() => lifeSubject;

@@ -18,6 +18,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Zenject;
+using Menus;
 
 public class MainMenu : Menu<MainMenu>
 {

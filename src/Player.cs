@@ -21,6 +21,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Zenject;
+using Menus;
 
 
 

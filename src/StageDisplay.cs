@@ -11,6 +11,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Zenject;
+using Menus;
 
 /// <summary>
 /// One story-level slot. It shows the lock, the score skulls and a rotating ring on the last played

@@ -11,6 +11,7 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
+using Menus;
 
 /// <summary>
 /// Chapter picker: one display per chapter, paged by swipe or tab, with a hardcore mode that warns

@@ -53,8 +53,8 @@ public class StoreMenu : SimpleMenu<StoreMenu>
         UpdateButtons();
         UpdateMultiplierUIs();
 
-        item1LifeButton.onClick.AddListener(() => store.BuyLifeWithCoins(_amount: 1, coins: life1Price));
-        item1BulletButton.onClick.AddListener(() => store.BuyAmmoWithCoins(_amount: 1, coins: bullet1Price));
+        item1LifeButton.onClick.AddListener(() => store.BuyLifeWithCoins(lifes: 1, coins: life1Price));
+        item1BulletButton.onClick.AddListener(() => store.BuyAmmoWithCoins(amount: 1, price: bullet1Price));
         moneyPack1000Button.onClick.AddListener(store.BuyPack1000Coins);
         moneyPack3000Button.onClick.AddListener(store.BuyPack3000Coins);
         moneyPack5000Button.onClick.AddListener(store.BuyPack5000Coins);

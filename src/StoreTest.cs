@@ -84,6 +84,8 @@ public class StoreTest : ZenjectIntegrationTestFixture
         // PreInstall must come before the bindings and PostInstall after them; Instantiate and
         // Resolve below need the finished container.
         PreInstall();
+        // The billing stand-in answers unpaid unless a test switches it to pay.
+        UnityEngine.Purchasing.UnityPurchasing.ApprovePurchases = true;
 
         // Inventory is a single shared instance, so the test reads the same money that RealStore
         // writes.
@@ -169,18 +171,20 @@ public class StoreTest : ZenjectIntegrationTestFixture
     [UnityTest]
     public IEnumerator GetItemPrice__()
     {
-        // Promotion data whose product id is "abc" on both platforms. hasInitialized and
-        // hasPromotion keep their defaults in this test.
+        // Promotion data whose product id is "abc" on both platforms. The promotion is active, and
+        // announced once the store is ready, so the store fetches "abc".
         promotionServiceMock.promotionData = new PromoData()
         {
             items = new PromoItems(10, 10, 10),
             PID_android = "abc",
             PID_iOS = "abc"
         };
-
+        promotionServiceMock.hasPromotion = true;
 
         while (realStore.storeController == null)
             yield return null;
+
+        promotionServiceMock.Invoke_OnInitialized();
 
         Assert.AreEqual((decimal)0.01, realStore.GetItemPrice("abc"));
     }

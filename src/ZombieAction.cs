@@ -70,7 +70,7 @@ public class ZombieAction
     /// Walk and both Rotate overloads return one-element arrays so they can be passed straight into
     /// params lists.
     /// </summary>
-    public static ZombieAction[] Walk(int tiles)
+    public static ZombieAction[] Walk(int tiles = 1)
     {
         return new[]
         {

@@ -190,6 +190,13 @@ namespace DG.Tweening
             }
         }
 
+        internal static int KillTarget(object target)
+        {
+            var found = running.Where(t => ReferenceEquals(t.target, target)).ToArray();
+            foreach (var t in found) Kill(t, false);
+            return found.Length;
+        }
+
         internal static void Kill(Tween t, bool complete)
         {
             if (t.killed) return;
@@ -207,6 +214,9 @@ namespace DG.Tweening
     public static class DOTween
     {
         public static Sequence Sequence() => new Sequence();
+
+        /// <summary>Kills the running tweens of that target; returns how many.</summary>
+        public static int Kill(object targetOrId, bool complete = false) => Tweens.KillTarget(targetOrId);
 
         public static Tweener To(DOSetter<float> setter, float startValue, float endValue, float duration) =>
             new Tweener(null, duration, () => (p => setter(startValue + (endValue - startValue) * p), Math.Abs(endValue - startValue)));

@@ -19,6 +19,12 @@ namespace UniRx
 
         public static IObservable<T> Empty<T>() => Rx.Empty<T>();
 
+        /// <summary>Calls the factory anew for each subscription.</summary>
+        public static IObservable<T> Defer<T>(Func<IObservable<T>> observableFactory) => Rx.Defer(observableFactory);
+
+        /// <summary>Subscribes to each source after the previous one completes.</summary>
+        public static IObservable<T> Concat<T>(this IEnumerable<IObservable<T>> sources) => Rx.Concat(sources);
+
         public static IObservable<long> Timer(TimeSpan dueTime) => Rx.Timer(dueTime, FrameScheduler.Instance);
 
         public static IObservable<long> Timer(float seconds) => Timer(TimeSpan.FromSeconds(seconds));

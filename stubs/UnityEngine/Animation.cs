@@ -21,10 +21,19 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal int nameHash, tagHash;
+        public int fullPathHash => nameHash;
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
         public bool IsName(string name) => nameHash == Animator.StringToHash(name);
         public bool IsTag(string tag) => tagHash == Animator.StringToHash(tag);
+    }
+
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+
+    public class AnimatorControllerParameter
+    {
+        public int nameHash { get; internal set; }
+        public AnimatorControllerParameterType type { get; internal set; }
     }
 
     public class Animator : Behaviour
@@ -39,7 +48,7 @@ namespace UnityEngine
 
         static readonly State idle = new State { name = "Default", tag = "", behaviours = new StateMachineBehaviour[0] };
         List<State> states = new List<State>();
-        Dictionary<int, object> parameters = new Dictionary<int, object>();
+        Dictionary<int, object> values = new Dictionary<int, object>();
         List<int> raised = new List<int>();
         HashSet<int> triggers = new HashSet<int>();
         State current = idle;
@@ -62,27 +71,46 @@ namespace UnityEngine
         public void AddState(string name, string tag, float length, string enterOn, params StateMachineBehaviour[] behaviours) =>
             states.Add(new State { name = name, tag = tag, length = length, enterOn = StringToHash(enterOn), behaviours = behaviours });
 
-        public bool GetBool(int id) => parameters.TryGetValue(id, out var v) && v is bool b && b;
+        public bool GetBool(int id) => values.TryGetValue(id, out var v) && v is bool b && b;
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
 
         public void SetBool(int id, bool value)
         {
             if (value && !GetBool(id)) raised.Add(id);
-            parameters[id] = value;
+            values[id] = value;
         }
 
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
 
         public void SetTrigger(int id)
         {
-            parameters[id] = true;
+            values[id] = true;
             triggers.Add(id);
             raised.Add(id);
         }
 
-        public void ResetTrigger(string name) => parameters[StringToHash(name)] = false;
-        public void SetFloat(int id, float value) => parameters[id] = value;
-        public void SetInteger(int id, int value) => parameters[id] = value;
+        public void ResetTrigger(string name) => values[StringToHash(name)] = false;
+        public void ResetTrigger(int id) => values[id] = false;
+        public void SetFloat(int id, float value) => values[id] = value;
+        public float GetFloat(int id) => values.TryGetValue(id, out var v) && v is float f ? f : 0;
+        public int GetInteger(int id) => values.TryGetValue(id, out var v) && v is int i ? i : 0;
+
+        /// <summary>The parameters set so far, typed by their values.</summary>
+        public AnimatorControllerParameter[] parameters => values.Select(p => new AnimatorControllerParameter
+        {
+            nameHash = p.Key,
+            type = triggers.Contains(p.Key) ? AnimatorControllerParameterType.Trigger
+                : p.Value is bool ? AnimatorControllerParameterType.Bool
+                : p.Value is int ? AnimatorControllerParameterType.Int : AnimatorControllerParameterType.Float,
+        }).ToArray();
+
+        /// <summary>Enters the state of that name hash (the default state if none) at a point of its length.</summary>
+        public void Play(int stateNameHash, int layer, float normalizedTime)
+        {
+            Switch(states.FirstOrDefault(s => StringToHash(s.name) == stateNameHash) ?? idle);
+            stateTime = normalizedTime * current.length;
+        }
+        public void SetInteger(int id, int value) => values[id] = value;
 
         public T[] GetBehaviours<T>() where T : StateMachineBehaviour => states.SelectMany(s => s.behaviours).OfType<T>().ToArray();
 
@@ -112,7 +140,7 @@ namespace UnityEngine
             {
                 var state = states.FirstOrDefault(s => s.enterOn == id);
                 if (state == null || !GetBool(id)) continue;
-                if (triggers.Contains(id)) parameters[id] = false;
+                if (triggers.Contains(id)) values[id] = false;
                 Switch(state);
             }
             if (current != idle && current.length <= 0 && !GetBool(current.enterOn)) Switch(idle);

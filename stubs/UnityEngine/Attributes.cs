@@ -16,6 +16,7 @@ namespace UnityEngine
     }
 
     public sealed class SpaceAttribute : PropertyAttribute { }
+    public sealed class DelayedAttribute : PropertyAttribute { }
 
     public sealed class TooltipAttribute : PropertyAttribute
     {

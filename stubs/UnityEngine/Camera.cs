@@ -39,6 +39,9 @@ namespace UnityEngine
             return new Vector3(c.x + (v.x - 0.5f) * span * aspect, c.y - v.z, c.z + (v.y - 0.5f) * span);
         }
 
+        /// <summary>The world point at depth z below the camera under the pixel.</summary>
+        public Vector3 ScreenToWorldPoint(Vector3 p) => ViewportToWorldPoint(new Vector3(p.x / Screen.width, p.y / Screen.height, p.z));
+
         public Vector3 WorldToViewportPoint(Vector3 p)
         {
             var c = transform.position;

@@ -1,5 +1,6 @@
 // Stands for UnityEngine.Input. Here: the host sets the mouse for the coming frames with SetMouse;
-// the "down" and "up" states last one frame; there is no touch screen (touchCount is 0).
+// the "down" and "up" states last one frame; PressKey presses a key for one frame; there is no touch
+// screen (touchCount is 0).
 namespace UnityEngine
 {
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -11,10 +12,18 @@ namespace UnityEngine
         public Vector2 deltaPosition { get; }
     }
 
+    public enum KeyCode { Escape = 27 }
+
     public static class Input
     {
         static Vector3 nextPosition, lastPosition;
         static bool nextPressed, pressed, down, up;
+        static readonly System.Collections.Generic.HashSet<KeyCode> nextKeys = new System.Collections.Generic.HashSet<KeyCode>(), keysDown = new System.Collections.Generic.HashSet<KeyCode>();
+
+        /// <summary>Stand-in only: the key is pressed and released in the next frame.</summary>
+        public static void PressKey(KeyCode key) => nextKeys.Add(key);
+
+        public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
 
         /// <summary>Stand-in only: the mouse state from the next frame on.</summary>
         public static void SetMouse(Vector3 position, bool pressed)
@@ -38,6 +47,9 @@ namespace UnityEngine
         {
             lastPosition = mousePosition;
             mousePosition = nextPosition;
+            keysDown.Clear();
+            keysDown.UnionWith(nextKeys);
+            nextKeys.Clear();
             down = nextPressed && !pressed;
             up = !nextPressed && pressed;
             pressed = nextPressed;
@@ -48,6 +60,8 @@ namespace UnityEngine
             SetMouse(Vector3.zero, false);
             mousePosition = lastPosition = Vector3.zero;
             pressed = down = up = false;
+            nextKeys.Clear();
+            keysDown.Clear();
         }
     }
 }

@@ -51,6 +51,18 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
             Cloning.Instantiate(original, parent, worldPositionStays);
 
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        {
+            var clone = Cloning.Instantiate(original, null, false);
+            var transform = clone is GameObject go ? go.transform : (clone as Component)?.transform;
+            if (transform != null)
+            {
+                transform.position = position;
+                transform.rotation = rotation;
+            }
+            return clone;
+        }
+
         public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();

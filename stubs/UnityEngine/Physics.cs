@@ -45,6 +45,9 @@ namespace UnityEngine
 
         static IEnumerable<Collider> Colliders() => Lifecycle.live.SelectMany(go => go.components).OfType<Collider>().Where(c => c.Live);
 
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) =>
+            Raycast(origin, direction, out _, maxDistance, layerMask);
+
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) =>
             Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
 

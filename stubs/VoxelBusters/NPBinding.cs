@@ -1,13 +1,22 @@
 // Stands in for VoxelBusters Native Plugins' entry points other than the cloud store (CloudServices.cs):
 // no device UI here. The rate-my-app prompt asks its delegate, then writes the prompt's texts to the log;
-// the share sheet is written to the log and reported closed; there are no local notifications to cancel.
+// the share sheet is written to the log and reported closed; local notifications are kept by id in
+// memory and written to the log, none is shown.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using VoxelBusters.NativePlugins;
 
 public static class NPBinding
 {
-    static NPBinding() { FrameLoop.Resetting += () => Utility.RateMyApp.Delegate = null; }
+    static NPBinding()
+    {
+        FrameLoop.Resetting += () =>
+        {
+            Utility.RateMyApp.Delegate = null;
+            NotificationService.scheduled.Clear();
+        };
+    }
 
     public static CloudServices CloudServices => CloudServices.Instance;
     public static UtilityBinding Utility { get; } = new UtilityBinding();
@@ -22,7 +31,25 @@ public static class NPBinding
 
     public class NotificationBinding
     {
-        public void CancelAllLocalNotification() => Debug.Log("NPBinding: no local notifications to cancel");
+        internal readonly Dictionary<string, DateTime> scheduled = new Dictionary<string, DateTime>();
+
+        public void ScheduleLocalNotification(string id, string title, string body, DateTime fireDate)
+        {
+            scheduled[id] = fireDate;
+            Debug.Log($"NPBinding: notification \"{id}\" scheduled for {fireDate:yyyy-MM-dd HH:mm}: {title} - {body}");
+        }
+
+        public void CancelLocalNotification(string id)
+        {
+            if (scheduled.Remove(id))
+                Debug.Log($"NPBinding: notification \"{id}\" cancelled");
+        }
+
+        public void CancelAllLocalNotification()
+        {
+            scheduled.Clear();
+            Debug.Log("NPBinding: all local notifications cancelled");
+        }
     }
 
     public class UIBinding

@@ -82,4 +82,8 @@ namespace Zenject
 
 namespace Framework.ZenjectSignals
 {
+    /// <summary>Only so the namespace is seen from another assembly; nothing in it is used.</summary>
+    internal static class Namespace
+    {
+    }
 }

@@ -6,12 +6,14 @@ using System.Reactive.Subjects;
 
 namespace Zenject
 {
-    /// <summary>Parameterless signal: nothing in the game subscribes to one, so Fire has no one to tell.</summary>
+    /// <summary>Parameterless signal: subscribers get UniRx's Unit.</summary>
     public abstract class Signal<TDerived> where TDerived : Signal<TDerived>
     {
-        public void Fire()
-        {
-        }
+        readonly Subject<UniRx.Unit> subject = new Subject<UniRx.Unit>();
+
+        public IObservable<UniRx.Unit> AsObservable => subject;
+
+        public void Fire() => subject.OnNext(UniRx.Unit.Default);
     }
 
     public abstract class Signal<TDerived, TParam1> where TDerived : Signal<TDerived, TParam1>

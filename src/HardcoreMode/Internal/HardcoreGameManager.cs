@@ -215,7 +215,7 @@ namespace HardcoreMode.Internal {
         /// </summary>
         public void Restart() {
             if(inventory.life <= 0)
-                InGameStoreMenu.Show();
+                SimpleMenu<StoreMenu>.Show();
             else{
                 SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
             }

@@ -5,6 +5,7 @@ using Services;
 using UniRx;
 using UnityEngine;
 using Renbevan.LocalizationTool;
+using Menus;
 
 namespace SdkIntegration.Ads
 {

@@ -2,6 +2,7 @@ using System;
 using SdkIntegration.Analytics;
 using Renbevan.LocalizationTool;
 using UniRx;
+using Menus;
 
 namespace SdkIntegration.Store
 {

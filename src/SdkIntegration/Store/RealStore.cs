@@ -9,6 +9,7 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.Purchasing.Extension;
+using Menus;
 
 namespace SdkIntegration.Store
 {

@@ -24,22 +24,4 @@ namespace SdkIntegration.Store
         public string transactionId;
         public string receipt;
     }
-
-    public delegate void PurchaseDelegate(MyProduct purchaseProduct);
-
-    public interface IStore
-    {
-        event PurchaseDelegate OnPurchaseSuccess;
-        bool isReadyToShowPromotion { get; }
-        void BuyUnlimitedLives();
-        decimal GetItemPrice(string itemID);
-        void BuyChapter(Chapter chapter);
-        void RestorePurchases();
-        void BuyPack1000Coins();
-        void BuyPack3000Coins();
-        void BuyPack5000Coins();
-        void BuyLifeWithCoins(int lifes, int coins);
-        void BuyAmmoWithCoins(int amount, int price);
-        void BuyItem(string itemId);
-    }
 }

@@ -1,0 +1,58 @@
+using System;
+using System.Collections;
+using AudioSystem;
+using UniRx;
+using UnityEngine;
+using Zenject;
+
+/// <summary>
+/// A box the player pushes or pulls along a row of free tiles; the player moves it, the box
+/// sounds while dragged. Its place is part of the turn snapshot.
+/// </summary>
+public class BoxDraggable : Interactable
+{
+    [SerializeField] private GameObject interactionIcon;
+
+    [Inject] private AudioManager audioManager;
+
+    public bool isDragging { get; private set; }
+
+    protected override void Start()
+    {
+        base.Start();
+        interactionIcon.SetActive(false);
+    }
+
+    /// <summary>
+    /// The player drives the push itself, so nothing more happens here.
+    /// </summary>
+    public override IObservable<Unit> InteractObservable() => Observable.ReturnUnit();
+
+    public override void ShowInteractIcon(bool state)
+    {
+        interactionIcon.SetActive(state);
+    }
+
+    public void BeginDrag()
+    {
+        isDragging = true;
+        audioManager.Play(AudioSystemKeys.moveBox);
+    }
+
+    public void EndDrag()
+    {
+        isDragging = false;
+    }
+
+    protected override void OnStoreTurnData(Hashtable hashtable)
+    {
+        base.OnStoreTurnData(hashtable);
+        hashtable["box.position"] = transform.position;
+    }
+
+    protected override void OnRewindTurn(Hashtable hashtable)
+    {
+        base.OnRewindTurn(hashtable);
+        transform.position = (Vector3)hashtable["box.position"];
+    }
+}

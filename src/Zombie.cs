@@ -1,0 +1,336 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using DG.Tweening;
+using Entities.Human.Zombie;
+using Extensions;
+using UniRx;
+using UnityEngine;
+using Zenject;
+
+/// <summary>
+/// A zombie. Each turn it runs the next of its patrol loops (walk, turn, sleep) and kills the
+/// player or a human that stands next to it in front or at a side, then stays eating. It never
+/// sees behind it. It dies by the player's knife, a pistol shot or gas; a brick stuns it for its
+/// next two turns. The turn is planned when it begins, so skipping it lands the zombie where the
+/// turn would have left it.
+/// </summary>
+public class Zombie : Interactable, IEnemy
+{
+    private static readonly int isWalkingKey = Animator.StringToHash("is_walking");
+    private static readonly int onDieKey = Animator.StringToHash("on_die");
+    private static readonly int dieTypeKey = Animator.StringToHash("die_type");
+    private static readonly int isStunnedKey = Animator.StringToHash("is_stunned");
+
+    public ZombieType zombieType;
+
+    [SerializeField] private ZombieLoop[] loops = new ZombieLoop[0];
+    [SerializeField] private BodyParts m_bodyParts;
+    [SerializeField] private GameObject interactionIcon;
+    [SerializeField] private float walkSpeed = 2f;
+    [SerializeField] private float turnDuration = 0.3f;
+
+    [Inject] private EntityMoveSignal entityMoveSignal;
+
+    private ZombieAnimation zombieAnimation;
+    private Animator anim;
+    private int loopIndex;
+    private int stunnedTurns;
+    private TurnPlan currentPlan;
+    private readonly Subject<ZombieDeathType> died = new Subject<ZombieDeathType>();
+
+    public event Action OnEndTurn;
+
+    public bool isDead { get; private set; }
+    public bool isStunned => stunnedTurns > 0;
+    public bool isEating => zombieAnimation.isEating;
+    public BodyParts bodyParts => m_bodyParts;
+
+    /// <summary>
+    /// Where a turn leaves the zombie, and whom it kills at the end.
+    /// </summary>
+    private class TurnPlan
+    {
+        public readonly List<Func<IObservable<Unit>>> steps = new List<Func<IObservable<Unit>>>();
+        public Vector3 position;
+        public Vector3 euler;
+        public IZombieEnemy victim;
+    }
+
+    private void Awake()
+    {
+        zombieAnimation = GetComponent<ZombieAnimation>();
+        anim = GetComponent<Animator>();
+    }
+
+    protected override void Start()
+    {
+        base.Start();
+        interactionIcon.SetActive(false);
+    }
+
+    public override IObservable<Unit> InteractObservable() => Observable.ReturnUnit();
+
+    public override void ShowInteractIcon(bool state)
+    {
+        interactionIcon.SetActive(state && !isDead);
+    }
+
+    public IObservable<Unit> ProcessTurn()
+    {
+        if (isDead || isEating)
+            return EndTurnObservable();
+
+        if (isStunned)
+        {
+            stunnedTurns--;
+            anim.SetBool(isStunnedKey, isStunned);
+            return EndTurnObservable();
+        }
+
+        if (loops.Length == 0)
+            return DoTheFuckingTurn(new ZombieLoop { actions = new ZombieAction[0] });
+
+        var loop = loops[loopIndex];
+        loopIndex = (loopIndex + 1) % loops.Length;
+        return DoTheFuckingTurn(loop);
+    }
+
+    /// <summary>
+    /// Runs one patrol loop now, whatever turn it is.
+    /// </summary>
+    public IObservable<Unit> DoTheFuckingTurn(ZombieLoop loop)
+    {
+        return Observable.Create<Unit>(observer =>
+        {
+            var plan = currentPlan = Plan(loop);
+            return plan.steps
+                .Select(step => (IObservable<Unit>)Observable.Defer(step))
+                .Concat()
+                .AsSingleUnitObservable()
+                .ContinueWith(_ => EndTurnObservable())
+                .Subscribe(observer);
+        });
+    }
+
+    /// <summary>
+    /// Puts the zombie where the turn under way would leave it. A turn whose kill has begun cannot
+    /// be skipped.
+    /// </summary>
+    public bool SkipTurnAnimation()
+    {
+        if (currentPlan == null)
+            return true;
+        if (isEating)
+            return false;
+
+        var plan = currentPlan;
+        currentPlan = null;
+        DOTween.Kill(transform);
+        anim.SetBool(isWalkingKey, false);
+        transform.position = plan.position;
+        transform.eulerAngles = plan.euler;
+        if (plan.victim != null)
+            Attack(plan.victim);
+        OnEndTurn?.Invoke();
+        return true;
+    }
+
+    private IObservable<Unit> EndTurnObservable()
+    {
+        return Observable.Create<Unit>(observer =>
+        {
+            currentPlan = null;
+            OnEndTurn?.Invoke();
+            observer.OnNext(Unit.Default);
+            observer.OnCompleted();
+            return Disposable.Empty;
+        });
+    }
+
+    private TurnPlan Plan(ZombieLoop loop)
+    {
+        var plan = new TurnPlan { position = position, euler = transform.eulerAngles };
+        plan.victim = FindVictim(plan.position, plan.euler);
+
+        foreach (var action in plan.victim == null ? loop.actions : new ZombieAction[0])
+        {
+            switch (action.actionType)
+            {
+                case ZombieAction.ActionType.Move:
+                    var start = plan.position;
+                    var forward = Quaternion.Euler(plan.euler) * Vector3.forward;
+                    for (int i = 0; i < action.tilesToMove && plan.victim == null; i++)
+                    {
+                        var next = plan.position + forward;
+                        if (!CanWalk(plan.position, next))
+                            break;
+                        plan.position = next;
+                        plan.victim = FindVictim(plan.position, plan.euler);
+                    }
+                    var end = plan.position;
+                    if (end != start)
+                        plan.steps.Add(() => WalkObservable(end));
+                    break;
+
+                case ZombieAction.ActionType.Turn:
+                    var euler = plan.euler = RotationUtil.RotateMyEuler(plan.euler, Vector3.up, action.AngleToEuler().y);
+                    plan.steps.Add(() => TurnObservable(euler));
+                    break;
+
+                case ZombieAction.ActionType.Sleep:
+                    var seconds = action.sleepSeconds;
+                    plan.steps.Add(() => Observable.Timer(TimeSpan.FromSeconds(seconds)).AsUnitObservable());
+                    break;
+            }
+
+            if (plan.victim != null)
+                break;
+        }
+
+        if (plan.victim == null)
+            plan.victim = FindVictim(plan.position, plan.euler);
+        var victim = plan.victim;
+        if (victim != null)
+            plan.steps.Add(() => AttackObservable(victim));
+        return plan;
+    }
+
+    /// <summary>
+    /// The player or human next to the given place, in front or at a side, with no wall between.
+    /// </summary>
+    private IZombieEnemy FindVictim(Vector3 from, Vector3 euler)
+    {
+        var rotation = Quaternion.Euler(euler);
+        foreach (var direction in new[] { Vector3.forward, Vector3.right, Vector3.left })
+        {
+            var place = from + rotation * direction;
+            var tile = Tile.FromWorldPosition(place);
+            if (tile == null || HasWall(from, tile.position))
+                continue;
+
+            var victim = tile.GetObject<IZombieEnemy>();
+            if (victim != null && !IsDead(victim))
+                return victim;
+        }
+
+        return null;
+    }
+
+    private static bool IsDead(IZombieEnemy victim)
+    {
+        return victim is Player player ? player.isDead : victim is IEnemy enemy && enemy.isDead;
+    }
+
+    /// <summary>
+    /// A zombie walks onto a tile with no wall before it, no broken glass, no box and no other
+    /// living enemy.
+    /// </summary>
+    private bool CanWalk(Vector3 from, Vector3 to)
+    {
+        var tile = Tile.FromWorldPosition(to);
+        return tile != null &&
+               !HasWall(from, tile.position) &&
+               !(tile is BreakableTile glass && glass.isFullyBreaked) &&
+               tile.GetObject<BoxDraggable>() == null &&
+               tile.GetObject<IEnemy>() == null;
+    }
+
+    private IObservable<Unit> WalkObservable(Vector3 target)
+    {
+        var movement = anim.GetBehaviours<EntityMovementStateMachine>().First();
+        movement.entityMoveSignal = entityMoveSignal;
+        movement.targetPosition = target;
+        movement.speed = walkSpeed;
+        anim.SetBool(isWalkingKey, true);
+        return movement.OnCompletedAsObservable()
+            .Do(_ => anim.SetBool(isWalkingKey, false));
+    }
+
+    private IObservable<Unit> TurnObservable(Vector3 euler)
+    {
+        transform.DORotate(euler, turnDuration);
+        return Observable.Timer(TimeSpan.FromSeconds(turnDuration)).AsUnitObservable();
+    }
+
+    private IObservable<Unit> AttackObservable(IZombieEnemy victim)
+    {
+        Attack(victim);
+        return Observable.Timer(TimeSpan.FromSeconds(1)).AsUnitObservable();
+    }
+
+    private void Attack(IZombieEnemy victim)
+    {
+        transform.eulerAngles = GetEuler(position, victim.transform.position);
+        zombieAnimation.Attack();
+        victim.DieByZombie(this);
+    }
+
+    public void GetShot() => Die(null, ZombieDeathType.Pistol);
+
+    public void Stun()
+    {
+        stunnedTurns = 2;
+        anim.SetBool(isStunnedKey, true);
+    }
+
+    public void DieByStab() => Die(null, ZombieDeathType.Stab);
+
+    /// <summary>
+    /// comboDirection is 0 to fall forward, 1 to fall backwards.
+    /// </summary>
+    public void DieWithCombo(GameObject killer, int comboDirection)
+    {
+        Die(killer, comboDirection == 0 ? ZombieDeathType.ComboA : ZombieDeathType.ComboB);
+    }
+
+    public void Die(GameObject killer, ZombieDeathType deathType)
+    {
+        if (isDead)
+            return;
+
+        isDead = true;
+        alreadyInteracted = true;
+        stunnedTurns = 0;
+        interactionIcon.SetActive(false);
+        anim.SetInteger(dieTypeKey, (int)deathType);
+        anim.SetTrigger(onDieKey);
+        died.OnNext(deathType);
+    }
+
+    /// <summary>
+    /// Whether the tile on that side is free for the body to fall on.
+    /// </summary>
+    public bool CanFallToDirection(Direction direction)
+    {
+        var offset = direction.DirectionToRelativeVector3(transform);
+        return CanWalk(position, position + offset);
+    }
+
+    public IObservable<ZombieDeathType> OnDieAsObservable() => died;
+
+    protected override void OnStoreTurnData(Hashtable hashtable)
+    {
+        base.OnStoreTurnData(hashtable);
+        hashtable["zombie.position"] = transform.position;
+        hashtable["zombie.euler"] = transform.eulerAngles;
+        hashtable["zombie.isDead"] = isDead;
+        hashtable["zombie.stunnedTurns"] = stunnedTurns;
+        hashtable["zombie.loopIndex"] = loopIndex;
+        SaveTurnUtility.SaveAnimationData(hashtable, anim);
+    }
+
+    protected override void OnRewindTurn(Hashtable hashtable)
+    {
+        base.OnRewindTurn(hashtable);
+        currentPlan = null;
+        DOTween.Kill(transform);
+        transform.position = (Vector3)hashtable["zombie.position"];
+        transform.eulerAngles = (Vector3)hashtable["zombie.euler"];
+        isDead = (bool)hashtable["zombie.isDead"];
+        stunnedTurns = (int)hashtable["zombie.stunnedTurns"];
+        loopIndex = (int)hashtable["zombie.loopIndex"];
+        SaveTurnUtility.RestoreAnimationState(hashtable, anim);
+    }
+}
