@@ -1,6 +1,7 @@
 // Stands in for VoxelBusters Native Plugins' cloud key-value store: the store is kept in a local JSON file,
-// <Application.persistentDataPath>/CloudServices.json, written on every change. Initialise reads it and
-// raises KeyValueStoreDidInitialiseEvent (a broken file: Debug.LogError and success = false); Synchronise
+// <Application.persistentDataPath>/CloudServices.json, written on every change. Initialise reads it and, a
+// frame later as a device answers, raises KeyValueStoreDidInitialiseEvent (a broken file: Debug.LogError and
+// success = false, the store starts empty); Synchronise
 // re-reads it if it changed and raises KeyValueStoreDidSynchroniseEvent. When another writer changes the
 // file (its timestamp is checked each frame and on Synchronise), the store reloads it and raises
 // KeyValueStoreDidChangeExternallyEvent with the changed keys. Values keep their JSON kinds: reading a
@@ -52,10 +53,14 @@ namespace VoxelBusters.NativePlugins
         public void Initialise()
         {
             path = Path.Combine(Application.persistentDataPath, "CloudServices.json");
-            initialised = Load(out _);
+            var loaded = Load(out _);
             FrameLoop.Updating -= CheckExternalChange;
             FrameLoop.Updating += CheckExternalChange;
-            KeyValueStoreDidInitialiseEvent?.Invoke(initialised);
+            FrameLoop.Post(() =>
+            {
+                initialised = loaded;
+                KeyValueStoreDidInitialiseEvent?.Invoke(loaded);
+            });
         }
 
         public bool IsInitialised() => initialised;

@@ -61,8 +61,12 @@ namespace Services.SyncServices
                                     Debug.LogError("Erro ao inicializar cloud save");
 
                                 hasInitialized = true;
+                                MigrateLegacyKeys();
                             };
             }
+
+            if (hasInitialized)
+                MigrateLegacyKeys();
 
             // Every reported progress writes to both cloud and file. This is subscribed before the
             // cloud load may have run.
@@ -138,6 +142,18 @@ namespace Services.SyncServices
                 Debug.Log("CollectableSyncService: Loaded from server");
                 Save();
             }
+        }
+
+        /// <summary>
+        /// Once the progress is loaded, the clue keys of the oldest saves join it, and it is saved.
+        /// </summary>
+        private void MigrateLegacyKeys()
+        {
+            if (!CollectableMigration.RequireMigration())
+                return;
+
+            CollectableMigration.Migrate(collectableProgress);
+            Save();
         }
 
         /// <summary>
