@@ -1,0 +1,225 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using Object = UnityEngine.Object;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Zenject;
+
+/// <summary>
+/// Plays Unity's part: loads the scenes from the recipes of <see cref="Scenes"/>, runs the frames and
+/// feeds the input that the commands describe. None of the game's logic lives here.
+/// </summary>
+public static class Host
+{
+    /// <summary>Seconds of game time run after a click, press, release or back.</summary>
+    const float Settle = 0.5f;
+
+    /// <summary>Loads the scene through the recipes and runs frames until it is loaded and started.</summary>
+    public static void Boot(int sceneIndex = 2)
+    {
+        SceneManager.builder = Scenes.Build;
+        SceneManager.LoadScene(sceneIndex);
+        RunUntilLoaded(sceneIndex);
+    }
+
+    static void RunUntilLoaded(int sceneIndex)
+    {
+        for (int i = 0; i < 10 && SceneManager.GetActiveScene().buildIndex != sceneIndex; i++)
+            FrameLoop.RunFrame();
+        FrameLoop.Run(Settle);
+    }
+
+    /// <summary>Runs one command line and returns what it prints (the game's own log goes to the console).</summary>
+    public static string Execute(string commandLine)
+    {
+        var words = commandLine.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0 || words[0].StartsWith("#"))
+            return "";
+        string rest = string.Join(" ", words.Skip(1));
+        switch (words[0])
+        {
+            case "click":
+                return Pointer(rest, EventSystem.Click, "click");
+            case "press":
+                return Pointer(rest, EventSystem.PointerDown, "press");
+            case "release":
+                return Pointer(rest, EventSystem.PointerUp, "release");
+            case "tap":
+                return Drag(words.Skip(1).Take(1).ToArray());
+            case "drag":
+                return Drag(words.Skip(1).ToArray());
+            case "back":
+                Input.PressKey(KeyCode.Escape);
+                FrameLoop.Run(Settle);
+                return "";
+            case "wait":
+                if (!float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds) || seconds < 0)
+                    return "wait needs a number of seconds";
+                FrameLoop.Run(seconds);
+                return "";
+            case "show":
+                return Show();
+            case "pause":
+            case "resume":
+                FrameLoop.Pause(words[0] == "pause");
+                return "";
+            case "scene":
+                return LoadScene(rest);
+            case "help":
+                return "commands: click <name>, press <name>, release <name>, tap <x,z>, drag <x,z> <x,z> ..., back, "
+                    + "wait <seconds>, show, pause, resume, scene <name or index>";
+            default:
+                return "unknown command '" + words[0] + "' (try help)";
+        }
+    }
+
+    /// <summary>The active objects, newest first.</summary>
+    static IEnumerable<GameObject> Active() =>
+        Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Reverse();
+
+    static GameObject Find(string name) =>
+        Active().FirstOrDefault(g => g.name == name) ?? Active().FirstOrDefault(g => string.Equals(g.name, name, StringComparison.OrdinalIgnoreCase));
+
+    static string Pointer(string name, Func<GameObject, bool> send, string verb)
+    {
+        var target = Find(name);
+        if (target == null)
+            return "no active object named '" + name + "'";
+        bool handled = send(target) || target.GetComponents<IEventSystemHandler>().Length > 0;
+        FrameLoop.Run(Settle);
+        return handled ? "" : "nothing takes a " + verb + " on '" + name + "'";
+    }
+
+    static Tile FindTile(string name) => Object.FindObjectsOfType<Tile>().FirstOrDefault(t => t.name == name);
+
+    /// <summary>
+    /// The finger goes down on the first tile, over each next one, and up on the last, one frame each, aimed
+    /// through the camera as it is at that frame. If that started an action, frames then run until the
+    /// player's next turn begins, he dies, a menu opens or his aim ends (at most 10 s).
+    /// </summary>
+    static string Drag(string[] tileNames)
+    {
+        if (tileNames.Length == 0)
+            return "name the tiles as x,z";
+        var tiles = tileNames.Select(FindTile).ToArray();
+        int missing = Array.IndexOf(tiles, null);
+        if (missing >= 0)
+            return "no tile '" + tileNames[missing] + "'";
+        var player = Object.FindObjectOfType<Player>();
+        bool aiming = player && player.state == PlayerState.UsingRangedWeapon, began = false;
+        int saves = player ? player.turnData.Count : 0, menus = Object.FindObjectsOfType<Menu>().Length;
+        Action onBegin = () => began = true;
+        if (player)
+            player.OnBeginTurn += onBegin;
+        foreach (var tile in tiles.Concat(tiles.Skip(tiles.Length - 1)))
+        {
+            Mouse(tile, true);
+            FrameLoop.RunFrame();
+        }
+        Mouse(tiles[tiles.Length - 1], false);
+        FrameLoop.RunFrame();
+        bool started = player && (aiming || player.turnData.Count != saves || player.state != PlayerState.Idle);
+        for (float t = 0; started && t < 10; t += FrameLoop.Step)
+        {
+            if (!player || player.isDead || began || Object.FindObjectsOfType<Menu>().Length != menus
+                || aiming && player.state != PlayerState.UsingRangedWeapon && player.isMyTurn)
+                break;
+            FrameLoop.RunFrame();
+        }
+        if (player)
+            player.OnBeginTurn -= onBegin;
+        return "";
+    }
+
+    static void Mouse(Tile tile, bool pressed)
+    {
+        var camera = Camera.main;
+        Input.SetMouse(camera == null ? Vector3.zero : camera.WorldToScreenPoint(tile.position), pressed);
+    }
+
+    static string LoadScene(string nameOrIndex)
+    {
+        var names = ScenesFromBuildSettings.scenes;
+        int index = int.TryParse(nameOrIndex, out int i) ? i : Array.FindIndex(names, n => string.Equals(n, nameOrIndex, StringComparison.OrdinalIgnoreCase));
+        if (index < 0 || index >= names.Length)
+            return "no scene '" + nameOrIndex + "'";
+        SceneManager.LoadScene(index);
+        RunUntilLoaded(index);
+        return "";
+    }
+
+    /// <summary>The scene, the inventory, the open menus with their texts and buttons, and the stage's grid.</summary>
+    static string Show()
+    {
+        var text = new StringBuilder();
+        var scene = SceneManager.GetActiveScene();
+        text.AppendLine($"scene {scene.buildIndex} \"{scene.name}\"  t={Time.time:0.0}s{(Time.timeScale != 1 ? $" x{Time.timeScale:0.##}" : "")}");
+        var inventory = Inventory();
+        if (inventory != null)
+            text.AppendLine($"coins {inventory.money}  lives {inventory.life}  bullets {inventory.bullets}{(inventory.gotPistol ? "  pistol" : "")}");
+        foreach (var menu in Object.FindObjectsOfType<Menu>())
+            Describe(menu.gameObject, menu.GetType().Name, text);
+        foreach (var root in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null))
+            Describe(root.gameObject, root.name, text);
+        foreach (var director in Object.FindObjectsOfType<UnityEngine.Playables.PlayableDirector>().Where(d => d.state == UnityEngine.Playables.PlayState.Playing))
+            text.AppendLine($"[{director.name}] playing {director.time:0.0}/{director.duration:0.0}s");
+        var player = Object.FindObjectOfType<Player>();
+        if (player != null)
+        {
+            text.AppendLine($"player {Name(player.GetTile())} {player.state}{(player.isMyTurn ? "" : " (enemies' turn)")}{(player.enabled ? "" : " (disabled)")}"
+                + $"  bricks {player.brickCount}  keys {player.keyCount}");
+            foreach (var enemy in Object.FindObjectsOfType<MonoBehaviour>().OfType<IEnemy>())
+                text.AppendLine($"{enemy.GetType().Name} {Name(Tile.FromWorldPosition(enemy.position))} facing {Facing(enemy.transform)}"
+                    + (enemy.isDead ? " dead" : enemy is Zombie z && z.isStunned || enemy is Entities.Human.Human_V2 h && h.isStunned ? " stunned" : ""));
+        }
+        return text.ToString().TrimEnd();
+    }
+
+    static IInventory Inventory()
+    {
+        var context = Object.FindObjectOfType<SceneContext>();
+        try
+        {
+            return context?.Container?.Resolve<IInventory>() ?? ProjectContext.Instance.Container.Resolve<Inventory>();
+        }
+        catch (ZenjectException)
+        {
+            return ProjectContext.Instance.Container.Resolve<Inventory>();
+        }
+    }
+
+    /// <summary>
+    /// One line: the name, the non-empty texts under the object, the buttons that take a click (a menu
+    /// under a root is described on its own line).
+    /// </summary>
+    static void Describe(GameObject root, string title, StringBuilder text)
+    {
+        bool Own(Component c)
+        {
+            for (var t = c.transform; t != root.transform; t = t.parent)
+                if (t.GetComponent<Menu>() != null)
+                    return false;
+            return true;
+        }
+        var texts = root.GetComponentsInChildren<TextMeshProUGUI>().Where(t => !string.IsNullOrEmpty(t.text) && Own(t)).Select(t => $"{t.name} \"{t.text}\"");
+        var buttons = root.GetComponentsInChildren<Button>().Where(b => b.interactable && b.enabled && Own(b)).Select(b => b.name).ToArray();
+        var line = string.Join(", ", texts);
+        if (line.Length == 0 && buttons.Length == 0)
+            return;
+        text.AppendLine($"[{title}] {line}{(buttons.Length > 0 ? "  buttons: " + string.Join(" ", buttons) : "")}");
+    }
+
+    static string Name(Tile tile) => tile == null ? "off the grid" : tile.name;
+
+    static string Facing(Transform t)
+    {
+        float yaw = ((t.eulerAngles.y % 360) + 360) % 360;
+        return new[] { "N", "E", "S", "W" }[(int)Math.Round(yaw / 90) % 4];
+    }
+}
