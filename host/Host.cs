@@ -177,6 +177,7 @@ public static class Host
             foreach (var enemy in Object.FindObjectsOfType<MonoBehaviour>().OfType<IEnemy>())
                 text.AppendLine($"{enemy.GetType().Name} {Name(Tile.FromWorldPosition(enemy.position))} facing {Facing(enemy.transform)}"
                     + (enemy.isDead ? " dead" : enemy is Zombie z && z.isStunned || enemy is Entities.Human.Human_V2 h && h.isStunned ? " stunned" : ""));
+            text.Append(Scenes.Map());
         }
         return text.ToString().TrimEnd();
     }

@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Lets the player drag the camera across the ground when the stage allows it. A drag starts
-/// from a press off the player's tile and moves the camera with the finger.
+/// from a press off the player's tile and moves the camera with the finger, while the player is idle
+/// (not while the press is pushing a box or aiming).
 /// </summary>
 public class DragModule : CameraModule
 {
@@ -17,7 +18,7 @@ public class DragModule : CameraModule
 
     public override void Update()
     {
-        if (!setup.playerCanMoveCamera || !player.enabled)
+        if (!setup.playerCanMoveCamera || !player.enabled || player.state != PlayerState.Idle)
         {
             pressPosition = null;
             isDragging = false;

@@ -61,6 +61,9 @@ public class JohnMovementBehaviour : EntityMovementStateMachine
             return;
 
         waypointChanged.OnNext(Unit.Default);
+        // A death on the way (a move signal above) has stopped the walk.
+        if (m_path == null)
+            return;
         if (waypointIndex + 1 < m_path.Length)
         {
             NextWaypoint(animator, stateInfo, layerIndex);

@@ -256,7 +256,8 @@ namespace UnityEngine
         /// <summary>Awakes and enables the behaviours of an active object and its active children.</summary>
         internal static void Wake(GameObject go)
         {
-            if (holding > 0 || go.IsAsset) return;
+            // A kept object (the project context's, made while a scene is built) wakes at once, as in Unity.
+            if (holding > 0 && !go.transform.root.gameObject.dontDestroy || go.IsAsset) return;
             foreach (var c in go.components.ToArray())
             {
                 if (!(c is Behaviour b) || b.destroyed || !go.activeInHierarchy) continue;
