@@ -379,9 +379,11 @@ public static partial class Scenes
             Set(component, sound, Sound(sound));
     }
 
-    /// <summary>A sound of one blank clip.</summary>
+    /// <summary>A sound of one blank clip (the game marks its sound types obsolete but plays them).</summary>
+#pragma warning disable CS0612
     static AudioSystem.AudioGroup Sound(string name) =>
         new AudioSystem.AudioGroup { name = name, audios = new[] { new AudioSystem.Audio { name = name, clip = new AudioClip() } } };
+#pragma warning restore CS0612
 
     /// <summary>The animation events of an attack: commands sent to CommandsFromAnimation at points of the state.</summary>
     static InvokeOnHostStateMachine SlowMotion(params (float at, string command)[] events)
