@@ -101,7 +101,7 @@ public static class Host
     /// <summary>
     /// The finger goes down on the first tile, over each next one, and up on the last, one frame each, aimed
     /// through the camera as it is at that frame. If that started an action, frames then run until the
-    /// player's next turn begins, he dies, a menu opens or his aim ends (at most 10 s).
+    /// player's turn ends (the enemies' turn goes on), he dies, a menu opens or his aim ends (at most 10 s).
     /// </summary>
     static string Drag(string[] tileNames)
     {
@@ -112,11 +112,11 @@ public static class Host
         if (missing >= 0)
             return "no tile '" + tileNames[missing] + "'";
         var player = Object.FindObjectOfType<Player>();
-        bool aiming = player && player.state == PlayerState.UsingRangedWeapon, began = false;
+        bool aiming = player && player.state == PlayerState.UsingRangedWeapon, ended = false;
         int saves = player ? player.turnData.Count : 0, menus = Object.FindObjectsOfType<Menu>().Length;
-        Action onBegin = () => began = true;
+        Action onEnd = () => ended = true;
         if (player)
-            player.OnBeginTurn += onBegin;
+            player.OnEndTurn += onEnd;
         foreach (var tile in tiles.Concat(tiles.Skip(tiles.Length - 1)))
         {
             Mouse(tile, true);
@@ -127,13 +127,13 @@ public static class Host
         bool started = player && (aiming || player.turnData.Count != saves || player.state != PlayerState.Idle);
         for (float t = 0; started && t < 10; t += FrameLoop.Step)
         {
-            if (!player || player.isDead || began || Object.FindObjectsOfType<Menu>().Length != menus
+            if (!player || player.isDead || ended || Object.FindObjectsOfType<Menu>().Length != menus
                 || aiming && player.state != PlayerState.UsingRangedWeapon && player.isMyTurn)
                 break;
             FrameLoop.RunFrame();
         }
         if (player)
-            player.OnBeginTurn -= onBegin;
+            player.OnEndTurn -= onEnd;
         return "";
     }
 

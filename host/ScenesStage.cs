@@ -46,7 +46,7 @@ public static partial class Scenes
     {
         "H>. . . E.",
         ". . . . . ",
-        ". . . .|. ",
+        ". . M<.|. ",
         ". . . . . ",
         "P>. . G . ",
     };
