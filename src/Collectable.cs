@@ -1,12 +1,13 @@
 using System;
 using System.Collections;
+using Menus;
 using UniRx;
 using UnityEngine;
 using Zenject;
 
 /// <summary>
-/// The stage's clue: walking onto it picks it up, marks the clue found for this stage and records
-/// its key in the collectable progress.
+/// The stage's clue: walking onto it picks it up, shows a copy of it in the clue viewer, marks the
+/// clue found for this stage and records its key in the collectable progress.
 /// </summary>
 public class Collectable : Interactable
 {
@@ -32,6 +33,7 @@ public class Collectable : Interactable
             if (!alreadyInteracted)
             {
                 alreadyInteracted = true;
+                ManipulableClueMenu.Show(Instantiate(graphics).transform);
                 graphics.SetActive(false);
                 interactionIcon.SetActive(false);
                 temporaryInventory.clueFound = true;

@@ -6,6 +6,7 @@ using NUnit.Framework;
 using Services.SyncServices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UniRx;
 using Zenject;
 
 /// <summary>
@@ -138,5 +139,59 @@ public class CloudSaveTests : GameFixture
         Assert.IsFalse(PlayerPrefs.HasKey(first) || PlayerPrefs.HasKey(last));
         Assert.AreEqual("found|" + last + "|" + first, File.ReadAllText(ProgressPath));
         CollectionAssert.AreEqual(progress, Store()["collectableProgress"].ToObject<string[]>());
+    }
+}
+
+/// <summary>
+/// Clues: found in a stage, recorded, shown by the chapter's badge and clues menu, and the tips menu.
+/// </summary>
+public class ClueTests : HostFixture
+{
+    [SetUp]
+    public void ClearProgressFile() => File.Delete(CollectableProgressSyncService.LOCAL_SAVE_PATH);
+
+    [TearDown]
+    public void DeleteProgressFile() => File.Delete(CollectableProgressSyncService.LOCAL_SAVE_PATH);
+
+    [Test]
+    public void ACluePickedUpOpensInTheViewerAndIsRecorded()
+    {
+        Boot("Stage 1-5");
+        Run("drag 0,0 1,0 1,1", "wait 1");
+
+        var viewer = Menus.ManipulableClueMenu.instance;
+        Assert.That(viewer.transform.parent, Is.EqualTo(Camera.main.transform));
+        Assert.That(viewer.GetComponentsInChildren<Transform>().Select(t => t.name), Has.Member("graphics(Clone)"));
+        Assert.That(File.ReadAllText(CollectableProgressSyncService.LOCAL_SAVE_PATH), Is.EqualTo("clue 1-5"));
+
+        Run("click closeButton", "drag 1,1 1,2 1,3 1,4 2,4 3,4 4,4", "wait 1", "click quitButton", "wait 1");
+        var inventory = ProjectContext.Instance.Container.Resolve<Inventory>();
+        Assert.That(inventory.stageData.Single(s => s.levelIndex == 7).clueFound);
+    }
+
+    [Test]
+    public void TheBadgeIsOnWhileAChapterHasAFoundClueNotSeenInItsMenu()
+    {
+        Boot();
+        var inventory = ProjectContext.Instance.Container.Resolve<Inventory>();
+        var notification = ProjectContext.Instance.Container.Resolve<ClueNotification>();
+        var dismissed = new List<int>();
+        notification.OnNotificationDismissObservable.Subscribe(dismissed.Add);
+        Assert.IsFalse(notification.HasNotificationFor(0));
+
+        inventory.AddScoreData(new StageScoreData(4, true, true, false));
+        Assert.IsTrue(notification.HasNotificationFor(0));
+        Assert.IsFalse(notification.HasNotificationFor(1));
+
+        notification.DismissNotificationFor(0);
+        CollectionAssert.AreEqual(new[] { 0 }, dismissed);
+        FrameLoop.Reset();
+        Boot();
+        inventory = ProjectContext.Instance.Container.Resolve<Inventory>();
+        notification = ProjectContext.Instance.Container.Resolve<ClueNotification>();
+        Assert.IsFalse(notification.HasNotificationFor(0), "what was seen stays seen after a restart");
+
+        inventory.AddScoreData(new StageScoreData(5, true, true, false));
+        Assert.IsTrue(notification.HasNotificationFor(0), "a new clue raises it again");
     }
 }
