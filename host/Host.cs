@@ -64,7 +64,7 @@ public static class Host
                 FrameLoop.Run(seconds);
                 return "";
             case "show":
-                return Show();
+                return rest.Length > 0 ? ShowOne(rest) : Show();
             case "pause":
             case "resume":
                 FrameLoop.Pause(words[0] == "pause");
@@ -73,7 +73,7 @@ public static class Host
                 return LoadScene(rest);
             case "help":
                 return "commands: click <name>, press <name>, release <name>, tap <x,z>, drag <x,z> <x,z> ..., back, "
-                    + "wait <seconds>, show, pause, resume, scene <name or index>";
+                    + "wait <seconds>, show [name], pause, resume, scene <name or index>; an object may be named parent/child, the child by name or shown text";
             default:
                 return "unknown command '" + words[0] + "' (try help)";
         }
@@ -84,7 +84,12 @@ public static class Host
         Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Reverse();
 
     static GameObject Find(string name) =>
+        name.Contains('/') ? FindUnder(name.Substring(0, name.LastIndexOf('/')), name.Substring(name.LastIndexOf('/') + 1)) :
         Active().FirstOrDefault(g => g.name == name) ?? Active().FirstOrDefault(g => string.Equals(g.name, name, StringComparison.OrdinalIgnoreCase));
+
+    /// <summary>"parent/child": the first active object under the parent with that name or showing that text.</summary>
+    static GameObject FindUnder(string parent, string name) => Find(parent)?.GetComponentsInChildren<Transform>().Select(t => t.gameObject)
+        .FirstOrDefault(g => g.name == name || g.GetComponent<TextMeshProUGUI>()?.text == name);
 
     static string Pointer(string name, Func<GameObject, bool> send, string verb)
     {
@@ -182,6 +187,17 @@ public static class Host
         return text.ToString().TrimEnd();
     }
 
+    /// <summary>One object (e.g. a chapter of the stages menu): its texts and buttons.</summary>
+    static string ShowOne(string name)
+    {
+        var target = Find(name);
+        if (target == null)
+            return "no active object named '" + name + "'";
+        var text = new StringBuilder();
+        Describe(target, target.name, text);
+        return text.ToString().TrimEnd();
+    }
+
     static IInventory Inventory()
     {
         var context = Object.FindObjectOfType<SceneContext>();
@@ -197,7 +213,7 @@ public static class Host
 
     /// <summary>
     /// One line: the name, the non-empty texts under the object, the buttons that take a click (a menu
-    /// under a root is described on its own line).
+    /// under a root is described on its own line); a prefab's copy is named even when it shows nothing.
     /// </summary>
     static void Describe(GameObject root, string title, StringBuilder text)
     {
@@ -211,7 +227,7 @@ public static class Host
         var texts = root.GetComponentsInChildren<TextMeshProUGUI>().Where(t => !string.IsNullOrEmpty(t.text) && Own(t)).Select(t => $"{t.name} \"{t.text}\"");
         var buttons = root.GetComponentsInChildren<Button>().Where(b => b.interactable && b.enabled && Own(b)).Select(b => b.name).ToArray();
         var line = string.Join(", ", texts);
-        if (line.Length == 0 && buttons.Length == 0)
+        if (line.Length == 0 && buttons.Length == 0 && !root.name.EndsWith("(Clone)"))
             return;
         text.AppendLine($"[{title}] {line}{(buttons.Length > 0 ? "  buttons: " + string.Join(" ", buttons) : "")}");
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UniRx;
 using UnityEngine;
 using Zenject;
@@ -11,6 +12,9 @@ using Zenject;
 /// </summary>
 public class MenuManager : MonoBehaviour
 {
+    /// <summary>The menus that are made from a prefab; the others are made blank.</summary>
+    public List<Menu> menuPrefabs = new List<Menu>();
+
     [Inject] private DiContainer container;
     [Inject] private MenuStateChangedSignal menuStateChangedSignal;
 
@@ -31,10 +35,13 @@ public class MenuManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Makes the menu on a new object under this one; it is injected before it wakes.
+    /// Makes the menu from its prefab, or on a new object, under this one; it is injected before it wakes.
     /// </summary>
     public T CreateInstance<T>() where T : Menu
     {
+        var prefab = menuPrefabs.OfType<T>().FirstOrDefault();
+        if (prefab != null)
+            return container.InstantiatePrefab(prefab, Vector3.zero, Quaternion.identity, transform).GetComponent<T>();
         var menuObject = new GameObject(typeof(T).Name);
         menuObject.SetActive(false);
         menuObject.transform.SetParent(transform, false);
