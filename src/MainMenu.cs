@@ -105,8 +105,10 @@ public class MainMenu : Menu<MainMenu>
         }
 
         // Reached only when every stage is completed; the label then shows the last chapter with a
-        // fixed level 8, and currentStage and currentChapter keep their defaults of zero.
+        // fixed level 8, stored too for the language-change handler.
         var chapter = allStages.chapters.Last();
+        currentStage = 8;
+        currentChapter = chapter.index + 1;
         currentStageText.text =
             $"{chaptString} {chapter.index + 1} / {levelString} {8}";
         currentStageImage.sprite = chapter.thumbnailImage;
