@@ -20,10 +20,15 @@ public static class Host
     /// <summary>Seconds of game time run after a click, press, release or back.</summary>
     const float Settle = 0.5f;
 
-    /// <summary>Loads the scene through the recipes and runs frames until it is loaded and started.</summary>
+    /// <summary>
+    /// Loads the build's first scene, as a device does (its project context loads the saved progress), then
+    /// the scene asked for through the recipes, and runs frames until it is loaded and started.
+    /// </summary>
     public static void Boot(int sceneIndex = 2)
     {
         SceneManager.builder = Scenes.Build;
+        SceneManager.LoadScene(0);
+        FrameLoop.RunFrame();
         SceneManager.LoadScene(sceneIndex);
         RunUntilLoaded(sceneIndex);
     }
