@@ -33,6 +33,7 @@ public static partial class Scenes
         Label(Make("image", prison.transform), "the prison chapter is out");
 
         manager.menuPrefabs.AddRange(new Menu[] { stagesMenu, report, prison });
+        CluePrefabs(manager, chapter);
     }
 
     /// <summary>A prefab asset: a root that is never woken itself, holding the component.</summary>

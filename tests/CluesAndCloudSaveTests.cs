@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using NUnit.Framework;
+using Menus.MainMenu.Clues;
 using Services.SyncServices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -161,7 +162,14 @@ public class ClueTests : HostFixture
 
         var viewer = Menus.ManipulableClueMenu.instance;
         Assert.That(viewer.transform.parent, Is.EqualTo(Camera.main.transform));
-        Assert.That(viewer.GetComponentsInChildren<Transform>().Select(t => t.name), Has.Member("graphics(Clone)"));
+        var clue = viewer.GetComponentsInChildren<Transform>().Single(t => t.name == "graphics(Clone)");
+        var turned = clue.rotation;
+        Input.SetMouse(new Vector3(300, 300), true);
+        FrameLoop.RunFrame();
+        Input.SetMouse(new Vector3(400, 300), true);
+        FrameLoop.RunFrame();
+        Input.SetMouse(new Vector3(400, 300), false);
+        Assert.That(clue.rotation, Is.Not.EqualTo(turned), "the finger turns it");
         Assert.That(File.ReadAllText(CollectableProgressSyncService.LOCAL_SAVE_PATH), Is.EqualTo("clue 1-5"));
 
         Run("click closeButton", "drag 1,1 1,2 1,3 1,4 2,4 3,4 4,4", "wait 1", "click quitButton", "wait 1");
@@ -193,5 +201,74 @@ public class ClueTests : HostFixture
 
         inventory.AddScoreData(new StageScoreData(5, true, true, false));
         Assert.IsTrue(notification.HasNotificationFor(0), "a new clue raises it again");
+    }
+
+    [Test]
+    public void TheTipsMenuShowsOnePageOfWhatCanBeFoundAndWrapsAround()
+    {
+        Boot();
+        Run("click settingsButton", "click gameTipButton", "wait 1");
+        string Shown() => AvailableCluesMenu.instance.GetComponentsInChildren<CanvasGroup>()
+            .Where(page => page.gameObject != AvailableCluesMenu.instance.gameObject)
+            .Single(page => page.alpha > 0.99f).name;
+        Assert.That(Shown(), Is.EqualTo("Tutorial 1 - Kill Zombies from Behind(Clone)"));
+
+        Run("click previousButton", "wait 1");
+        Assert.That(Shown(), Is.EqualTo("Tutorial 10 - Double action with collectables(Clone)"));
+        Run("click nextButton", "wait 1");
+        Assert.That(Shown(), Is.EqualTo("Tutorial 1 - Kill Zombies from Behind(Clone)"));
+    }
+
+    /// <summary>A save with the tutorials done and the first three stages finished, the clues of the first and third found.</summary>
+    static void SaveCluesOfLevels1And3()
+    {
+        var saved = new Inventory(false) { tutorialGameMechanics = true, tutorialMenuNavigation = true };
+        for (int buildIndex = 3; buildIndex < 6; buildIndex++)
+            saved.AddScoreData(new StageScoreData(buildIndex, true, buildIndex != 4, false));
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "inventory.json"), JsonUtility.ToJson(saved));
+    }
+
+    [Test]
+    public void AChapterShowsItsNewClueBadgeUntilItsCluesMenuIsOpened()
+    {
+        SaveCluesOfLevels1And3();
+        Boot();
+        Run("click storyModeButton", "wait 1");
+
+        StringAssert.Contains("cluesFoundText \"02\", totalCluesText \"/08\"", Run("show Chapter 1"));
+        Assert.That(Run("show Chapter 1/clueBadge"), Does.Contain("new clue"));
+        Assert.That(Run("show Chapter 2/clueBadge"), Does.StartWith("no active object"));
+
+        Run("click Chapter 1/showCluesButton", "back", "wait 1");
+        Assert.That(Run("show Chapter 1/clueBadge"), Does.StartWith("no active object"));
+    }
+
+    [Test]
+    public void TheCluesMenuHasAPageForEachFoundClue_HeadedByItsLevel()
+    {
+        SaveCluesOfLevels1And3();
+        Boot();
+        Run("click storyModeButton", "wait 1", "click Chapter 1/showCluesButton");
+        var menu = ChapterCluesFoundMenu.instance;
+        CollectionAssert.AreEqual(new[] { "Clue 1-1", "Clue 1-3" },
+            menu.GetComponentsInChildren<ChapterClueDisplay>().Select(page => page.clueFile.titleText));
+        string Header() => Run("show ChapterCluesFoundMenu(Clone)/chapterIndexText");
+        StringAssert.Contains("Chapter 1 / Level 1", Header());
+
+        void Swipe(float fromX, float toX)
+        {
+            Input.SetMouse(new Vector3(fromX, 500), true);
+            FrameLoop.RunFrame();
+            Input.SetMouse(new Vector3(toX, 500), false);
+            FrameLoop.RunFrame();
+        }
+        Swipe(600, 580);
+        StringAssert.Contains("Level 1", Header(), "a move of 20 pixels is a tap");
+        Swipe(600, 200);
+        StringAssert.Contains("Chapter 1 / Level 3", Header(), "the level of the page's stage, not the page's number");
+        Swipe(600, 200);
+        StringAssert.Contains("Level 3", Header(), "no page past the last");
+        Swipe(200, 600);
+        StringAssert.Contains("Chapter 1 / Level 1", Header());
     }
 }
