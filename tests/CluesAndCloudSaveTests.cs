@@ -6,7 +6,6 @@ using NUnit.Framework;
 using Menus.MainMenu.Clues;
 using Services.SyncServices;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UniRx;
 using Zenject;
 
@@ -14,7 +13,7 @@ using Zenject;
 /// Cloud save: the inventory and the clue progress load from the first source that holds them
 /// (PlayerPrefs, the local file, the cloud store once it initializes) and save to the file and the store.
 /// </summary>
-public class CloudSaveTests : GameFixture
+public class CloudSaveTests : HostFixture
 {
     static string StorePath => Path.Combine(Application.persistentDataPath, "CloudServices.json");
     static string InventoryPath => Path.Combine(Application.persistentDataPath, "inventory.json");
@@ -45,12 +44,12 @@ public class CloudSaveTests : GameFixture
             errors.Add(text);
     }
 
-    void Boot()
+    void BootFromTheStart()
     {
+        Boot();
         container = ProjectContext.Instance.Container;
-        SceneManager.LoadScene(2);
-        RunUntil(() => container.Resolve<InventorySyncService>().hasInitialized
-                       && container.Resolve<CollectableProgressSyncService>().hasInitialized);
+        Assert.That(container.Resolve<InventorySyncService>().hasInitialized
+                    && container.Resolve<CollectableProgressSyncService>().hasInitialized);
     }
 
     Inventory inventory => container.Resolve<Inventory>();
@@ -62,7 +61,7 @@ public class CloudSaveTests : GameFixture
     {
         File.WriteAllText(StorePath, "{\"inventory\":\"{\\\"m_money\\\":250,\\\"m_stageData\\\":[{\\\"levelIndex\\\":3,\\\"finished\\\":true,\\\"clueFound\\\":true}]}\","
                                      + "\"collectableProgress\":[\"clue Stage 1-1\"]}");
-        Boot();
+        BootFromTheStart();
 
         Assert.AreEqual(250, inventory.money);
         Assert.IsTrue(inventory.stageData.Single().clueFound);
@@ -87,7 +86,7 @@ public class CloudSaveTests : GameFixture
         File.WriteAllText(InventoryPath, "{\"m_money\":2}");
         File.WriteAllText(ProgressPath, "c");
         File.WriteAllText(StorePath, "{\"inventory\":\"{\\\"m_money\\\":3}\",\"collectableProgress\":[\"d\"]}");
-        Boot();
+        BootFromTheStart();
 
         Assert.AreEqual(legacySaved ? 1 : 2, inventory.money);
         CollectionAssert.AreEqual(legacySaved ? new[] { "a", "b" } : new[] { "c" }, progress);
@@ -103,7 +102,7 @@ public class CloudSaveTests : GameFixture
     {
         if (storeText != null)
             File.WriteAllText(StorePath, storeText);
-        Boot();
+        BootFromTheStart();
 
         Assert.AreEqual(3, inventory.life);
         Assert.AreEqual(0, inventory.money);
@@ -121,7 +120,7 @@ public class CloudSaveTests : GameFixture
     public void TheOlderCloudProgressIsAJsonString()
     {
         File.WriteAllText(StorePath, "{\"collectableProgress\":\"{\\\"keyList\\\":[\\\"a\\\",\\\"b\\\"]}\"}");
-        Boot();
+        BootFromTheStart();
 
         CollectionAssert.AreEqual(new[] { "a", "b" }, progress);
         CollectionAssert.AreEqual(new[] { "a", "b" }, Store()["collectableProgress"].ToObject<string[]>());
@@ -134,7 +133,7 @@ public class CloudSaveTests : GameFixture
         PlayerPrefs.SetInt(first, 1);
         PlayerPrefs.SetInt(last, 1);
         File.WriteAllText(ProgressPath, "found|" + last);
-        Boot();
+        BootFromTheStart();
 
         CollectionAssert.AreEqual(new[] { "found", last, first }, progress);
         Assert.IsFalse(PlayerPrefs.HasKey(first) || PlayerPrefs.HasKey(last));

@@ -1,7 +1,7 @@
 // Stands in for VoxelBusters Native Plugins' cloud key-value store: the store is kept in a local JSON file,
-// <Application.persistentDataPath>/CloudServices.json, written on every change. Initialise reads it and, a
-// frame later as a device answers, raises KeyValueStoreDidInitialiseEvent (a broken file: Debug.LogError and
-// success = false, the store starts empty); Synchronise
+// <Application.persistentDataPath>/CloudServices.json, written on every change. Initialise reads it and, in
+// the frame's update as a device answers later, raises KeyValueStoreDidInitialiseEvent (a broken file:
+// Debug.LogError and success = false, the store starts empty); Synchronise
 // re-reads it if it changed and raises KeyValueStoreDidSynchroniseEvent. When another writer changes the
 // file (its timestamp is checked each frame and on Synchronise), the store reloads it and raises
 // KeyValueStoreDidChangeExternallyEvent with the changed keys. Values keep their JSON kinds: reading a
@@ -34,7 +34,7 @@ namespace VoxelBusters.NativePlugins
             FrameLoop.Resetting += () =>
             {
                 if (instance != null)
-                    FrameLoop.Updating -= instance.CheckExternalChange;
+                    FrameLoop.Updating -= instance.OnFrame;
                 instance = null;
                 KeyValueStoreDidInitialiseEvent = null;
                 KeyValueStoreDidSynchroniseEvent = null;
@@ -49,18 +49,14 @@ namespace VoxelBusters.NativePlugins
         JObject store = new JObject();
         DateTime stamp;
         bool initialised;
+        bool? answer;
 
         public void Initialise()
         {
             path = Path.Combine(Application.persistentDataPath, "CloudServices.json");
-            var loaded = Load(out _);
-            FrameLoop.Updating -= CheckExternalChange;
-            FrameLoop.Updating += CheckExternalChange;
-            FrameLoop.Post(() =>
-            {
-                initialised = loaded;
-                KeyValueStoreDidInitialiseEvent?.Invoke(loaded);
-            });
+            answer = Load(out _);
+            FrameLoop.Updating -= OnFrame;
+            FrameLoop.Updating += OnFrame;
         }
 
         public bool IsInitialised() => initialised;
@@ -143,8 +139,15 @@ namespace VoxelBusters.NativePlugins
             return loaded;
         }
 
-        void CheckExternalChange()
+        /// <summary>Answers Initialise, then checks the file for another writer's change.</summary>
+        void OnFrame()
         {
+            if (answer is bool loaded)
+            {
+                answer = null;
+                initialised = loaded;
+                KeyValueStoreDidInitialiseEvent?.Invoke(loaded);
+            }
             if (Stamp() != stamp)
                 Reload();
         }
