@@ -63,7 +63,7 @@ public class CloudSaveTests : HostFixture
                                      + "\"collectableProgress\":[\"clue Stage 1-1\"]}");
         BootFromTheStart();
 
-        Assert.AreEqual(250, inventory.money);
+        StringAssert.Contains("moneyText \"250\"", Run("show"), "loaded before the main menu reads it");
         Assert.IsTrue(inventory.stageData.Single().clueFound);
         CollectionAssert.AreEqual(new[] { "clue Stage 1-1" }, progress);
 
@@ -177,32 +177,6 @@ public class ClueTests : HostFixture
     }
 
     [Test]
-    public void TheBadgeIsOnWhileAChapterHasAFoundClueNotSeenInItsMenu()
-    {
-        Boot();
-        var inventory = ProjectContext.Instance.Container.Resolve<Inventory>();
-        var notification = ProjectContext.Instance.Container.Resolve<ClueNotification>();
-        var dismissed = new List<int>();
-        notification.OnNotificationDismissObservable.Subscribe(dismissed.Add);
-        Assert.IsFalse(notification.HasNotificationFor(0));
-
-        inventory.AddScoreData(new StageScoreData(4, true, true, false));
-        Assert.IsTrue(notification.HasNotificationFor(0));
-        Assert.IsFalse(notification.HasNotificationFor(1));
-
-        notification.DismissNotificationFor(0);
-        CollectionAssert.AreEqual(new[] { 0 }, dismissed);
-        FrameLoop.Reset();
-        Boot();
-        inventory = ProjectContext.Instance.Container.Resolve<Inventory>();
-        notification = ProjectContext.Instance.Container.Resolve<ClueNotification>();
-        Assert.IsFalse(notification.HasNotificationFor(0), "what was seen stays seen after a restart");
-
-        inventory.AddScoreData(new StageScoreData(5, true, true, false));
-        Assert.IsTrue(notification.HasNotificationFor(0), "a new clue raises it again");
-    }
-
-    [Test]
     public void TheTipsMenuShowsOnePageOfWhatCanBeFoundAndWrapsAround()
     {
         Boot();
@@ -269,5 +243,31 @@ public class ClueTests : HostFixture
         StringAssert.Contains("Level 3", Header(), "no page past the last");
         Swipe(200, 600);
         StringAssert.Contains("Chapter 1 / Level 1", Header());
+    }
+
+    [Test]
+    public void TheBadgeIsOnWhileAChapterHasAFoundClueNotSeenInItsMenu()
+    {
+        Boot();
+        var inventory = ProjectContext.Instance.Container.Resolve<Inventory>();
+        var notification = ProjectContext.Instance.Container.Resolve<ClueNotification>();
+        var dismissed = new List<int>();
+        notification.OnNotificationDismissObservable.Subscribe(dismissed.Add);
+        Assert.IsFalse(notification.HasNotificationFor(0));
+
+        inventory.AddScoreData(new StageScoreData(4, true, true, false));
+        Assert.IsTrue(notification.HasNotificationFor(0));
+        Assert.IsFalse(notification.HasNotificationFor(1));
+
+        notification.DismissNotificationFor(0);
+        CollectionAssert.AreEqual(new[] { 0 }, dismissed);
+        FrameLoop.Reset();
+        Boot();
+        inventory = ProjectContext.Instance.Container.Resolve<Inventory>();
+        notification = ProjectContext.Instance.Container.Resolve<ClueNotification>();
+        Assert.IsFalse(notification.HasNotificationFor(0), "what was seen stays seen after a restart");
+
+        inventory.AddScoreData(new StageScoreData(5, true, true, false));
+        Assert.IsTrue(notification.HasNotificationFor(0), "a new clue raises it again");
     }
 }
