@@ -21,12 +21,14 @@ public class InGameUI : Menu<InGameUI>
 
     [Inject] private Player player;
     [Inject] private IInventory inventory;
+    [Inject] private IGameManager gameManager;
     [InjectOptional] private CameraController cameraController;
 
     private void Start()
     {
-        usePistolButton.onClick.AddListener(player.UsePistol);
-        useBrickButton.onClick.AddListener(player.UseBrick);
+        // Every action saves the turn first, so the game-over rewind undoes only the last one.
+        usePistolButton.onClick.AddListener(() => { gameManager.SaveTurn(); player.UsePistol(); });
+        useBrickButton.onClick.AddListener(() => { gameManager.SaveTurn(); player.UseBrick(); });
 
         if (cameraController != null)
         {

@@ -619,6 +619,7 @@ public class Player : Entity, IEntity, IZombieEnemy
                 }
             }
 
+            gameManager.SaveTurn();
             LookAtAnimated(hittedBox.transform.position);
             actionCancelation = MoveBoxObservable(hittedBox).Subscribe(playerMovedBox =>
                                                                 {

@@ -292,7 +292,7 @@ public class Zombie : Interactable, IEnemy
 
         isDead = true;
         alreadyInteracted = true;
-        stunnedTurns = 0;
+        // The stun is kept: the player's stab, which kills first, still picks the stunned blow.
         interactionIcon.SetActive(false);
         anim.SetInteger(dieTypeKey, (int)deathType);
         anim.SetTrigger(onDieKey);
