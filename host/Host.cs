@@ -71,9 +71,15 @@ public static class Host
                 return "";
             case "scene":
                 return LoadScene(rest);
+            case "screen":
+                var size = rest.Split('x');
+                if (size.Length != 2 || !int.TryParse(size[0], out int width) || !int.TryParse(size[1], out int height) || width <= 0 || height <= 0)
+                    return "screen needs <width>x<height> in pixels";
+                (Screen.width, Screen.height) = (width, height);
+                return "";
             case "help":
                 return "commands: click <name>, press <name>, release <name>, tap <x,z>, drag <x,z> <x,z> ..., back, "
-                    + "wait <seconds>, show, pause, resume, scene <name or index>";
+                    + "wait <seconds>, show, pause, resume, scene <name or index>, screen <width>x<height>";
             default:
                 return "unknown command '" + words[0] + "' (try help)";
         }
@@ -179,6 +185,8 @@ public static class Host
                     + (enemy.isDead ? " dead" : enemy is Zombie z && z.isStunned || enemy is Entities.Human.Human_V2 h && h.isStunned ? " stunned" : ""));
             text.Append(Scenes.Map());
         }
+        foreach (var line in Scenes.Shown)
+            text.AppendLine(line());
         return text.ToString().TrimEnd();
     }
 

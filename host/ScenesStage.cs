@@ -110,16 +110,25 @@ public static partial class Scenes
             trigger.isTrigger = true;
             trigger.transform.position = level.Tile(2, 2).position;
             trigger.size = new Vector3(0.5f, 1, 0.5f);
+            trigger.center = new Vector3(0, 0.6f, 0); // above the tile: only a body walking in enters it
+            var hints = new[] { Child<Transform>(tutorial, "walkTutorialHud").gameObject, Child<Transform>(tutorial, "killTutorialHud").gameObject };
+            foreach (var hint in hints)
+                hint.SetActive(false);
+            Shown.Add(() => "[FirstStageTutorial] " + string.Join(", ", hints.Select(h => h.name + (h.activeSelf ? " shown" : " hidden"))));
         }
         else if (chapter == 1 && stage == 4)
         {
             var panel = Make("ControlPanel").AddComponent<ControlPanelLegacyAnimation>();
-            Child<Transform>(panel, "disableGameObject", "Laser");
+            var laser = Child<Transform>(panel, "disableGameObject", "Laser").gameObject;
             level.Levers[0].OnInteract.AddListener(panel.Run);
-            var rat = Make("Rat", level.Root).AddComponent<Rat>();
+            var rat = Make("Rat", level.Root, typeof(Animator)).AddComponent<Rat>();
+            rat.transform.position = new Vector3(-1, 0, 1);
             var path = Child<Transform>(rat, "pathV2");
             Make("Rat stop 1", path).transform.position = new Vector3(-1, 0, 1);
             Make("Rat stop 2", path).transform.position = new Vector3(-1, 0, 4);
+            Set(rat, "isMovingAnim", new AnimBool { animator = rat.GetComponent<Animator>(), parameter = "is_moving" });
+            Shown.Add(() => "[ControlPanel] laser " + (laser.activeSelf ? "on" : "off"));
+            Shown.Add(() => $"[Rat] {rat.transform.position.x:0.0},{rat.transform.position.z:0.0} " + (rat.GetComponent<Animator>().GetBool(Animator.StringToHash("is_moving")) ? "walking" : "resting"));
             Make("Raven", level.Root).AddComponent<Raven>();
             var ambience = Make("Ambience").AddComponent<AudioSystem.Environment.EnvironmentSound>();
             ambience.triggers = new AudioSystem.Environment.Trigger[] { new AudioSystem.Environment.TimeTrigger { min = 5, max = 10 } };
@@ -138,6 +147,9 @@ public static partial class Scenes
             // The levers in the map's reading order: the ending's at the top, the gates' at the bottom.
             cutscene.alavancaTrigger = level.Levers[1];
             cutscene.zombiesToForceWalk = level.Root.GetComponentsInChildren<Zombie>();
+            var gates = new[] { Child<Transform>(cutscene, "topMetalGridDoorTransform"), Child<Transform>(cutscene, "bottomMetalGridDoorTransform") };
+            var roof = Child<Transform>(cutscene, "roofGameObject").gameObject;
+            Shown.Add(() => "[CutscenePrision8] gates " + (gates[0].position.x < 0 && gates[1].position.x > 0 ? "open" : "closed") + ", roof " + (roof.activeSelf ? "on" : "off"));
             var ending = Make("PrisionEnding").AddComponent<PrisionEnding>();
             ending.director = Director("Ending cutscene", 2);
             level.Levers[0].OnInteract.AddListener(ending.director.Play);
@@ -242,9 +254,10 @@ public static partial class Scenes
 
         var camera = MainCamera(center + Vector3.up * 10);
         var controller = camera.gameObject.AddComponent<CameraController>();
+        Shown.Add(() => CameraLine(controller));
         var limiter = Make("Camera limits", null, typeof(BoxCollider));
         limiter.layer = Layers.cameraWall;
-        limiter.GetComponent<BoxCollider>().center = new Vector3(center.x, 0, (height - 13) / 2f);
+        limiter.GetComponent<BoxCollider>().center = new Vector3(center.x, -10, (height - 13) / 2f); // under the ground: it touches no trigger
         limiter.GetComponent<BoxCollider>().size = new Vector3(width + 8, 1, height + 13);
         Set(controller, "camLimiter", limiter.GetComponent<BoxCollider>());
         Set(controller, "panoramaPosition", center + Vector3.up * 20);
@@ -298,7 +311,10 @@ public static partial class Scenes
                 break;
             case 'E':
                 Thing<EndStageTrigger>("Exit", level.Root, at);
-                Set(Thing<SpriteAnimation>("Exit sign", level.Root, at), "spritesheet", new[] { new Sprite { name = "exit on" }, new Sprite { name = "exit off" } });
+                var sign = Thing<SpriteAnimation>("Exit sign", level.Root, at);
+                sign.spritesheet = new[] { new Sprite { name = "exit on" }, new Sprite { name = "exit off" } };
+                sign.fps = 2;
+                Shown.Add(() => "[Exit sign] " + sign.GetComponent<SpriteRenderer>().sprite?.name);
                 break;
             case 'S':
                 var gas = Thing<KillOnEnter>("Gas", level.Root, at).gameObject.AddComponent<BoxCollider>();
@@ -400,6 +416,15 @@ public static partial class Scenes
             tracks.SetValue(track, i);
         }
         return Set(behaviour, "invokeTracks", tracks);
+    }
+
+    /// <summary>Where the camera is, what ground it sees, how it follows.</summary>
+    static string CameraLine(CameraController controller)
+    {
+        var (camera, follow) = (controller.GetComponent<Camera>(), controller.GetModule<FollowModule>());
+        Vector3 at = camera.transform.position, low = camera.ViewportToWorldPoint(new Vector3(0, 0, at.y)), high = camera.ViewportToWorldPoint(new Vector3(1, 1, at.y));
+        return $"[Camera] {at.x:0.0},{at.y:0.0},{at.z:0.0} fov {camera.fieldOfView:0.#}  sees x {low.x:0.0}..{high.x:0.0} z {low.z:0.0}..{high.z:0.0}  {follow.followMode}"
+            + (follow.isOnPanoramaMode ? " panorama" : "") + (controller.GetModule<CinematicModule>().isOnCinematic ? " cinematic" : "");
     }
 
     /// <summary>The grid as it stands now, in the legend of the maps (a dead enemy in lower case).</summary>

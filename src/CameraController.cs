@@ -5,7 +5,7 @@ using Zenject;
 
 /// <summary>
 /// The stage camera: builds its modules (follow, drag, cinematic) when it wakes, starts them once
-/// and updates them every frame, in that order.
+/// and updates them every frame, in that order; while a cinematic lasts, it alone moves the camera.
 /// </summary>
 [RequireComponent(typeof(Camera))]
 public class CameraController : MonoBehaviour
@@ -54,8 +54,10 @@ public class CameraController : MonoBehaviour
 
     private void Update()
     {
+        bool cinematic = GetModule<CinematicModule>().isOnCinematic;
         foreach (var module in modules)
-            module.Update();
+            if (!cinematic || module is CinematicModule)
+                module.Update();
     }
 
     public T GetModule<T>() where T : CameraModule => modules.OfType<T>().FirstOrDefault();

@@ -16,7 +16,7 @@ using Zenject;
 /// next two turns. The turn is planned when it begins, so skipping it lands the zombie where the
 /// turn would have left it.
 /// </summary>
-public class Zombie : Interactable, IEnemy
+public class Zombie : Interactable, IEnemy, IEntity
 {
     private static readonly int isWalkingKey = Animator.StringToHash("is_walking");
     private static readonly int onDieKey = Animator.StringToHash("on_die");
