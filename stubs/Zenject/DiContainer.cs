@@ -113,6 +113,9 @@ namespace Zenject
 
         void InjectInto(object instance, List<object> args)
         {
+            // In Unity a component's serialized data is there before it is injected.
+            if (instance is Object unityObject)
+                SerializedFields.Fill(unityObject);
             var types = new List<Type>();
             for (var t = instance.GetType(); t != null && t != typeof(object); t = t.BaseType)
                 types.Insert(0, t);
