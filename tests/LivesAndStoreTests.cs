@@ -1,24 +1,23 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using AppodealAds.Unity.Common;
 using Menus;
 using NUnit.Framework;
 using SdkIntegration.Ads;
-using SdkIntegration.Analytics;
 using SdkIntegration.Store;
 using Services;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Zenject;
+using Object = UnityEngine.Object;
 
 /// <summary>
-/// The rules under lives, life production, the daily reward, the store and the rewarded ads, through
-/// the project context's bindings; a clock the test moves stands in for the device's.
+/// Lives, life production, the daily reward, the store and the rewarded ads: each job through the
+/// host's scenes and commands, then the rules under them through the project context's bindings, where a
+/// clock the test moves stands in for the device's.
 /// </summary>
-public class LivesAndStoreTests : GameFixture
+public class LivesAndStoreTests : HostFixture
 {
     class Clock : IDateTime
     {
@@ -50,18 +49,77 @@ public class LivesAndStoreTests : GameFixture
         if (type == LogType.Error) errors.Add(text);
     }
 
-    /// <summary>The menus of a scene: a menu manager injected by the project's container.</summary>
-    static void OpenMenuManager()
+    static T Named<T>(string name) where T : Component => Array.Find(Object.FindObjectsOfType<T>(), c => c.name == name);
+
+    [Test]
+    public void Lives_ADeathTakesOne_AtNoneTheLifeOverMenuSellsOneForCoins()
     {
-        ProjectContext.Instance.Container.Inject(new GameObject("MenuManager").AddComponent<MenuManager>());
-        FrameLoop.RunFrame();
+        Boot("Stage 2-1");
+        inventory.life = 1;
+        inventory.money = 200;
+
+        Run("wait 3", "drag 0,0 1,0 2,0 3,0", "wait 4", "click reloadButton");
+        Assert.AreEqual(0, inventory.life);
+        Assert.IsFalse(Named<Button>("reloadButton").interactable);
+
+        Run("click life1Button", "click yesButton", "click reloadButton", "wait 3");
+        Assert.AreEqual((1, 0), (inventory.life, inventory.money));
+        Assert.That(Menus.InGame.YourLifeIsOverMenu.instance == null, "the stage was loaded again");
+        Assert.That(Run("show"), Does.Contain("player 0,0 Idle"));
     }
 
-    static void Click<T>(Menu<T> menu, string button) where T : Menu<T>
+    [Test]
+    public void LifeProduction_BegunThenSpedUpByAds_GivesItsLives()
     {
-        var field = typeof(T).GetField(button, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-        ((Button)field.GetValue(menu)).OnPointerClick(null);
-        FrameLoop.Run(0.5f);
+        Boot();
+        inventory.life = 1;
+
+        Run("click openLifeProductionButton", "click closeButton", "click openLifeProductionButton");
+        for (int ad = 0; ad < 6; ad++)
+            Run("click showAdButton", "wait 1.5");
+        Assert.That(Run("show"), Does.Contain("timerText \"00:00:00\"").And.Contains("availableProducedLifesText \"+3\""));
+
+        Run("click closeButton", "click openLifeProductionButton");
+        Assert.AreEqual((4, 150), (inventory.life, inventory.money));
+        Assert.IsNull(LifeProductionMenu.instance);
+    }
+
+    [Test]
+    public void DailyReward_TheChestGivesCoinsOnce_ThenIsDisabled()
+    {
+        Boot();
+
+        Run("click openDailyRewardButton", "click getRewardButton", "click getRewardButton", "wait 2", "click openDailyRewardButton");
+
+        Assert.AreEqual(100, inventory.money);
+        Assert.IsNull(DailyRewardMenu.instance);
+        Assert.IsTrue(Named<Animator>("openDailyRewardButton").GetBool(Animator.StringToHash("Disabled")));
+    }
+
+    [Test]
+    public void Store_LivesForCoinsAfterYes_RealMoneyAnswersUnpaid()
+    {
+        Boot();
+        inventory.money = 150;
+
+        Run("click openStoreButton", "click item1BulletButton", "click item1LifeButton", "click yesButton",
+            "click moneyPack1000Button", "click premiumPackBuyButton");
+
+        Assert.AreEqual((4, 0, 0), (inventory.life, inventory.money, inventory.bullets));
+        Assert.IsFalse(inventory.hasInfiniteLives);
+        Assert.AreEqual(2, errors.FindAll(e => e.Contains("PaymentDeclined")).Count);
+    }
+
+    [Test]
+    public void RewardedAd_FromTheGameOverMenu_RewindsTheTurn()
+    {
+        Boot("Stage 2-1");
+
+        Run("wait 3", "drag 0,0 1,0 2,0 3,0", "wait 4", "click rewindButton", "wait 1.5");
+
+        Assert.IsNull(GameoverMenu.instance);
+        Assert.AreEqual(2, inventory.life);
+        Assert.That(Run("show"), Does.Contain("player 0,0 Idle"));
     }
 
     LifeProductionService NewLifeProduction()
@@ -146,57 +204,37 @@ public class LivesAndStoreTests : GameFixture
     [Test]
     public void CoinPurchase_NeedsAYesAndEnoughCoins()
     {
-        OpenMenuManager();
+        Boot();
         var store = ProjectContext.Instance.Container.Resolve<IStore>();
         inventory.life = 1;
         inventory.money = 150;
 
         store.BuyLifeWithCoins(1, 150);
-        Click(YesNoDialogMenu.instance, "noButton");
+        Run("click noButton");
         store.BuyLifeWithCoins(1, 200);
-        Click(YesNoDialogMenu.instance, "yesButton");
-        Assert.AreEqual((1, 150), (inventory.life, inventory.money));
+        Run("click yesButton");
 
-        store.BuyLifeWithCoins(1, 150);
-        Click(YesNoDialogMenu.instance, "yesButton");
-        Assert.AreEqual((2, 0), (inventory.life, inventory.money));
+        Assert.AreEqual((1, 150), (inventory.life, inventory.money));
+        Assert.IsNull(YesNoDialogMenu.instance);
     }
 
     [Test]
     public void ChapterWithTooFewCoins_OpensTheNoMoneyMenu_WhichLeadsToTheStore()
     {
-        OpenMenuManager();
+        Boot();
         var project = ProjectContext.Instance.Container;
-        project.Bind<IInventory>().To<Inventory>().FromResolve().AsSingle();
         var paidChapter = project.Resolve<ApplicationSetup.Stages.AllStages>().chapters[4];
         inventory.money = paidChapter.price - 1;
 
         project.Resolve<IStore>().BuyChapter(paidChapter);
-        Click(YesNoDialogMenu.instance, "yesButton");
+        Run("click yesButton");
         Assert.IsNotNull(NoMoneyMenu.instance);
         Assert.AreEqual(paidChapter.price - 1, inventory.money);
         Assert.IsFalse(paidChapter.HasPlayerPurchaced(inventory));
 
-        Click(NoMoneyMenu.instance, "openStoreButton");
+        Run("click openStoreButton");
         Assert.IsNull(NoMoneyMenu.instance);
         Assert.IsNotNull(StoreMenu.instance);
-    }
-
-    [Test]
-    public void RealMoneyPurchase_Unpaid_GrantsNothingAndReportsTheFailure()
-    {
-        var store = (RealStore)ProjectContext.Instance.Container.Resolve<IStore>();
-        FrameLoop.RunFrames(2);
-        var bought = new List<MyProduct>();
-        store.OnPurchaseSuccess += bought.Add;
-        inventory.life = 1;
-
-        store.BuyPack5000Coins();
-        store.BuyUnlimitedLives();
-
-        Assert.AreEqual((0, 1, false), (inventory.money, inventory.life, inventory.hasInfiniteLives));
-        Assert.IsEmpty(bought);
-        Assert.AreEqual(2, errors.FindAll(e => e.Contains("PaymentDeclined")).Count);
     }
 
     [Test]
@@ -215,18 +253,18 @@ public class LivesAndStoreTests : GameFixture
     }
 
     [Test]
-    public void RewardedAd_OnlyAnAdWatchedToTheEndPays_AndOnlyOnce()
+    public void RewardedAd_ClosedBeforeItsEnd_GivesNothing()
     {
         var production = NewLifeProduction();
         production.Begin();
-        inventory.money = 0;
         var ads = (AdsManager_Appodeal)ProjectContext.Instance.Container.Resolve<IAdsManager>();
         ads.RequestAdvanceLifeProduction(production);
-        FrameLoop.Run(3);
-        Assert.AreEqual(25, inventory.money);
+        FrameLoop.Run(2);
 
         ((IRewardedVideoAdListener)ads).onRewardedVideoClosed(false);
         FrameLoop.Run(2);
+
+        Assert.AreEqual(TimeSpan.FromMinutes(150), production.GetRemainingTime());
         Assert.AreEqual(25, inventory.money);
     }
 }
