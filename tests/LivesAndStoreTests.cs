@@ -252,6 +252,33 @@ public class LivesAndStoreTests : HostFixture
         Assert.AreEqual(999, inventory.life);
     }
 
+    class Promotion : DynamicPromotion.Service.IPromotionService
+    {
+        public event Action OnInitialized { add { } remove { } }
+        public bool hasInitialized => true;
+        public bool hasPromotion => true;
+        public DynamicPromotion.Parse.IPromoData promotionData { get; } = new DynamicPromotion.Parse.Implementation.PromoData
+        {
+            PID_android = "promo_pack", PID_iOS = "promo_pack", items = new DynamicPromotion.Parse.Implementation.PromoItems(2, 1, 300),
+        };
+    }
+
+    [Test]
+    public void Promotion_GoesThroughBilling_AndOnlyAPaidOneGivesItsItems()
+    {
+        container.Bind<DynamicPromotion.Service.IPromotionService>().To<Promotion>().AsSingle();
+        var store = container.Instantiate<RealStore>();
+        FrameLoop.RunFrames(2);
+        inventory.life = 1;
+
+        store.BuyItem("promo_pack");
+        Assert.AreEqual((1, 0, 0), (inventory.life, inventory.money, inventory.bullets));
+
+        UnityPurchasing.ApprovePurchases = true;
+        store.BuyItem("promo_pack");
+        Assert.AreEqual((2, 300, 2), (inventory.life, inventory.money, inventory.bullets));
+    }
+
     [Test]
     public void RewardedAd_ClosedBeforeItsEnd_GivesNothing()
     {
