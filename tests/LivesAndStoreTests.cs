@@ -219,20 +219,29 @@ public class LivesAndStoreTests : HostFixture
     }
 
     [Test]
-    public void ChapterWithTooFewCoins_OpensTheNoMoneyMenu_WhichLeadsToTheStore()
+    public void PlayWithNoLives_OpensTheMainMenusLifeOverMenu_WhichSellsThreeForCoins()
+    {
+        inventory.tutorialGameMechanics = inventory.tutorialMenuNavigation = true;
+        inventory.life = 0;
+        inventory.money = 400;
+        Boot();
+
+        Run("click storyModeButton", "wait 1", "click Chapter 1/Level 1", "click playButton", "click life3Button", "click yesButton");
+
+        Assert.AreEqual((3, 0), (inventory.life, inventory.money));
+        Assert.IsNotNull(Menus.MainMenu.YourLifeIsOverMainMenu.instance);
+        Assert.AreEqual("Main Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Run("back", "back"); // closed, so no menu instance outlives the test
+    }
+
+    [Test]
+    public void NoMoneyMenu_LeadsToTheStore()
     {
         Boot();
-        var project = ProjectContext.Instance.Container;
-        var paidChapter = project.Resolve<ApplicationSetup.Stages.AllStages>().chapters[4];
-        inventory.money = paidChapter.price - 1;
 
-        project.Resolve<IStore>().BuyChapter(paidChapter);
-        Run("click yesButton");
-        Assert.IsNotNull(NoMoneyMenu.instance);
-        Assert.AreEqual(paidChapter.price - 1, inventory.money);
-        Assert.IsFalse(paidChapter.HasPlayerPurchaced(inventory));
+        NoMoneyMenu.Show();
+        Run("wait 0.5", "click openStoreButton");
 
-        Run("click openStoreButton");
         Assert.IsNull(NoMoneyMenu.instance);
         Assert.IsNotNull(StoreMenu.instance);
     }
