@@ -81,7 +81,7 @@ public class LivesAndStoreTests : HostFixture
 
         Run("click closeButton", "click openLifeProductionButton");
         Assert.AreEqual((4, 150), (inventory.life, inventory.money));
-        Assert.IsNull(LifeProductionMenu.instance);
+        Assert.IsTrue(LifeProductionMenu.instance == null);
     }
 
     [Test]
@@ -92,7 +92,7 @@ public class LivesAndStoreTests : HostFixture
         Run("click openDailyRewardButton", "click getRewardButton", "click getRewardButton", "wait 2", "click openDailyRewardButton");
 
         Assert.AreEqual(100, inventory.money);
-        Assert.IsNull(DailyRewardMenu.instance);
+        Assert.IsTrue(DailyRewardMenu.instance == null);
         Assert.IsTrue(Named<Animator>("openDailyRewardButton").GetBool(Animator.StringToHash("Disabled")));
     }
 
@@ -117,7 +117,7 @@ public class LivesAndStoreTests : HostFixture
 
         Run("wait 3", "drag 0,0 1,0 2,0 3,0", "wait 4", "click rewindButton", "wait 1.5");
 
-        Assert.IsNull(GameoverMenu.instance);
+        Assert.IsTrue(GameoverMenu.instance == null);
         Assert.AreEqual(2, inventory.life);
         Assert.That(Run("show"), Does.Contain("player 0,0 Idle"));
     }
@@ -215,7 +215,7 @@ public class LivesAndStoreTests : HostFixture
         Run("click yesButton");
 
         Assert.AreEqual((1, 150), (inventory.life, inventory.money));
-        Assert.IsNull(YesNoDialogMenu.instance);
+        Assert.IsTrue(YesNoDialogMenu.instance == null);
     }
 
     [Test]
@@ -242,7 +242,7 @@ public class LivesAndStoreTests : HostFixture
         NoMoneyMenu.Show();
         Run("wait 0.5", "click openStoreButton");
 
-        Assert.IsNull(NoMoneyMenu.instance);
+        Assert.IsTrue(NoMoneyMenu.instance == null);
         Assert.IsNotNull(StoreMenu.instance);
     }
 
