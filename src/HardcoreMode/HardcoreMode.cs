@@ -64,9 +64,9 @@ namespace HardcoreMode {
             bool isNegative = time.TotalSeconds < 0;
             if (isNegative) sb.Append('-');
 
-            // Milliseconds 0..999 are cut to their first two digits, so 5 shows as "05" and 456 as
-            // "45", not a rounded hundredths value.
-            string milliseconds = Mathf.Abs(time.Milliseconds).ToString( "00");
+            // Milliseconds 0..999 are padded to three digits and cut to their first two, the
+            // hundredths: 50 shows as "05" and 456 as "45", not a rounded hundredths value.
+            string milliseconds = Mathf.Abs(time.Milliseconds).ToString( "000");
             if (milliseconds.Length > 2) milliseconds = milliseconds.Remove(2);
             
             sb.AppendFormat("{0:00}:{1:00}:{2}", Mathf.Abs(time.Minutes), Mathf.Abs(time.Seconds), milliseconds);

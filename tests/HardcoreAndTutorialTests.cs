@@ -1,0 +1,122 @@
+using System.Linq;
+using HardcoreMode;
+using NUnit.Framework;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Zenject;
+
+/// <summary>
+/// The tutorial and hardcore mode, played through the host's recipes and commands.
+/// </summary>
+public class HardcoreAndTutorialTests : GameFixture
+{
+    static Inventory inventory => ProjectContext.Instance.Container.Resolve<Inventory>();
+
+    static void Run(params string[] commands)
+    {
+        foreach (var command in commands)
+            Assert.AreEqual("", Host.Execute(command), command);
+    }
+
+    static string StepText => Object.FindObjectOfType<Tutorial.TutorialController>().commandText.text;
+
+    static Vector3 PlayerAt => Object.FindObjectOfType<Player>().position;
+
+    static bool IsOpen<T>() where T : Menu => Object.FindObjectOfType<T>() != null;
+
+    static HardcoreGameUI HardcoreUI => Object.FindObjectOfType<HardcoreGameUI>();
+
+    // ---- the tutorial ----
+
+    [Test]
+    public void Tutorial_TeachesEachStepRewindsAWrongMoveThenIsDoneAndLoadsTheMainMenu()
+    {
+        Host.Boot();
+        Run("click storyModeButton", "wait 3", "drag 0,0 1,0 2,0 3,0 4,0", "wait 3");
+        StringAssert.StartsWith("Step 2:", StepText);
+
+        Run("drag 0,0 0,1 1,1 1,2", "wait 4");
+        Assert.AreEqual("Step 2: Attack the zombie from behind", StepText, "a death rewinds the step");
+        Assert.AreEqual(Vector3.zero, PlayerAt);
+
+        Run("drag 0,0 1,0 2,0 2,1 2,2", "wait 6", "drag 0,0 1,0 2,0 2,1 2,2 2,3", "wait 6",
+            "press togglePanoramaModeButton", "wait 1.2", "release togglePanoramaModeButton", "wait 3");
+        StringAssert.StartsWith("Step 5:", StepText);
+        Run("drag 0,0 0,1", "drag 0,1 1,1 2,1 2,2", "wait 8");
+
+        Assert.IsTrue(inventory.tutorialGameMechanics);
+        Assert.AreEqual("Main Menu", SceneManager.GetActiveScene().name);
+    }
+
+    [Test]
+    public void TutorialStep_GoesOnOnlyWhenItsOwnMoveIsMade()
+    {
+        Host.Boot(ScenesFromBuildSettings.GetSceneIndexByName("Tutorial"));
+        Run("drag 0,0 1,0 2,0 3,0 4,0", "wait 3", "drag 0,0 1,0 2,0 2,1 2,2", "wait 6");
+
+        Run("drag 0,0 1,0 2,0 2,1 2,2", "wait 4");
+        StringAssert.StartsWith("Step 3:", StepText, "one zombie of two");
+        Assert.IsFalse(Object.FindObjectsOfType<Zombie>().Any(zombie => zombie.isDead), "the split kill is rewound");
+        Assert.AreEqual(Vector3.zero, PlayerAt);
+
+        Run("drag 0,0 1,0 2,0 2,1 2,2 2,3", "wait 6", "press togglePanoramaModeButton", "release togglePanoramaModeButton",
+            "press togglePanoramaModeButton", "release togglePanoramaModeButton", "wait 3");
+        StringAssert.StartsWith("Step 4:", StepText, "two holds of half a second");
+    }
+
+    // ---- hardcore mode ----
+
+    [Test]
+    public void HardcoreStage_LostOutOfMovesReloadsWithoutALife_ButTheLastMoveOntoTheExitCompletes()
+    {
+        Host.Boot(ScenesFromBuildSettings.GetSceneIndexByName("Hardcore 1-1"));
+        for (int turn = 0; turn < 7; turn++)
+            Run(turn % 2 == 0 ? "drag 0,0 0,1" : "drag 0,1 0,0");
+        Run("wait 2.5");
+        Assert.IsTrue(IsOpen<HardcoreOutOfMovesMenu>());
+        Run("wait 2");
+        Assert.AreEqual("0/7 turns", HardcoreUI.moveCounterText.text, "the stage is loaded again");
+        Assert.AreEqual(3, inventory.life);
+
+        for (int turn = 0; turn < 6; turn++)
+            Run(turn % 2 == 0 ? "drag 0,0 1,0" : "drag 1,0 0,0");
+        Run("drag 0,0 1,0 2,0 3,0 4,0 4,1 4,2 4,3 4,4", "wait 3");
+        Assert.IsFalse(IsOpen<HardcoreOutOfMovesMenu>());
+        Assert.IsTrue(IsOpen<HardcoreLevelCompletedMenu>());
+    }
+
+    [Test]
+    public void HardcoreStage_KeepsTheBestScoreAndPaysEachBonusOnce()
+    {
+        Host.Boot(ScenesFromBuildSettings.GetSceneIndexByName("Hardcore 1-1"));
+        Run("drag 0,0 1,0 2,0 3,0 4,0", "drag 4,0 4,1 4,2 4,3 4,4", "wait 3");
+        var best = inventory.hardcoreStageData.Single();
+        Assert.AreEqual(25, inventory.money, "10 for the turns, 15 for the time");
+
+        Run("click restartButton", "wait 1", "drag 0,0 1,0", "wait 5", "drag 1,0 2,0 3,0 4,0", "drag 4,0 4,1 4,2 4,3 4,4", "wait 3");
+        Assert.AreEqual("• 03/07 ", HardcoreLevelCompletedMenu.instance.turnsText.text);
+        var kept = inventory.hardcoreStageData.Single();
+        Assert.AreEqual(2, kept.movesCounter);
+        Assert.AreEqual(best.time, kept.time);
+        Assert.AreEqual(25, inventory.money);
+    }
+
+    [Test]
+    public void HardcoreStage_DeathTakesALifeAsInAStoryStage()
+    {
+        Host.Boot(ScenesFromBuildSettings.GetSceneIndexByName("Hardcore 1-1"));
+        Run("drag 0,0 0,1 0,2 0,3 1,3", "wait 3");
+        Assert.AreEqual(2, inventory.life);
+        Assert.IsTrue(IsOpen<GameoverMenu>());
+        string stopped = HardcoreUI.timerText.text;
+        Run("wait 1");
+        Assert.AreEqual(stopped, HardcoreUI.timerText.text, "the stopwatch stops at death");
+    }
+
+    [Test]
+    public void HardcoreTime_ShowsMinutesSecondsAndHundredths()
+    {
+        Assert.AreEqual("01:03:05", HardcoreStringFormatter.TimeToString(System.TimeSpan.FromSeconds(63.05)));
+        Assert.AreEqual("-00:02:45", HardcoreStringFormatter.TimeToString(System.TimeSpan.FromSeconds(-2.456)));
+    }
+}
