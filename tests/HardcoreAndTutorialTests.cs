@@ -8,15 +8,9 @@ using Zenject;
 /// <summary>
 /// The tutorial and hardcore mode, played through the host's recipes and commands.
 /// </summary>
-public class HardcoreAndTutorialTests : GameFixture
+public class HardcoreAndTutorialTests : HostFixture
 {
     static Inventory inventory => ProjectContext.Instance.Container.Resolve<Inventory>();
-
-    static void Run(params string[] commands)
-    {
-        foreach (var command in commands)
-            Assert.AreEqual("", Host.Execute(command), command);
-    }
 
     static string StepText => Object.FindObjectOfType<Tutorial.TutorialController>().commandText.text;
 
@@ -31,7 +25,7 @@ public class HardcoreAndTutorialTests : GameFixture
     [Test]
     public void Tutorial_TeachesEachStepRewindsAWrongMoveThenIsDoneAndLoadsTheMainMenu()
     {
-        Host.Boot();
+        Boot();
         Run("click storyModeButton", "wait 3", "drag 0,0 1,0 2,0 3,0 4,0", "wait 3");
         StringAssert.StartsWith("Step 2:", StepText);
 
@@ -51,7 +45,7 @@ public class HardcoreAndTutorialTests : GameFixture
     [Test]
     public void TutorialStep_GoesOnOnlyWhenItsOwnMoveIsMade()
     {
-        Host.Boot(ScenesFromBuildSettings.GetSceneIndexByName("Tutorial"));
+        Boot("Tutorial");
         Run("drag 0,0 1,0 2,0 3,0 4,0", "wait 3", "drag 0,0 1,0 2,0 2,1 2,2", "wait 6");
 
         Run("drag 0,0 1,0 2,0 2,1 2,2", "wait 4");
@@ -69,7 +63,7 @@ public class HardcoreAndTutorialTests : GameFixture
     [Test]
     public void HardcoreStage_LostOutOfMovesReloadsWithoutALife_ButTheLastMoveOntoTheExitCompletes()
     {
-        Host.Boot(ScenesFromBuildSettings.GetSceneIndexByName("Hardcore 1-1"));
+        Boot("Hardcore 1-1");
         for (int turn = 0; turn < 7; turn++)
             Run(turn % 2 == 0 ? "drag 0,0 0,1" : "drag 0,1 0,0");
         Run("wait 2.5");
@@ -88,7 +82,7 @@ public class HardcoreAndTutorialTests : GameFixture
     [Test]
     public void HardcoreStage_KeepsTheBestScoreAndPaysEachBonusOnce()
     {
-        Host.Boot(ScenesFromBuildSettings.GetSceneIndexByName("Hardcore 1-1"));
+        Boot("Hardcore 1-1");
         Run("drag 0,0 1,0 2,0 3,0 4,0", "drag 4,0 4,1 4,2 4,3 4,4", "wait 3");
         var best = inventory.hardcoreStageData.Single();
         Assert.AreEqual(25, inventory.money, "10 for the turns, 15 for the time");
@@ -104,7 +98,7 @@ public class HardcoreAndTutorialTests : GameFixture
     [Test]
     public void HardcoreStage_DeathTakesALifeAsInAStoryStage()
     {
-        Host.Boot(ScenesFromBuildSettings.GetSceneIndexByName("Hardcore 1-1"));
+        Boot("Hardcore 1-1");
         Run("drag 0,0 0,1 0,2 0,3 1,3", "wait 3");
         Assert.AreEqual(2, inventory.life);
         Assert.IsTrue(IsOpen<GameoverMenu>());
