@@ -106,9 +106,13 @@ public static partial class Scenes
         {
             Dialog(manager, "Dialog/intro");
             var tutorial = Make("FirstStageTutorial").AddComponent<FirstStageTutorial>();
+            Child<Transform>(tutorial, "walkTutorialHud").gameObject.SetActive(false);
+            Child<Transform>(tutorial, "killTutorialHud").gameObject.SetActive(false);
             var trigger = Child<BoxCollider>(tutorial, "killTutorialTrigger");
             trigger.isTrigger = true;
             trigger.transform.position = level.Tile(2, 2).position;
+            // Above the tile, which would touch it at once: only a body standing there reaches it.
+            trigger.center = new Vector3(0, 0.6f, 0);
             trigger.size = new Vector3(0.5f, 1, 0.5f);
         }
         else if (chapter == 1 && stage == 4)
@@ -244,7 +248,8 @@ public static partial class Scenes
         var controller = camera.gameObject.AddComponent<CameraController>();
         var limiter = Make("Camera limits", null, typeof(BoxCollider));
         limiter.layer = Layers.cameraWall;
-        limiter.GetComponent<BoxCollider>().center = new Vector3(center.x, 0, (height - 13) / 2f);
+        // Below the ground, out of the way of the triggers on the grid (only its x and z count).
+        limiter.GetComponent<BoxCollider>().center = new Vector3(center.x, -2, (height - 13) / 2f);
         limiter.GetComponent<BoxCollider>().size = new Vector3(width + 8, 1, height + 13);
         Set(controller, "camLimiter", limiter.GetComponent<BoxCollider>());
         Set(controller, "panoramaPosition", center + Vector3.up * 20);

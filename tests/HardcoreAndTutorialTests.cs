@@ -58,6 +58,26 @@ public class HardcoreAndTutorialTests : HostFixture
         StringAssert.StartsWith("Step 4:", StepText, "two holds of half a second");
     }
 
+    [Test]
+    public void FirstStage_HintsToWalkAfterTheDialogAndToKillNearTheZombie()
+    {
+        Boot("Stage 1-1");
+        var hints = Object.FindObjectOfType<FirstStageTutorial>();
+        GameObject Hint(string field) => (GameObject)typeof(FirstStageTutorial)
+            .GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hints);
+        Assert.IsFalse(Hint("walkTutorialHud").activeSelf);
+
+        Run("click nextButton", "wait 0.5");
+        Assert.IsTrue(Hint("walkTutorialHud").activeSelf);
+        Run("drag 0,0 1,0 1,1 1,2 2,2");
+        Assert.IsFalse(Hint("walkTutorialHud").activeSelf);
+        Assert.IsFalse(Hint("killTutorialHud").activeSelf);
+        Run("wait 2");
+        Assert.IsTrue(Hint("killTutorialHud").activeSelf);
+        Run("drag 2,2 3,2");
+        Assert.IsFalse(Hint("killTutorialHud").activeSelf);
+    }
+
     // ---- hardcore mode ----
 
     [Test]
