@@ -21,6 +21,9 @@ public static partial class Scenes
         Label(Child<Image>(stage, "lockImage").gameObject, "locked");
         Set(stage, "skulls", Labels(stage, "skull", "skull", "skull"));
         Set(chapter, "stageDisplayPrefab", stage);
+        var hardcore = Prefab<HardcoreStageDisplay>("Hardcore stage");
+        Label(Child<Image>(hardcore, "lockImage").gameObject, "locked");
+        Set(chapter, "hardcoreStageDisplayPrefab", hardcore);
 
         var report = Prefab<StageReportMenu>("StageReportMenu");
         Child<TextMeshProUGUI>(report, "levelTitleText");

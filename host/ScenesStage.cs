@@ -47,13 +47,13 @@ public static partial class Scenes
         "H>. . . E.",
         ". . . . . ",
         ". . M<.|. ",
-        ". . . . . ",
+        ". C . . . ",
         "P>. . G . ",
     };
 
     static readonly string[] BrickMap =
     {
-        ". . . . E.",
+        "C . . . E.",
         ". . . . . ",
         ". B . Z<. ",
         ". R . K . ",
@@ -62,7 +62,7 @@ public static partial class Scenes
 
     static readonly string[] GlassMap =
     {
-        ". . . . E.",
+        "C . . . E.",
         ". . . W . ",
         "L . X X . ",
         ". . . . S ",
@@ -192,6 +192,12 @@ public static partial class Scenes
         Context().ScriptableObjectInstallers.Add(Resources.Load<HardcoreContext>("HardcoreContext"));
         var level = Level(MapOf(chapter, stage), null);
         Make("HardcoreGameUI", level.Canvas).AddComponent<HardcoreGameUI>();
+        var completed = Prefab<HardcoreLevelCompletedMenu>("HardcoreLevelCompletedMenu");
+        Set(completed, "turnsLocalizedString", Text("Generic/turns"));
+        Set(completed, "timeLocalizedString", Text("Generic/time"));
+        Label(Child<Transform>(completed, "turnsLineGO").gameObject, "turns bonus");
+        Label(Child<Transform>(completed, "timerLineGO").gameObject, "time bonus");
+        level.Canvas.GetComponent<MenuManager>().menuPrefabs.Add(completed);
         Make("HardcoreGameManager").AddComponent<HardcoreGameManager>().challengeData =
             Resources.Load<AllStages>("AllStages").chapters[chapter - 1].hardcoreStages[stage - 1].challengeData;
     }
