@@ -186,7 +186,10 @@ public static partial class Scenes
         return step;
     }
 
-    /// <summary>A hardcore stage: the map of the story stage, the challenge of that stage from AllStages.</summary>
+    /// <summary>
+    /// A hardcore stage: the map of the story stage, the challenge of that stage from AllStages, the prefabs
+    /// of its end menus.
+    /// </summary>
     static void Hardcore(int chapter, int stage)
     {
         Context().ScriptableObjectInstallers.Add(Resources.Load<HardcoreContext>("HardcoreContext"));
@@ -197,7 +200,9 @@ public static partial class Scenes
         Set(completed, "timeLocalizedString", Text("Generic/time"));
         Label(Child<Transform>(completed, "turnsLineGO").gameObject, "turns bonus");
         Label(Child<Transform>(completed, "timerLineGO").gameObject, "time bonus");
-        level.Canvas.GetComponent<MenuManager>().menuPrefabs.Add(completed);
+        var outOfMoves = Prefab<HardcoreOutOfMovesMenu>("HardcoreOutOfMovesMenu");
+        Label(Make("image", outOfMoves.transform), "out of moves");
+        level.Canvas.GetComponent<MenuManager>().menuPrefabs.AddRange(new Menu[] { completed, outOfMoves });
         Make("HardcoreGameManager").AddComponent<HardcoreGameManager>().challengeData =
             Resources.Load<AllStages>("AllStages").chapters[chapter - 1].hardcoreStages[stage - 1].challengeData;
     }
