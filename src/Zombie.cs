@@ -175,7 +175,9 @@ public class Zombie : Interactable, IEnemy
                     break;
 
                 case ZombieAction.ActionType.Turn:
-                    var euler = plan.euler = RotationUtil.RotateMyEuler(plan.euler, Vector3.up, action.AngleToEuler().y);
+                    // Whole degrees, so that a zombie turned to face north reads a yaw of 0.
+                    var turned = RotationUtil.RotateMyEuler(plan.euler, Vector3.up, action.AngleToEuler().y);
+                    var euler = plan.euler = new Vector3(0f, Mathf.RoundToInt(turned.y) % 360, 0f);
                     plan.steps.Add(() => TurnObservable(euler));
                     break;
 

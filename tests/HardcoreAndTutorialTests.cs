@@ -39,7 +39,9 @@ public class HardcoreAndTutorialTests : HostFixture
         Run("drag 0,0 1,0 2,0 2,1 2,2", "wait 6", "drag 0,0 1,0 2,0 2,1 2,2 2,3", "wait 6",
             "press togglePanoramaModeButton", "wait 1.2", "release togglePanoramaModeButton", "wait 3");
         StringAssert.StartsWith("Step 5:", StepText);
-        Run("drag 0,0 0,1", "drag 0,1 1,1 2,1 2,2", "wait 8");
+        Run("drag 0,0 0,1", "wait 1");
+        Assert.IsTrue(Object.FindObjectOfType<Tutorial.Modules.WaitAndKillTutorial>().fingerTutorialGO.activeSelf, "the zombie turned its back");
+        Run("drag 0,1 1,1 2,1 2,2", "wait 8");
 
         Assert.IsTrue(inventory.tutorialGameMechanics);
         Assert.AreEqual("Main Menu", SceneManager.GetActiveScene().name);
