@@ -47,13 +47,13 @@ public static partial class Scenes
         "H>. . . E.",
         ". . . . . ",
         ". . M<.|. ",
-        ". . . . . ",
+        ". C . . . ",
         "P>. . G . ",
     };
 
     static readonly string[] BrickMap =
     {
-        ". . . . E.",
+        "C . . . E.",
         ". . . . . ",
         ". B . Z<. ",
         ". R . K . ",
@@ -62,7 +62,7 @@ public static partial class Scenes
 
     static readonly string[] GlassMap =
     {
-        ". . . . E.",
+        "C . . . E.",
         ". . . W . ",
         "L . X X . ",
         ". . . . S ",
@@ -194,12 +194,23 @@ public static partial class Scenes
         return step;
     }
 
-    /// <summary>A hardcore stage: the map of the story stage, the challenge of that stage from AllStages.</summary>
+    /// <summary>
+    /// A hardcore stage: the map of the story stage, the challenge of that stage from AllStages, the prefabs
+    /// of its end menus.
+    /// </summary>
     static void Hardcore(int chapter, int stage)
     {
         Context().ScriptableObjectInstallers.Add(Resources.Load<HardcoreContext>("HardcoreContext"));
         var level = Level(MapOf(chapter, stage), null);
         Make("HardcoreGameUI", level.Canvas).AddComponent<HardcoreGameUI>();
+        var completed = Prefab<HardcoreLevelCompletedMenu>("HardcoreLevelCompletedMenu");
+        Set(completed, "turnsLocalizedString", Text("Generic/turns"));
+        Set(completed, "timeLocalizedString", Text("Generic/time"));
+        Label(Child<Transform>(completed, "turnsLineGO").gameObject, "turns bonus");
+        Label(Child<Transform>(completed, "timerLineGO").gameObject, "time bonus");
+        var outOfMoves = Prefab<HardcoreOutOfMovesMenu>("HardcoreOutOfMovesMenu");
+        Label(Make("image", outOfMoves.transform), "out of moves");
+        level.Canvas.GetComponent<MenuManager>().menuPrefabs.AddRange(new Menu[] { completed, outOfMoves });
         Make("HardcoreGameManager").AddComponent<HardcoreGameManager>().challengeData =
             Resources.Load<AllStages>("AllStages").chapters[chapter - 1].hardcoreStages[stage - 1].challengeData;
     }
