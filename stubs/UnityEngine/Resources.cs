@@ -1,6 +1,7 @@
 // Stands for UnityEngine.Resources, AsyncOperation, ResourceRequest and JsonUtility. Here: the game's
 // data lives in <output>/Resources/<path>.json. ScriptableObjects are made from that file (missing file:
-// null); components and GameObjects are blank prefab assets, art is a blank object named after the path.
+// null); components and GameObjects are blank prefab assets (a component's serialized fields from its file,
+// if any), art is a blank object named after the path.
 // JsonUtility is Newtonsoft.Json limited to Unity's serialized fields; an Object-typed field holds a
 // resource path (loaded with the field's type) or, for a ScriptableObject, an inline JSON object.
 using System;
@@ -55,6 +56,7 @@ namespace UnityEngine
             {
                 var go = new GameObject(last) { isPrefabAsset = true };
                 asset = !typeof(Component).IsAssignableFrom(type) ? go : type == typeof(Transform) ? go.transform : go.AddComponent(type);
+                if (json != null && asset is Component component) JsonUtility.FromJsonOverwrite(json, component);
             }
             else
             {
