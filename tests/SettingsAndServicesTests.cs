@@ -90,18 +90,6 @@ public class SettingsAndServicesTests : GameFixture
         return container;
     }
 
-    /// <summary>Runs frames until the condition holds, giving a local server real time to answer.</summary>
-    static void RunUntilAnswered(Func<bool> condition)
-    {
-        var end = DateTime.Now.AddSeconds(10);
-        while (!condition())
-        {
-            Assert.That(DateTime.Now, Is.LessThan(end), "no answer within 10 s");
-            FrameLoop.RunFrame();
-            Thread.Sleep(2);
-        }
-    }
-
     /// <summary>The fire date of the last scheduling of that notification in the log, or null.</summary>
     DateTime? Scheduled(string id)
     {
@@ -191,7 +179,7 @@ public class SettingsAndServicesTests : GameFixture
             ""PID_android"": ""promo_pack"", ""titleText"": ""Big sale"", ""items"": {{""coins"": 500, ""lifes"": 2}}}}}}");
         var container = Boot();
         var promotion = container.Resolve<IPromotionService>();
-        RunUntilAnswered(() => promotion.hasInitialized);
+        RunUntil(() => promotion.hasInitialized);
 
         Assert.That(promotion.hasPromotion, Is.True);
         Assert.That(promotion.promotionData.titleText, Is.EqualTo("Big sale"));
@@ -221,16 +209,16 @@ public class SettingsAndServicesTests : GameFixture
         string nobody = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
         probe.Stop();
         cache.Fetch(nobody + "nobody.png").Subscribe(new Failure(e => silent = e));
-        RunUntilAnswered(() => missing != null && silent != null);
+        RunUntil(() => missing != null && silent != null);
         Assert.That(missing.Message, Does.Contain("404"));
         Assert.That(log.Count(l => l.StartsWith("Exception")), Is.GreaterThanOrEqualTo(2));
 
         string name = Guid.NewGuid().ToString("N") + ".png";
         Sprite downloaded = null, fromDisk = null;
         cache.Fetch(images + name).Subscribe(s => downloaded = s);
-        RunUntilAnswered(() => downloaded != null);
+        RunUntil(() => downloaded != null);
         cache.Fetch(nobody + name).Subscribe(s => fromDisk = s);
-        RunUntilAnswered(() => fromDisk != null);
+        RunUntil(() => fromDisk != null);
         Assert.That(fromDisk.texture.height, Is.EqualTo(3));
     }
 
@@ -279,6 +267,69 @@ public class SettingsAndServicesTests : GameFixture
 
         audio.Play("no such sound");
         Assert.That(log, Has.Some.Contains("no such sound"));
+    }
+
+    /// <summary>A group of three clips played in turn: its index counts its plays.</summary>
+    static AudioSystem.AudioGroup Counting() => new AudioSystem.AudioGroup
+    {
+        audios = Enumerable.Range(0, 3).Select(i => new AudioSystem.Audio { name = "clip " + i, clip = new AudioClip() }).ToArray(),
+    };
+
+    [Test]
+    public void Audio_AnimationSyncPlaysEachTrackOncePerStateEntry()
+    {
+        var group = Boot().Resolve<AudioSystem.AudioManager>().GetAudioGroup("atirar objeto");
+        group.audios = Counting().audios;
+        var sync = ScriptableObject.CreateInstance<StateMachines.AudioSincronization.AudioSyncStateMachine>();
+        sync.tracks = new[] { new StateMachines.AudioSincronization.SyncTrack { normalizedTime = 0.5f, audioGroupName = "atirar objeto" } };
+        var animator = new GameObject("thrower").AddComponent<Animator>();
+        animator.AddState("throw", "", 1f, "Throw", sync);
+
+        animator.SetTrigger("Throw");
+        FrameLoop.Run(0.4f);
+        Assert.That(group.currentAudioIndex, Is.EqualTo(0));
+        FrameLoop.Run(0.5f);
+        Assert.That(group.currentAudioIndex, Is.EqualTo(1));
+        FrameLoop.Run(0.5f);
+        animator.SetTrigger("Throw");
+        FrameLoop.Run(0.8f);
+        Assert.That(group.currentAudioIndex, Is.EqualTo(2));
+    }
+
+    [Test]
+    public void Audio_EnvironmentSoundPlaysOnItsTriggerOnlyWhenItsConditionHolds()
+    {
+        Boot();
+        var timed = new GameObject("crows");
+        timed.SetActive(false);
+        var crows = timed.AddComponent<AudioSystem.Environment.EnvironmentSound>();
+        crows.triggers = new AudioSystem.Environment.Trigger[] { new AudioSystem.Environment.TimeTrigger { min = 1, max = 1 } };
+        crows.condition = new AudioSystem.Environment.RavenCondition { hasRavenOnScene = true };
+        crows.audioGroup = Counting();
+        timed.SetActive(true);
+        FrameLoop.Run(2.5f);
+        Assert.That(crows.audioGroup.currentAudioIndex, Is.EqualTo(0));
+        new GameObject("raven").AddComponent<Raven>();
+        FrameLoop.Run(1f);
+        Assert.That(crows.audioGroup.currentAudioIndex, Is.EqualTo(1));
+
+        var area = new GameObject("door");
+        area.SetActive(false);
+        var door = area.AddComponent<AudioSystem.Environment.EnvironmentSound>();
+        var box = area.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        door.triggers = new AudioSystem.Environment.Trigger[] { new AudioSystem.Environment.ColliderTrigger { collider = box, mode = AudioSystem.Environment.ColliderTrigger.Mode.Exit } };
+        door.audioGroup = Counting();
+        area.SetActive(true);
+        var walker = new GameObject("walker").AddComponent<BoxCollider>();
+        FrameLoop.RunFrames(3);
+        Assert.That(door.audioGroup.currentAudioIndex, Is.EqualTo(0));
+        walker.transform.position = new Vector3(5, 0, 0);
+        FrameLoop.RunFrames(3);
+        Assert.That(door.audioGroup.currentAudioIndex, Is.EqualTo(1));
+
+        Assert.That(new AudioSystem.Environment.AndCondition { a = new AudioSystem.Environment.OrCondition() }.IsValid(), Is.False);
+        Assert.That(new AudioSystem.Environment.OrCondition { a = new AudioSystem.Environment.AndCondition() }.IsValid(), Is.True);
     }
 
     sealed class Failure : IObserver<Sprite>

@@ -1,8 +1,8 @@
 // Stands for Unity's audio, particles, rendering, textures, WWW, GUILayout and Playables. Here nothing
 // is heard or drawn: an AudioSource "plays" for its clip's length; a Texture2D keeps its size and PNG
 // bytes (EncodeToPNG writes a real blank PNG when it has none); WWW does a real GET (http/https with
-// HttpClient, file:// from disk) and is done when the answer is in; a PlayableDirector advances its
-// time each frame and stops at its asset's duration.
+// HttpClient, file:// from disk) and is done when the answer is in (a frame that asks gives it up to a
+// frame of real time); a PlayableDirector advances its time each frame and stops at its asset's duration.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -159,7 +159,8 @@ namespace UnityEngine
             download = uri.IsFile ? File.ReadAllBytesAsync(uri.LocalPath) : client.GetByteArrayAsync(uri);
         }
 
-        public bool isDone => download.IsCompleted;
+        /// <summary>Asked while the answer is not in, it waits for it up to a frame of real time (FrameLoop.Step), as a frame on a device takes that long.</summary>
+        public bool isDone => download.IsCompleted || ((IAsyncResult)download).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(FrameLoop.Step));
         public override bool keepWaiting => !isDone;
         public string error => download.IsFaulted ? download.Exception.InnerException.Message : null;
         public byte[] bytes => download.IsCompletedSuccessfully ? download.Result : new byte[0];

@@ -1,7 +1,8 @@
 // Stands for what Unity's serialized scenes and prefabs give a component: its editor-assigned fields
 // and its copies. Here: the filler gives each still-empty serialized field a working value (blank child
-// objects, blank prefab assets, empty collections) just before Awake; Instantiate copies the serialized
-// fields of a hierarchy and points references inside it at the copies.
+// objects, blank prefab assets (a button prefab with its text label), empty collections) just before
+// Awake; Instantiate copies the serialized fields of a hierarchy and points references inside it at the
+// copies.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -57,6 +58,9 @@ namespace UnityEngine
                     || name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0;
                 var go = new GameObject(name) { isPrefabAsset = prefab };
                 if (!prefab) go.transform.SetParent(owner.transform, false);
+                // A button prefab has its text label child, as Unity's UI button has.
+                if (prefab && type == typeof(UI.Button))
+                    new GameObject("Text").AddComponent<TMPro.TextMeshProUGUI>().transform.SetParent(go.transform, false);
                 return type == typeof(GameObject) ? go : type == typeof(Transform) ? go.transform : (object)go.AddComponent(type);
             }
             if (typeof(Object).IsAssignableFrom(type))
