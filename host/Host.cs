@@ -71,8 +71,10 @@ public static class Host
                 return "";
             case "scene":
                 return LoadScene(rest);
+            case "slide":
+                return Slide(words.Skip(1).Take(words.Length - 2).ToArray(), words.Last());
             case "help":
-                return "commands: click <name>, press <name>, release <name>, tap <x,z>, drag <x,z> <x,z> ..., back, "
+                return "commands: click <name>, press <name>, release <name>, slide <name> <value>, tap <x,z>, drag <x,z> <x,z> ..., back, "
                     + "wait <seconds>, show, pause, resume, scene <name or index>";
             default:
                 return "unknown command '" + words[0] + "' (try help)";
@@ -83,8 +85,10 @@ public static class Host
     static IEnumerable<GameObject> Active() =>
         Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Reverse();
 
+    /// <summary>The object of that name, else the button whose label reads it.</summary>
     static GameObject Find(string name) =>
-        Active().FirstOrDefault(g => g.name == name) ?? Active().FirstOrDefault(g => string.Equals(g.name, name, StringComparison.OrdinalIgnoreCase));
+        Active().FirstOrDefault(g => g.name == name) ?? Active().FirstOrDefault(g => string.Equals(g.name, name, StringComparison.OrdinalIgnoreCase))
+        ?? Active().FirstOrDefault(g => g.GetComponent<Button>() != null && g.GetComponentInChildren<TextMeshProUGUI>()?.text == name);
 
     static string Pointer(string name, Func<GameObject, bool> send, string verb)
     {
@@ -94,6 +98,17 @@ public static class Host
         bool handled = send(target) || target.GetComponents<IEventSystemHandler>().Length > 0;
         FrameLoop.Run(Settle);
         return handled ? "" : "nothing takes a " + verb + " on '" + name + "'";
+    }
+
+    /// <summary>The finger moves the slider's handle to that value.</summary>
+    static string Slide(string[] name, string value)
+    {
+        var slider = name.Length == 0 ? null : Find(string.Join(" ", name))?.GetComponent<Slider>();
+        if (slider == null || !float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float to))
+            return "slide needs an active slider's name and a value";
+        slider.value = to;
+        FrameLoop.Run(Settle);
+        return "";
     }
 
     static Tile FindTile(string name) => Object.FindObjectsOfType<Tile>().FirstOrDefault(t => t.name == name);
@@ -163,6 +178,8 @@ public static class Host
         var inventory = Inventory();
         if (inventory != null)
             text.AppendLine($"coins {inventory.money}  lives {inventory.life}  bullets {inventory.bullets}{(inventory.gotPistol ? "  pistol" : "")}");
+        var heard = Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying && s.volume > 0.005f).Select(s => $"{s.name} {s.volume:0.##}");
+        text.AppendLine($"audio {(AudioListener.volume > 0 ? "on" : "muted")}: {string.Join(", ", heard)}");
         foreach (var menu in Object.FindObjectsOfType<Menu>())
             Describe(menu.gameObject, menu.GetType().Name, text);
         foreach (var root in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null))
@@ -196,8 +213,8 @@ public static class Host
     }
 
     /// <summary>
-    /// One line: the name, the non-empty texts under the object, the buttons that take a click (a menu
-    /// under a root is described on its own line).
+    /// One line: the name, the non-empty texts under the object, the buttons that take a click, the
+    /// sliders, the images that show a picture (a menu under a root is described on its own line).
     /// </summary>
     static void Describe(GameObject root, string title, StringBuilder text)
     {
@@ -210,10 +227,14 @@ public static class Host
         }
         var texts = root.GetComponentsInChildren<TextMeshProUGUI>().Where(t => !string.IsNullOrEmpty(t.text) && Own(t)).Select(t => $"{t.name} \"{t.text}\"");
         var buttons = root.GetComponentsInChildren<Button>().Where(b => b.interactable && b.enabled && Own(b)).Select(b => b.name).ToArray();
+        var sliders = root.GetComponentsInChildren<Slider>().Where(Own).Select(s => $"{s.name}={s.value:0.##}").ToArray();
+        var images = root.GetComponentsInChildren<Image>().Where(i => Own(i) && i.sprite != null && i.sprite.texture != null)
+            .Select(i => $"{i.name} {i.sprite.texture.width}x{i.sprite.texture.height}").ToArray();
         var line = string.Join(", ", texts);
-        if (line.Length == 0 && buttons.Length == 0)
+        if (line.Length == 0 && buttons.Length == 0 && sliders.Length == 0 && images.Length == 0 && root.GetComponent<Menu>() == null)
             return;
-        text.AppendLine($"[{title}] {line}{(buttons.Length > 0 ? "  buttons: " + string.Join(" ", buttons) : "")}");
+        text.AppendLine($"[{title}] {line}{(buttons.Length > 0 ? "  buttons: " + string.Join(" ", buttons) : "")}"
+            + (sliders.Length > 0 ? "  sliders: " + string.Join(" ", sliders) : "") + (images.Length > 0 ? "  images: " + string.Join(" ", images) : ""));
     }
 
     static string Name(Tile tile) => tile == null ? "off the grid" : tile.name;

@@ -99,6 +99,33 @@ public class SettingsAndServicesTests : GameFixture
         return DateTime.ParseExact(Regex.Match(line, @"for (\S+ \S+):").Groups[1].Value, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
     }
 
+    // ---- Settings and languages ----
+
+    [Test]
+    public void Localization_AnUnknownKeyGivesTheKey_AnUnknownLanguageIsReportedAndChangesNothing()
+    {
+        var service = Renbevan.LocalizationTool.LocalizationService.instance;
+        service.SetCurrentLanguageByLanguageName("Portuguese");
+        var changes = new List<Language>();
+        service.OnCurrentLanguageChange += changes.Add;
+        try
+        {
+            service.SetCurrentLanguageByLanguageName("Klingon");
+            Assert.That(service.currentLanguage.name, Is.EqualTo("Portuguese"));
+            Assert.That(log, Has.Some.Contains("Klingon"));
+            Assert.That(Renbevan.LocalizationTool.LocalizationService.GetString("Generic/chapt"), Is.EqualTo("Capítulo"));
+            Assert.That(Renbevan.LocalizationTool.LocalizationService.GetString("No/such key"), Is.EqualTo("No/such key"));
+
+            service.SetCurrentLanguageByLanguageName("English");
+            Assert.That(changes, Is.EqualTo(new[] { Language.English }));
+        }
+        finally
+        {
+            service.OnCurrentLanguageChange -= changes.Add;
+            service.SetCurrentLanguageByLanguageName("English");
+        }
+    }
+
     // ---- Notifications ----
 
     [Test]
@@ -154,6 +181,18 @@ public class SettingsAndServicesTests : GameFixture
         container.Resolve<DailyRewardService>().GiveReward();
         Assert.That(inventory.money - coins, Is.EqualTo(30));
         Assert.That(Scheduled("daily reward"), Is.EqualTo(DateTime.Now.AddMinutes(60)).Within(TimeSpan.FromMinutes(1)));
+    }
+
+    [Test]
+    public void RemoteSettings_UnreadableValuesGiveTheDefaults()
+    {
+        RemoteValues(@"{""purchase_multiplier_1000"": ""abc"", ""daily_reward_settings"": """", ""show_prision_available_at_start"": ""True"", ""promotion_show_item_price"": ""1""}");
+        var remote = Boot().Resolve<IRemoteSettings>();
+        Assert.That(remote.purchaseMultiplier1000coins, Is.EqualTo(1));
+        Assert.That(remote.hasPurchaseMultiplier1000coins, Is.False);
+        Assert.That(remote.dailyRewardSettings.rewardCoins, Is.EqualTo(100));
+        Assert.That(remote.showPrisionAvailableAtStart, Is.False);
+        Assert.That(remote.promotionShowItemPrice, Is.True);
     }
 
     [Test]
