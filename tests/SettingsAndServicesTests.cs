@@ -6,22 +6,26 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using DynamicPromotion.Cache;
 using DynamicPromotion.Service;
+using Facebook.Unity;
+using Menus;
 using NUnit.Framework;
+using Renbevan.LocalizationTool;
 using Services;
 using UniRx;
 using UnityEngine;
-using UnityEngine.SceneManagement;
+using UnityEngine.Purchasing;
 using Zenject;
 
 /// <summary>
 /// Settings and languages, Facebook connect, remote settings and promotions, audio, analytics and
-/// attribution, notifications.
+/// attribution, notifications: through the main menu of the host's recipes and the project context.
 /// </summary>
-public class SettingsAndServicesTests : GameFixture
+public class SettingsAndServicesTests : HostFixture
 {
     static HttpListener server;
     static string images;
@@ -31,10 +35,7 @@ public class SettingsAndServicesTests : GameFixture
     [OneTimeSetUp]
     public void StartImageServer()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        images = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-        probe.Stop();
+        images = $"http://127.0.0.1:{FreePort()}/";
         server = new HttpListener { Prefixes = { images } };
         server.Start();
         var png = new Texture2D(4, 3).EncodeToPNG();
@@ -57,6 +58,15 @@ public class SettingsAndServicesTests : GameFixture
     [OneTimeTearDown]
     public void StopImageServer() => server.Close();
 
+    static int FreePort()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+
     [SetUp]
     public void Defaults()
     {
@@ -64,6 +74,7 @@ public class SettingsAndServicesTests : GameFixture
         GamePlayerSettings.disableAudio.Value = false;
         GamePlayerSettings.disableMusic.Value = false;
         GamePlayerSettings.disableNotification.Value = false;
+        LocalizationService.instance.SetCurrentLanguageByLanguageName("English");
         log.Clear();
         Application.logMessageReceived += Collect;
     }
@@ -81,16 +92,16 @@ public class SettingsAndServicesTests : GameFixture
         Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", file);
     }
 
-    /// <summary>The project context with the scene of that build index loaded, and remote values read.</summary>
-    static DiContainer Boot(int buildIndex = 2)
+    /// <summary>Boots that scene and waits for the remote values; gives the project's container.</summary>
+    static DiContainer Project(int buildIndex = 2)
     {
+        Boot(buildIndex);
         var container = ProjectContext.Instance.Container;
-        SceneManager.LoadScene(buildIndex);
-        RunUntil(() => SceneManager.GetActiveScene().buildIndex == buildIndex && container.Resolve<IRemoteSettings>().isInitialized);
+        RunUntil(() => container.Resolve<IRemoteSettings>().isInitialized);
         return container;
     }
 
-    /// <summary>The fire date of the last scheduling of that notification in the log, or null.</summary>
+    /// <summary>The fire date of that notification if it is scheduled now (per the stand-in's log), else null.</summary>
     DateTime? Scheduled(string id)
     {
         var line = log.LastOrDefault(l => l.StartsWith($"NPBinding: notification \"{id}\" scheduled for "));
@@ -99,12 +110,44 @@ public class SettingsAndServicesTests : GameFixture
         return DateTime.ParseExact(Regex.Match(line, @"for (\S+ \S+):").Groups[1].Value, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
     }
 
+    static Inventory Inventory => ProjectContext.Instance.Container.Resolve<Inventory>();
+
     // ---- Settings and languages ----
+
+    [Test]
+    public void Settings_ShowTheBuild_TheirSwitchesSilenceSoundMusicAndNotifications_AndAreKept()
+    {
+        Boot();
+        Run("click settingsButton");
+        Assert.That(Run("show"), Does.Contain("buildInfoText \"v1.0.0 - December 2026\""));
+
+        Run("slide soundOnOffSlider 0", "slide musicOnOffSlider 0", "slide notificationsOnOffSlider 0", "wait 2", "click openLifeProductionButton");
+
+        Assert.That(Run("show"), Does.Contain("audio muted: \n"));
+        Assert.That(log, Has.None.Contains("scheduled"));
+        Assert.That(new[] { PlayerPrefs.GetInt("disable_audio"), PlayerPrefs.GetInt("disable_music"), PlayerPrefs.GetInt("disable_notification") },
+            Is.EqualTo(new[] { 1, 1, 1 }));
+    }
+
+    [Test]
+    public void Languages_SwitchTheOpenLabels_AndTheRateAppPrompt()
+    {
+        Boot();
+        Run("click settingsButton", "click languagesButton", "click Portuguese");
+        Assert.That(MainMenu.instance.currentStageText.text, Is.EqualTo("Capítulo 1 / Fase 1"));
+        Assert.That(PlayerPrefs.GetString("language"), Is.EqualTo("Portuguese"));
+
+        Run("scene Main Menu");
+        Assert.That(log, Has.Some.StartsWith("RateMyApp: Avalie o jogo / "));
+
+        Run("click settingsButton", "click languagesButton", "click English", "click okButton");
+        Assert.That(MainMenu.instance.currentStageText.text, Is.EqualTo("Chapter 1 / Level 1"));
+    }
 
     [Test]
     public void Localization_AnUnknownKeyGivesTheKey_AnUnknownLanguageIsReportedAndChangesNothing()
     {
-        var service = Renbevan.LocalizationTool.LocalizationService.instance;
+        var service = LocalizationService.instance;
         service.SetCurrentLanguageByLanguageName("Portuguese");
         var changes = new List<Language>();
         service.OnCurrentLanguageChange += changes.Add;
@@ -113,8 +156,8 @@ public class SettingsAndServicesTests : GameFixture
             service.SetCurrentLanguageByLanguageName("Klingon");
             Assert.That(service.currentLanguage.name, Is.EqualTo("Portuguese"));
             Assert.That(log, Has.Some.Contains("Klingon"));
-            Assert.That(Renbevan.LocalizationTool.LocalizationService.GetString("Generic/chapt"), Is.EqualTo("Capítulo"));
-            Assert.That(Renbevan.LocalizationTool.LocalizationService.GetString("No/such key"), Is.EqualTo("No/such key"));
+            Assert.That(LocalizationService.GetString("Generic/chapt"), Is.EqualTo("Capítulo"));
+            Assert.That(LocalizationService.GetString("No/such key"), Is.EqualTo("No/such key"));
 
             service.SetCurrentLanguageByLanguageName("English");
             Assert.That(changes, Is.EqualTo(new[] { Language.English }));
@@ -122,131 +165,110 @@ public class SettingsAndServicesTests : GameFixture
         finally
         {
             service.OnCurrentLanguageChange -= changes.Add;
-            service.SetCurrentLanguageByLanguageName("English");
         }
     }
 
-    // ---- Notifications ----
+    // ---- Facebook connect ----
 
     [Test]
-    public void Notifications_LivesReadyAndDailyRewardAreScheduled_AndCancelledWhenDisabled()
+    public void FacebookConnect_SignsInAndReportsIt_ThenSaysAlreadyConnected()
     {
-        var container = Boot();
-        container.Resolve<LifeProductionService>().Begin();
-        container.Resolve<DailyRewardService>().GiveReward();
+        Boot();
+        var reported = new List<bool>();
+        ProjectContext.Instance.Container.Resolve<FacebookLoginChangedSignal>().AsObservable.Subscribe(reported.Add);
 
-        Assert.That(Scheduled("lives ready"), Is.EqualTo(DateTime.Now.AddMinutes(180)).Within(TimeSpan.FromMinutes(1)));
-        Assert.That(Scheduled("daily reward"), Is.EqualTo(DateTime.Now.AddMinutes(1440)).Within(TimeSpan.FromMinutes(1)));
+        Run("click facebookLoginButton", "click connectButton", "wait 1");
+        Assert.That(reported, Is.EqualTo(new[] { true }));
+        Assert.That(Inventory.money, Is.EqualTo(500));
+        Assert.That(Menu<Menus.MainMenu.FacebookConnectMenu>.instance == null);
 
-        GamePlayerSettings.disableNotification.Value = true;
-        Assert.That(Scheduled("lives ready"), Is.Null);
-        Assert.That(Scheduled("daily reward"), Is.Null);
+        Run("click facebookLoginButton", "click connectButton");
+        Assert.That(Run("show"), Does.Contain("errorMessageText \"You are already connected\""));
+        Run("click closeButton", "wait 1");
+        Assert.That(Menu<Menus.MainMenu.FacebookConnectMenu>.instance == null);
+        Assert.That(Inventory.money, Is.EqualTo(500));
     }
 
     [Test]
-    public void Notifications_SpeedingUpMovesLivesReadyEarlier_DisabledSchedulesNothing()
+    public void FacebookConnect_AFailedLoginShowsTheError_ACancelledOneClosesQuietly()
     {
-        var container = Boot();
-        var production = container.Resolve<LifeProductionService>();
-        production.Begin();
-        production.Advance();
-        Assert.That(Scheduled("lives ready"), Is.EqualTo(DateTime.Now.AddMinutes(150)).Within(TimeSpan.FromMinutes(1)));
+        Boot();
+        FB.LoginError = "network is down";
+        Run("click facebookLoginButton", "click connectButton");
+        Assert.That(Run("show"), Does.Contain("errorMessageText \"network is down\""));
+        Run("click closeButton", "wait 1");
+        Assert.That(Menu<Menus.MainMenu.FacebookConnectMenu>.instance == null);
 
-        GamePlayerSettings.disableNotification.Value = true;
-        log.Clear();
-        production.Begin();
-        container.Resolve<DailyRewardService>().GiveReward();
-        Assert.That(log.Where(l => l.Contains("scheduled")), Is.Empty);
+        FB.LoginError = null;
+        FB.LoginCancelled = true;
+        Run("click facebookLoginButton", "click connectButton", "wait 1");
+        Assert.That(Menu<Menus.MainMenu.FacebookConnectMenu>.instance == null);
+        Assert.That(Menu<ErrorMenu>.instance == null);
+        Assert.That(ProjectContext.Instance.Container.Resolve<FacebookLogin>().IsLogged(), Is.False);
+        Assert.That(Inventory.money, Is.EqualTo(0));
     }
 
     // ---- Remote settings and promotions ----
 
+    /// <summary>A promotion whose banners come from the local server, under new names.</summary>
+    static string Promotion(string outside = null) =>
+        $@"{{""outsideBannerImage"": ""{outside ?? images + Guid.NewGuid().ToString("N") + ".png"}"", ""insideBannerImage"": ""{images}{Guid.NewGuid():N}.png"",
+            ""PID_android"": ""promo_pack"", ""titleText"": ""Big sale"", ""bodyText"": ""500 coins, 2 lives"", ""items"": {{""coins"": 500, ""lifes"": 2}}}}";
+
     [Test]
-    public void RemoteSettings_ValuesComeFromTheRemoteFile()
+    public void Promotion_TheBannerAndMenuShowTheRemotePromotion_ABuyIsAnsweredUnpaid()
     {
-        RemoteValues(@"{""purchase_multiplier_1000"": ""2"", ""purchase_multiplier_3000"": ""1,5"", ""purchase_multiplier_5000"": ""0.5"",
-            ""daily_reward_multiplier"": ""3"", ""daily_reward_settings"": {""wait_minutes"": 60, ""reward_coins"": 10},
-            ""life_production_settings"": {""production_minutes"": 90, ""lifes_per_production"": 2, ""ads_advance_minutes"": 15, ""ads_advance_reward_coins"": 5},
-            ""show_prision_available_at_start"": ""yes""}");
-        var container = Boot();
-        var remote = container.Resolve<IRemoteSettings>();
+        RemoteValues($@"{{""promotion"": {Promotion()}, ""promotion_show_item_price"": ""true""}}");
+        Boot();
+        var banner = UnityEngine.Object.FindObjectOfType<DynamicPromotionBanner>();
+        RunUntil(() => banner.promotionBannerGO.activeSelf);
+        Assert.That(Run("show"), Does.Contain("titleText \"Big sale\", priceText \"0.01\", bodyText \"500 coins, 2 lives\"").And.Contain("images: backgroundImage 4x3"));
 
-        Assert.That(new[] { remote.purchaseMultiplier1000coins, remote.purchaseMultiplier3000coins, remote.purchaseMultiplier5000coins }, Is.EqualTo(new[] { 2f, 1.5f, 1f }));
-        Assert.That(new[] { remote.hasPurchaseMultiplier1000coins, remote.hasPurchaseMultiplier3000coins, remote.hasPurchaseMultiplier5000coins }, Is.EqualTo(new[] { true, true, false }));
-        Assert.That(remote.lifeProductionSettings.productionTimeMinutes, Is.EqualTo(90));
-        Assert.That(remote.showPrisionAvailableAtStart, Is.True);
-
-        var inventory = container.Resolve<Inventory>();
-        int coins = inventory.money;
-        container.Resolve<DailyRewardService>().GiveReward();
-        Assert.That(inventory.money - coins, Is.EqualTo(30));
-        Assert.That(Scheduled("daily reward"), Is.EqualTo(DateTime.Now.AddMinutes(60)).Within(TimeSpan.FromMinutes(1)));
+        Run("click promotionBannerGO");
+        Assert.That(Run("show"), Does.Match(@"\[DynamicPromotionMenu\] titleText ""Big sale"", bodyText ""500 coins, 2 lives"", priceText ""0.01"".*images: backgroundImage 4x3"));
+        Run("click buyButton");
+        Assert.That(Inventory.money, Is.EqualTo(0));
+        Assert.That(log, Has.Some.Contains("promo_pack"));
     }
 
     [Test]
-    public void RemoteSettings_UnreadableValuesGiveTheDefaults()
-    {
-        RemoteValues(@"{""purchase_multiplier_1000"": ""abc"", ""daily_reward_settings"": """", ""show_prision_available_at_start"": ""True"", ""promotion_show_item_price"": ""1""}");
-        var remote = Boot().Resolve<IRemoteSettings>();
-        Assert.That(remote.purchaseMultiplier1000coins, Is.EqualTo(1));
-        Assert.That(remote.hasPurchaseMultiplier1000coins, Is.False);
-        Assert.That(remote.dailyRewardSettings.rewardCoins, Is.EqualTo(100));
-        Assert.That(remote.showPrisionAvailableAtStart, Is.False);
-        Assert.That(remote.promotionShowItemPrice, Is.True);
-    }
-
-    [Test]
-    public void RemoteSettings_ABrokenFileIsReportedAndTheDefaultsStay()
-    {
-        RemoteValues("{\"daily_reward_multiplier\": \"3\"");
-        var container = ProjectContext.Instance.Container;
-        SceneManager.LoadScene(2);
-        FrameLoop.RunFrames(5);
-        var remote = container.Resolve<IRemoteSettings>();
-
-        Assert.That(remote.isInitialized, Is.False);
-        Assert.That(log, Has.Some.Contains("Unexpected end of content"));
-        Assert.That(remote.dailyRewardMultiplier, Is.EqualTo(1));
-        Assert.That(remote.dailyRewardSettings.processTimeInMinutes, Is.EqualTo(1440));
-    }
-
-    [Test]
-    public void Promotion_ImagesAreFetchedOverHttp_KeptInMemoryAndOnDisk()
-    {
-        string outside = Guid.NewGuid().ToString("N") + ".png", inside = Guid.NewGuid().ToString("N") + ".png";
-        RemoteValues($@"{{""promotion"": {{""outsideBannerImage"": ""{images}{outside}"", ""insideBannerImage"": ""{images}{inside}"",
-            ""PID_android"": ""promo_pack"", ""titleText"": ""Big sale"", ""items"": {{""coins"": 500, ""lifes"": 2}}}}}}");
-        var container = Boot();
-        var promotion = container.Resolve<IPromotionService>();
-        RunUntil(() => promotion.hasInitialized);
-
-        Assert.That(promotion.hasPromotion, Is.True);
-        Assert.That(promotion.promotionData.titleText, Is.EqualTo("Big sale"));
-        Assert.That(promotion.promotionData.items.coins, Is.EqualTo(500));
-        var cache = container.Resolve<IFileCache>();
-        Assert.That(cache.FetchFromMemory(inside).texture.width, Is.EqualTo(4));
-        Assert.That(File.Exists(Path.Combine(FileCache.SAVE_PATH, outside)), Is.True);
-    }
-
-    [Test]
-    public void Promotion_EmptyJsonMeansNoPromotion()
+    public void Promotion_AnEmptyPromotionShowsNoBanner()
     {
         RemoteValues(@"{""promotion"": """"}");
-        var promotion = Boot().Resolve<IPromotionService>();
+        Project();
+        var promotion = ProjectContext.Instance.Container.Resolve<IPromotionService>();
         RunUntil(() => promotion.hasInitialized);
         Assert.That(promotion.hasPromotion, Is.False);
+        Assert.That(UnityEngine.Object.FindObjectOfType<DynamicPromotionBanner>().promotionBannerGO.activeSelf, Is.False);
+    }
+
+    [Test]
+    public void Promotion_ImagesAreKeptInMemoryAndOnDisk_AMissingOneStopsThePromotion()
+    {
+        string outside = Guid.NewGuid().ToString("N") + ".png";
+        RemoteValues($@"{{""promotion"": {Promotion(images + outside)}}}");
+        var container = Project();
+        var promotion = container.Resolve<IPromotionService>();
+        RunUntil(() => promotion.hasInitialized);
+        var cache = container.Resolve<IFileCache>();
+        Assert.That(cache.FetchFromMemory(promotion.promotionData.insideBannerImage).texture.width, Is.EqualTo(4));
+        Assert.That(File.Exists(Path.Combine(FileCache.SAVE_PATH, outside)), Is.True);
+
+        FrameLoop.Reset();
+        RemoteValues($@"{{""promotion"": {Promotion(images + "missing.png")}}}");
+        promotion = Project().Resolve<IPromotionService>();
+        RunUntil(() => log.Any(l => l.Contains("404")));
+        FrameLoop.RunFrames(10);
+        Assert.That(promotion.hasInitialized, Is.False);
     }
 
     [Test]
     public void FileCache_AMissingImageOrASilentServerIsReported_ACachedFileNeedsNoServer()
     {
-        var cache = Boot().Resolve<IFileCache>();
+        var cache = Project().Resolve<IFileCache>();
         Exception missing = null, silent = null;
+        string nobody = $"http://127.0.0.1:{FreePort()}/";
         cache.Fetch(images + "missing.png").Subscribe(new Failure(e => missing = e));
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        string nobody = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-        probe.Stop();
         cache.Fetch(nobody + "nobody.png").Subscribe(new Failure(e => silent = e));
         RunUntil(() => missing != null && silent != null);
         Assert.That(missing.Message, Does.Contain("404"));
@@ -261,6 +283,150 @@ public class SettingsAndServicesTests : GameFixture
         Assert.That(fromDisk.texture.height, Is.EqualTo(3));
     }
 
+    [Test]
+    public void RemoteSettings_ValuesComeFromTheRemoteFile()
+    {
+        RemoteValues(@"{""purchase_multiplier_1000"": ""2"", ""purchase_multiplier_3000"": ""1,5"", ""purchase_multiplier_5000"": ""0.5"",
+            ""daily_reward_multiplier"": ""3"", ""daily_reward_settings"": {""wait_minutes"": 60, ""reward_coins"": 10},
+            ""life_production_settings"": {""production_minutes"": 90, ""lifes_per_production"": 2, ""ads_advance_minutes"": 15, ""ads_advance_reward_coins"": 5}}");
+        var container = Project();
+        var remote = container.Resolve<IRemoteSettings>();
+
+        Assert.That(new[] { remote.purchaseMultiplier1000coins, remote.purchaseMultiplier3000coins, remote.purchaseMultiplier5000coins }, Is.EqualTo(new[] { 2f, 1.5f, 1f }));
+        Assert.That(new[] { remote.hasPurchaseMultiplier1000coins, remote.hasPurchaseMultiplier3000coins, remote.hasPurchaseMultiplier5000coins }, Is.EqualTo(new[] { true, true, false }));
+        Assert.That(remote.lifeProductionSettings.productionTimeMinutes, Is.EqualTo(90));
+
+        container.Resolve<DailyRewardService>().GiveReward();
+        Assert.That(Inventory.money, Is.EqualTo(30));
+        Assert.That(Scheduled("daily reward"), Is.EqualTo(DateTime.Now.AddMinutes(60)).Within(TimeSpan.FromMinutes(1)));
+    }
+
+    [Test]
+    public void RemoteSettings_UnreadableValuesGiveTheDefaults()
+    {
+        RemoteValues(@"{""purchase_multiplier_1000"": ""abc"", ""daily_reward_settings"": """", ""show_prision_available_at_start"": ""True"", ""promotion_show_item_price"": ""1""}");
+        var remote = Project().Resolve<IRemoteSettings>();
+        Assert.That(remote.purchaseMultiplier1000coins, Is.EqualTo(1));
+        Assert.That(remote.hasPurchaseMultiplier1000coins, Is.False);
+        Assert.That(remote.dailyRewardSettings.rewardCoins, Is.EqualTo(100));
+        Assert.That(remote.showPrisionAvailableAtStart, Is.False);
+        Assert.That(remote.promotionShowItemPrice, Is.True);
+    }
+
+    [Test]
+    public void RemoteSettings_ABrokenFileIsReportedAndTheDefaultsStay()
+    {
+        RemoteValues("{\"daily_reward_multiplier\": \"3\"");
+        Boot();
+        var remote = ProjectContext.Instance.Container.Resolve<IRemoteSettings>();
+
+        Assert.That(remote.isInitialized, Is.False);
+        Assert.That(log, Has.Some.Contains("Unexpected end of content"));
+        Assert.That(remote.dailyRewardMultiplier, Is.EqualTo(1));
+        Assert.That(remote.dailyRewardSettings.processTimeInMinutes, Is.EqualTo(1440));
+    }
+
+    [Test]
+    public void RemoteSettings_ThePrisonNoticeOpensAfterTheTutorials()
+    {
+        RemoteValues(@"{""show_prision_available_at_start"": ""yes""}");
+        Inventory.tutorialGameMechanics = Inventory.tutorialMenuNavigation = true;
+        Boot();
+        Run("wait 1.5");
+        Assert.That(Menu<PrisionAvailableMenu>.instance != null);
+    }
+
+    /// <summary>ShowContentAtStartup's session: nothing fetched or shown yet.</summary>
+    static void NewSession()
+    {
+        typeof(SessionPlayerPrefs).GetMethod("DeleteAll", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        typeof(ShowContentAtStartup).GetField("isFetchingContent", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        ShowContentAtStartup.contentToShow = null;
+    }
+
+    [Test]
+    public void StartupImage_ShowsOncePerSession_AfterTheTutorials()
+    {
+        NewSession();
+        RemoteValues($@"{{""show_image_at_main_menu"": ""{images}{Guid.NewGuid():N}.png""}}");
+        Inventory.tutorialGameMechanics = Inventory.tutorialMenuNavigation = true;
+        Boot();
+        Run("wait 1.5");
+        Assert.That(Run("show"), Does.Contain("[ShowImageMenu]   images: image 4x3"));
+
+        Run("back", "scene Main Menu", "wait 1.5");
+        Assert.That(Menu<ShowImageMenu>.instance == null);
+    }
+
+    [Test]
+    public void WhatIsNew_TheBadgeCountsUntilTheNewsAreOpened()
+    {
+        Boot();
+        Assert.That(Run("show"), Does.Contain("notificationCountText \"1\""));
+        Run("click whatsNewButton");
+        Assert.That(Run("show"), Does.Contain("newsText \"In this version"));
+        Run("click closeButton", "wait 1");
+        Assert.That(Run("show"), Does.Not.Contain("notificationCountText"));
+    }
+
+    // ---- Analytics and attribution ----
+
+    [Test]
+    public void Analytics_TheMainMenuLogsUserPropertiesAndEvents_AttributionConnectsOnStartAndResume()
+    {
+        Boot();
+        Assert.That(log, Has.Some.EqualTo("FirebaseAnalytics: user property inventory_lifes=3"));
+        Assert.That(log.Count(l => l == "Tenjin: connect"), Is.EqualTo(1));
+
+        Run("click openLifeProductionButton", "pause", "resume");
+        Assert.That(log, Has.Some.EqualTo("FirebaseAnalytics: event life_production_begin"));
+        Assert.That(log.Count(l => l == "Tenjin: connect"), Is.EqualTo(2));
+    }
+
+    [Test]
+    public void Attribution_APaidPurchaseIsReported_WithTheRemoteMultiplier()
+    {
+        RemoteValues(@"{""purchase_multiplier_1000"": ""2""}");
+        Boot();
+        UnityPurchasing.ApprovePurchases = true;
+        ProjectContext.Instance.Container.Resolve<SdkIntegration.Store.IStore>().BuyItem("pack_1000_coins");
+        Run("wait 0.5");
+        Assert.That(Inventory.money, Is.EqualTo(2000));
+        Assert.That(log, Has.Some.StartsWith("Tenjin: transaction pack_1000_coins x1"));
+        Assert.That(log, Has.Some.EqualTo("FirebaseAnalytics: event store_purchase_success_pack_1000_coins"));
+    }
+
+    // ---- Notifications ----
+
+    [Test]
+    public void Notifications_ProducingLivesAndTakingTheDailyRewardScheduleThem_DisablingCancelsThem()
+    {
+        Boot();
+        Run("click openLifeProductionButton", "click openDailyRewardButton", "click getRewardButton");
+        Assert.That(Scheduled("lives ready"), Is.EqualTo(DateTime.Now.AddMinutes(180)).Within(TimeSpan.FromMinutes(1)));
+        Assert.That(Scheduled("daily reward"), Is.EqualTo(DateTime.Now.AddMinutes(1440)).Within(TimeSpan.FromMinutes(1)));
+
+        Run("wait 2", "click settingsButton", "slide notificationsOnOffSlider 0");
+        Assert.That(Scheduled("lives ready"), Is.Null);
+        Assert.That(Scheduled("daily reward"), Is.Null);
+    }
+
+    [Test]
+    public void Notifications_SpeedingUpMovesLivesReadyEarlier_DisabledSchedulesNothing()
+    {
+        var container = Project();
+        var production = container.Resolve<LifeProductionService>();
+        production.Begin();
+        production.Advance();
+        Assert.That(Scheduled("lives ready"), Is.EqualTo(DateTime.Now.AddMinutes(150)).Within(TimeSpan.FromMinutes(1)));
+
+        GamePlayerSettings.disableNotification.Value = true;
+        log.Clear();
+        production.Begin();
+        container.Resolve<DailyRewardService>().GiveReward();
+        Assert.That(log.Where(l => l.Contains("scheduled")), Is.Empty);
+    }
+
     // ---- Audio ----
 
     /// <summary>The volume of the background music source that plays this clip.</summary>
@@ -270,16 +436,15 @@ public class SettingsAndServicesTests : GameFixture
     [Test]
     public void Audio_MusicFollowsTheSceneAndChapter_AndTheMusicSettingMutesIt()
     {
-        Boot(2);
-        FrameLoop.Run(2.1f);
+        Boot();
+        Run("wait 2");
         Assert.That(Music("music main menu"), Is.EqualTo(0.6f).Within(0.01f));
 
-        SceneManager.LoadScene(ScenesFromBuildSettings.GetSceneIndexByName("Stage 2-1"));
-        FrameLoop.Run(2.1f);
+        Run("scene Stage 2-1", "wait 2");
         Assert.That(new[] { Music("music main menu"), Music("Chapter 2 music") }, Is.EqualTo(new[] { 0f, 0.6f }).Within(0.01f));
 
         GamePlayerSettings.disableMusic.Value = true;
-        FrameLoop.Run(2.1f);
+        Run("wait 2");
         Assert.That(Music("Chapter 2 music"), Is.EqualTo(0f).Within(0.01f));
         Assert.That(AudioListener.volume, Is.EqualTo(1));
         GamePlayerSettings.disableAudio.Value = true;
@@ -290,15 +455,15 @@ public class SettingsAndServicesTests : GameFixture
     [TestCase("Tutorial", "music tutorial")]
     public void Audio_HardcoreAndTutorialScenesHaveTheirOwnMusic(string scene, string clip)
     {
-        Boot(ScenesFromBuildSettings.GetSceneIndexByName(scene));
-        FrameLoop.Run(2.1f);
+        Boot(scene);
+        Run("wait 2");
         Assert.That(new[] { Music("music main menu"), Music(clip) }, Is.EqualTo(new[] { 0f, 0.6f }).Within(0.01f));
     }
 
     [Test]
     public void Audio_SoundsPlayByName_AnUnknownNameIsReported()
     {
-        var audio = Boot().Resolve<AudioSystem.AudioManager>();
+        var audio = Project().Resolve<AudioSystem.AudioManager>();
         audio.Play("level start");
         audio.PlayGroup("atirar objeto");
         Assert.That(audio.GetAudioSource("level start").isPlaying, Is.True);
@@ -317,7 +482,7 @@ public class SettingsAndServicesTests : GameFixture
     [Test]
     public void Audio_AnimationSyncPlaysEachTrackOncePerStateEntry()
     {
-        var group = Boot().Resolve<AudioSystem.AudioManager>().GetAudioGroup("atirar objeto");
+        var group = Project().Resolve<AudioSystem.AudioManager>().GetAudioGroup("atirar objeto");
         group.audios = Counting().audios;
         var sync = ScriptableObject.CreateInstance<StateMachines.AudioSincronization.AudioSyncStateMachine>();
         sync.tracks = new[] { new StateMachines.AudioSincronization.SyncTrack { normalizedTime = 0.5f, audioGroupName = "atirar objeto" } };
