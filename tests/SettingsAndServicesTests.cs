@@ -232,6 +232,45 @@ public class SettingsAndServicesTests : HostFixture
     }
 
     [Test]
+    public void Promotion_TheCarouselTurnsUntilTouched_ATapOpensThePromotion_ASwipeDoesNot()
+    {
+        RemoteValues($@"{{""promotion"": {Promotion()}}}");
+        Boot();
+        var carousel = UnityEngine.Object.FindObjectOfType<UnityEngine.UI.Extensions.ScrollSnap>();
+        RunUntil(() => ProjectContext.Instance.Container.Resolve<IPromotionService>().hasInitialized);
+        int page = carousel.CurrentPage();
+        Run("wait 2");
+        Assert.That(carousel.CurrentPage(), Is.EqualTo(1 - page));
+        Run("wait 2");
+        Assert.That(carousel.CurrentPage(), Is.EqualTo(page));
+
+        Input.SetMouse(new Vector3(100, 100), true);
+        FrameLoop.RunFrame();
+        UnityEngine.EventSystems.EventSystem.PointerDown(carousel.gameObject);
+        Input.SetMouse(new Vector3(160, 100), false);
+        FrameLoop.RunFrame();
+        UnityEngine.EventSystems.EventSystem.PointerUp(carousel.gameObject);
+        Run("wait 1");
+        Assert.That(Menu<DynamicPromotionMenu>.instance == null);
+
+        Run("press PromoBanner", "wait 4");
+        Assert.That(carousel.CurrentPage(), Is.EqualTo(page));
+        Run("release PromoBanner");
+        Assert.That(Menu<DynamicPromotionMenu>.instance != null);
+    }
+
+    [Test]
+    public void Promotion_TheBannerOpensTheMenuTheRemoteValueNames()
+    {
+        RemoteValues($@"{{""promotion"": {Promotion()}, ""promotion_menu_to_open"": ""settings""}}");
+        Boot();
+        RunUntil(() => UnityEngine.Object.FindObjectOfType<DynamicPromotionBanner>().promotionBannerGO.activeSelf);
+        Run("click promotionBannerGO");
+        Assert.That(Menu<Menus.MainMenu.SettingsMenu>.instance != null);
+        Assert.That(Menu<DynamicPromotionMenu>.instance == null);
+    }
+
+    [Test]
     public void Promotion_AnEmptyPromotionShowsNoBanner()
     {
         RemoteValues(@"{""promotion"": """"}");
