@@ -500,13 +500,12 @@ public class SettingsAndServicesTests : HostFixture
     }
 
     [Test]
-    public void Audio_SoundsPlayByName_AnUnknownNameIsReported()
+    public void Audio_AStagePlaysItsStartSoundByName_AnUnknownNameIsReported()
     {
-        var audio = Project().Resolve<AudioSystem.AudioManager>();
-        audio.Play("level start");
-        audio.PlayGroup("atirar objeto");
+        Boot("Stage 1-1");
+        var audio = AudioSystem.AudioManager.instance;
         Assert.That(audio.GetAudioSource("level start").isPlaying, Is.True);
-        Assert.That(audio.GetAudioGroup("atirar objeto").isPlaying, Is.True);
+        Assert.That(Run("show"), Does.Contain("level start / Audio Source 1"));
 
         audio.Play("no such sound");
         Assert.That(log, Has.Some.Contains("no such sound"));

@@ -1,5 +1,5 @@
 // Stands for Unity's audio, particles, rendering, textures, WWW, GUILayout and Playables. Here nothing
-// is heard or drawn: an AudioSource "plays" for its clip's length; a Texture2D keeps its size and PNG
+// is heard or drawn: an AudioSource "plays" for its clip's length (a blank clip's is a second); a Texture2D keeps its size and PNG
 // bytes (EncodeToPNG writes a real blank PNG when it has none); WWW does a real GET (http/https with
 // HttpClient, file:// from disk) and is done when the answer is in (a frame that asks gives it up to a
 // frame of real time); a PlayableDirector advances its time each frame and stops at its asset's duration.
@@ -13,7 +13,8 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        public float length { get; internal set; }
+        /// <summary>A blank clip lasts a second.</summary>
+        public float length { get; internal set; } = 1;
     }
 
     public static class AudioListener
