@@ -123,7 +123,7 @@ public class SettingsAndServicesTests : HostFixture
 
         Run("slide soundOnOffSlider 0", "slide musicOnOffSlider 0", "slide notificationsOnOffSlider 0", "wait 2", "click openLifeProductionButton");
 
-        Assert.That(Run("show"), Does.Contain("audio muted: \n"));
+        Assert.That(Run("show"), Does.Contain("audio muted: " + Environment.NewLine));
         Assert.That(log, Has.None.Contains("scheduled"));
         Assert.That(new[] { PlayerPrefs.GetInt("disable_audio"), PlayerPrefs.GetInt("disable_music"), PlayerPrefs.GetInt("disable_notification") },
             Is.EqualTo(new[] { 1, 1, 1 }));
@@ -423,16 +423,20 @@ public class SettingsAndServicesTests : HostFixture
     }
 
     [Test]
-    public void Attribution_APaidPurchaseIsReported_WithTheRemoteMultiplier()
+    public void Attribution_PaidPurchasesAreReported_WithTheRemoteMultiplierAndThePromotionsItems()
     {
-        RemoteValues(@"{""purchase_multiplier_1000"": ""2""}");
+        RemoteValues($@"{{""purchase_multiplier_1000"": ""2"", ""promotion"": {Promotion()}}}");
         Boot();
+        RunUntil(() => ProjectContext.Instance.Container.Resolve<IPromotionService>().hasInitialized);
         UnityPurchasing.ApprovePurchases = true;
-        ProjectContext.Instance.Container.Resolve<SdkIntegration.Store.IStore>().BuyItem("pack_1000_coins");
+        var store = ProjectContext.Instance.Container.Resolve<SdkIntegration.Store.IStore>();
+        store.BuyItem("pack_1000_coins");
+        store.BuyItem("promo_pack");
         Run("wait 0.5");
-        Assert.That(Inventory.money, Is.EqualTo(2000));
-        Assert.That(log, Has.Some.StartsWith("Tenjin: transaction pack_1000_coins x1"));
-        Assert.That(log, Has.Some.EqualTo("FirebaseAnalytics: event store_purchase_success_pack_1000_coins"));
+        Assert.That(Inventory.money, Is.EqualTo(2500));
+        Assert.That(Inventory.life, Is.EqualTo(5));
+        Assert.That(log.Where(l => l.StartsWith("Tenjin: transaction ")).Select(l => l.Split(' ')[2]), Is.EqualTo(new[] { "pack_1000_coins", "promo_pack" }));
+        Assert.That(log, Has.Some.EqualTo("FirebaseAnalytics: event store_purchase_success_promo_pack"));
     }
 
     // ---- Notifications ----
