@@ -20,10 +20,15 @@ public static class Host
     /// <summary>Seconds of game time run after a click, press, release or back.</summary>
     const float Settle = 0.5f;
 
-    /// <summary>Loads the scene through the recipes and runs frames until it is loaded and started.</summary>
+    /// <summary>
+    /// Loads the build's first scene, as a device does (its project context loads the saved progress), then
+    /// the scene asked for through the recipes, and runs frames until it is loaded and started.
+    /// </summary>
     public static void Boot(int sceneIndex = 2)
     {
         SceneManager.builder = Scenes.Build;
+        SceneManager.LoadScene(0);
+        FrameLoop.RunFrame();
         SceneManager.LoadScene(sceneIndex);
         RunUntilLoaded(sceneIndex);
     }
@@ -64,18 +69,24 @@ public static class Host
                 FrameLoop.Run(seconds);
                 return "";
             case "show":
-                return Show();
+                return rest.Length > 0 ? ShowOne(rest) : Show();
             case "pause":
             case "resume":
                 FrameLoop.Pause(words[0] == "pause");
                 return "";
             case "scene":
                 return LoadScene(rest);
+            case "screen":
+                var size = rest.Split('x');
+                if (size.Length != 2 || !int.TryParse(size[0], out int width) || !int.TryParse(size[1], out int height) || width <= 0 || height <= 0)
+                    return "screen needs <width>x<height> in pixels";
+                (Screen.width, Screen.height) = (width, height);
+                return "";
             case "slide":
                 return Slide(words.Skip(1).Take(words.Length - 2).ToArray(), words.Last());
             case "help":
                 return "commands: click <name>, press <name>, release <name>, slide <name> <value>, tap <x,z>, drag <x,z> <x,z> ..., back, "
-                    + "wait <seconds>, show, pause, resume, scene <name or index>";
+                    + "wait <seconds>, show [name], pause, resume, scene <name or index>, screen <width>x<height>; an object may be named parent/child, the child by name or shown text";
             default:
                 return "unknown command '" + words[0] + "' (try help)";
         }
@@ -85,10 +96,15 @@ public static class Host
     static IEnumerable<GameObject> Active() =>
         Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Reverse();
 
-    /// <summary>The object of that name, else the button whose label reads it.</summary>
+    /// <summary>The object of that name (or a prefab's copy of that name), newest first.</summary>
     static GameObject Find(string name) =>
+        name.Contains('/') ? FindUnder(name.Substring(0, name.LastIndexOf('/')), name.Substring(name.LastIndexOf('/') + 1)) :
         Active().FirstOrDefault(g => g.name == name) ?? Active().FirstOrDefault(g => string.Equals(g.name, name, StringComparison.OrdinalIgnoreCase))
-        ?? Active().FirstOrDefault(g => g.GetComponent<Button>() != null && g.GetComponentInChildren<TextMeshProUGUI>()?.text == name);
+        ?? Active().FirstOrDefault(g => g.name == name + "(Clone)");
+
+    /// <summary>"parent/child": the first active object under the parent with that name or showing that text.</summary>
+    static GameObject FindUnder(string parent, string name) => Find(parent)?.GetComponentsInChildren<Transform>().Select(t => t.gameObject)
+        .FirstOrDefault(g => g.name == name || g.GetComponent<TextMeshProUGUI>()?.text == name);
 
     static string Pointer(string name, Func<GameObject, bool> send, string verb)
     {
@@ -196,6 +212,19 @@ public static class Host
                     + (enemy.isDead ? " dead" : enemy is Zombie z && z.isStunned || enemy is Entities.Human.Human_V2 h && h.isStunned ? " stunned" : ""));
             text.Append(Scenes.Map());
         }
+        foreach (var line in Scenes.Shown)
+            text.AppendLine(line());
+        return text.ToString().TrimEnd();
+    }
+
+    /// <summary>One object (e.g. a chapter of the stages menu): its texts and buttons.</summary>
+    static string ShowOne(string name)
+    {
+        var target = Find(name);
+        if (target == null)
+            return "no active object named '" + name + "'";
+        var text = new StringBuilder();
+        Describe(target, target.name, text);
         return text.ToString().TrimEnd();
     }
 
@@ -214,7 +243,8 @@ public static class Host
 
     /// <summary>
     /// One line: the name, the non-empty texts under the object, the buttons that take a click, the
-    /// sliders, the images that show a picture (a menu under a root is described on its own line).
+    /// sliders, the images that show a picture (a menu under a root is described on its own line); a
+    /// prefab's copy and an open menu are named even when they show nothing.
     /// </summary>
     static void Describe(GameObject root, string title, StringBuilder text)
     {
@@ -231,7 +261,7 @@ public static class Host
         var images = root.GetComponentsInChildren<Image>().Where(i => Own(i) && i.sprite != null && i.sprite.texture != null)
             .Select(i => $"{i.name} {i.sprite.texture.width}x{i.sprite.texture.height}").ToArray();
         var line = string.Join(", ", texts);
-        if (line.Length == 0 && buttons.Length == 0 && sliders.Length == 0 && images.Length == 0 && root.GetComponent<Menu>() == null)
+        if (line.Length == 0 && buttons.Length == 0 && !root.name.EndsWith("(Clone)") && root.GetComponent<Menu>() == null)
             return;
         text.AppendLine($"[{title}] {line}{(buttons.Length > 0 ? "  buttons: " + string.Join(" ", buttons) : "")}"
             + (sliders.Length > 0 ? "  sliders: " + string.Join(" ", sliders) : "") + (images.Length > 0 ? "  images: " + string.Join(" ", images) : ""));

@@ -16,7 +16,7 @@ using Zenject;
 /// next two turns. The turn is planned when it begins, so skipping it lands the zombie where the
 /// turn would have left it.
 /// </summary>
-public class Zombie : Interactable, IEnemy
+public class Zombie : Interactable, IEnemy, IEntity
 {
     private static readonly int isWalkingKey = Animator.StringToHash("is_walking");
     private static readonly int onDieKey = Animator.StringToHash("on_die");
@@ -292,7 +292,7 @@ public class Zombie : Interactable, IEnemy
 
         isDead = true;
         alreadyInteracted = true;
-        stunnedTurns = 0;
+        // The stun is kept: the player's stab, which kills first, still picks the stunned blow.
         interactionIcon.SetActive(false);
         anim.SetInteger(dieTypeKey, (int)deathType);
         anim.SetTrigger(onDieKey);

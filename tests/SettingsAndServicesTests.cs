@@ -133,14 +133,14 @@ public class SettingsAndServicesTests : HostFixture
     public void Languages_SwitchTheOpenLabels_AndTheRateAppPrompt()
     {
         Boot();
-        Run("click settingsButton", "click languagesButton", "click Portuguese");
+        Run("click settingsButton", "click languagesButton", "click LanguagesMenu/Portuguese");
         Assert.That(MainMenu.instance.currentStageText.text, Is.EqualTo("Capítulo 1 / Fase 1"));
         Assert.That(PlayerPrefs.GetString("language"), Is.EqualTo("Portuguese"));
 
         Run("scene Main Menu");
         Assert.That(log, Has.Some.StartsWith("RateMyApp: Avalie o jogo / "));
 
-        Run("click settingsButton", "click languagesButton", "click English", "click okButton");
+        Run("click settingsButton", "click languagesButton", "click LanguagesMenu/English", "click okButton");
         Assert.That(MainMenu.instance.currentStageText.text, Is.EqualTo("Chapter 1 / Level 1"));
     }
 

@@ -83,7 +83,7 @@ namespace UnityEngine
             ApplicationPausing?.Invoke(paused);
         }
 
-        /// <summary>Destroys every object and clears time, input, scenes, assets and pending work.</summary>
+        /// <summary>Destroys every object and clears time, input, scenes, assets, pending work and the pause listeners.</summary>
         public static void Reset()
         {
             foreach (var go in Lifecycle.live.ToArray())
@@ -103,6 +103,7 @@ namespace UnityEngine
             SceneManager.Clear();
             Resources.cache.Clear();
             PlayerPrefs.Forget();
+            ApplicationPausing = null;
             Resetting?.Invoke();
         }
 
