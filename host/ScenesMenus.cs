@@ -35,7 +35,11 @@ public static partial class Scenes
         var prison = Prefab<Menus.PrisionAvailableMenu>("PrisionAvailableMenu");
         Label(Make("image", prison.transform), "the prison chapter is out");
 
-        manager.menuPrefabs.AddRange(new Menu[] { stagesMenu, report, prison });
+        var languages = Prefab<LanguagesMenu>("LanguagesMenu");
+        languages.languageButtonPrefab = Prefab<Button>("languageButton");
+        Make("Text", languages.languageButtonPrefab.transform).AddComponent<TextMeshProUGUI>();
+
+        manager.menuPrefabs.AddRange(new Menu[] { stagesMenu, report, prison, languages });
     }
 
     /// <summary>A prefab asset: a root that is never woken itself, holding the component.</summary>
