@@ -21,6 +21,9 @@ public static partial class Scenes
         Label(Child<Image>(stage, "lockImage").gameObject, "locked");
         Set(stage, "skulls", Labels(stage, "skull", "skull", "skull"));
         Set(chapter, "stageDisplayPrefab", stage);
+        var hardcore = Prefab<HardcoreStageDisplay>("Hardcore stage");
+        Label(Child<Image>(hardcore, "lockImage").gameObject, "locked");
+        Set(chapter, "hardcoreStageDisplayPrefab", hardcore);
 
         var report = Prefab<StageReportMenu>("StageReportMenu");
         Child<TextMeshProUGUI>(report, "levelTitleText");
@@ -32,7 +35,11 @@ public static partial class Scenes
         var prison = Prefab<Menus.PrisionAvailableMenu>("PrisionAvailableMenu");
         Label(Make("image", prison.transform), "the prison chapter is out");
 
-        manager.menuPrefabs.AddRange(new Menu[] { stagesMenu, report, prison });
+        var languages = Prefab<LanguagesMenu>("LanguagesMenu");
+        languages.languageButtonPrefab = Prefab<Button>("languageButton");
+        Make("Text", languages.languageButtonPrefab.transform).AddComponent<TextMeshProUGUI>();
+
+        manager.menuPrefabs.AddRange(new Menu[] { stagesMenu, report, prison, languages });
         CluePrefabs(manager, chapter);
     }
 

@@ -16,7 +16,7 @@ using Zenject;
 /// next two turns. The turn is planned when it begins, so skipping it lands the zombie where the
 /// turn would have left it.
 /// </summary>
-public class Zombie : Interactable, IEnemy
+public class Zombie : Interactable, IEnemy, IEntity
 {
     private static readonly int isWalkingKey = Animator.StringToHash("is_walking");
     private static readonly int onDieKey = Animator.StringToHash("on_die");
@@ -175,7 +175,9 @@ public class Zombie : Interactable, IEnemy
                     break;
 
                 case ZombieAction.ActionType.Turn:
-                    var euler = plan.euler = RotationUtil.RotateMyEuler(plan.euler, Vector3.up, action.AngleToEuler().y);
+                    // Whole degrees, so that a zombie turned to face north reads a yaw of 0.
+                    var turned = RotationUtil.RotateMyEuler(plan.euler, Vector3.up, action.AngleToEuler().y);
+                    var euler = plan.euler = new Vector3(0f, Mathf.RoundToInt(turned.y) % 360, 0f);
                     plan.steps.Add(() => TurnObservable(euler));
                     break;
 
@@ -292,7 +294,7 @@ public class Zombie : Interactable, IEnemy
 
         isDead = true;
         alreadyInteracted = true;
-        stunnedTurns = 0;
+        // The stun is kept: the player's stab, which kills first, still picks the stunned blow.
         interactionIcon.SetActive(false);
         anim.SetInteger(dieTypeKey, (int)deathType);
         anim.SetTrigger(onDieKey);
