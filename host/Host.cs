@@ -113,6 +113,9 @@ public static class Host
             return "no active object named '" + name + "'";
         bool handled = send(target) || target.GetComponents<IEventSystemHandler>().Length > 0;
         FrameLoop.Run(Settle);
+        var selectable = target.GetComponent<Selectable>();
+        if (selectable != null && !selectable.interactable)
+            return "'" + name + "' is disabled";
         return handled ? "" : "nothing takes a " + verb + " on '" + name + "'";
     }
 
