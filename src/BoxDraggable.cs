@@ -11,27 +11,14 @@ using Zenject;
 /// </summary>
 public class BoxDraggable : Interactable
 {
-    [SerializeField] private GameObject interactionIcon;
-
     [Inject] private AudioManager audioManager;
 
     public bool isDragging { get; private set; }
-
-    protected override void Start()
-    {
-        base.Start();
-        interactionIcon.SetActive(false);
-    }
 
     /// <summary>
     /// The player drives the push itself, so nothing more happens here.
     /// </summary>
     public override IObservable<Unit> InteractObservable() => Observable.ReturnUnit();
-
-    public override void ShowInteractIcon(bool state)
-    {
-        interactionIcon.SetActive(state);
-    }
 
     public void BeginDrag()
     {

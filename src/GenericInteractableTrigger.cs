@@ -14,16 +14,9 @@ public class GenericInteractableTrigger : Interactable
     public UnityEvent OnInteract;
 
     [SerializeField] private Player.Keys.InteractionType interactionType = Player.Keys.InteractionType.Lever;
-    [SerializeField] private GameObject interactionIcon;
     [SerializeField] private float interactionDuration = 1f;
 
     [Inject] private Player player;
-
-    protected override void Start()
-    {
-        base.Start();
-        interactionIcon.SetActive(false);
-    }
 
     public override IObservable<Unit> InteractObservable()
     {
@@ -33,7 +26,7 @@ public class GenericInteractableTrigger : Interactable
         return Observable.Defer(() =>
         {
             alreadyInteracted = true;
-            interactionIcon.SetActive(false);
+            ShowInteractIcon(false);
             player.LookAt(position);
             player.anim.SetInteger(Player.Keys.interactionType, (int)interactionType);
             player.anim.SetTrigger(Player.Keys.onInteract);
@@ -41,10 +34,5 @@ public class GenericInteractableTrigger : Interactable
             OnInteract.Invoke();
             return Observable.Timer(TimeSpan.FromSeconds(interactionDuration)).AsUnitObservable();
         });
-    }
-
-    public override void ShowInteractIcon(bool state)
-    {
-        interactionIcon.SetActive(!alreadyInteracted && state);
     }
 }

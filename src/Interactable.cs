@@ -3,6 +3,7 @@ using System.Collections;
 using Entities;
 using Interactables;
 using UniRx;
+using UnityEngine;
 
 /// <summary>
 /// Base of what the player can act on at the end of a path: the interaction runs when its
@@ -10,6 +11,8 @@ using UniRx;
 /// </summary>
 public abstract class Interactable : Entity, IInteractable
 {
+    [SerializeField] private GameObject interactIcon;
+
     public virtual bool canJoinTile => false;
 
     public bool alreadyInteracted { get; protected set; }
@@ -18,7 +21,19 @@ public abstract class Interactable : Entity, IInteractable
 
     public abstract IObservable<Unit> InteractObservable();
 
-    public abstract void ShowInteractIcon(bool state);
+    protected override void Start()
+    {
+        base.Start();
+        interactIcon.SetActive(false);
+    }
+
+    /// <summary>
+    /// The icon shows while the player's path ends on it, unless it has been used already.
+    /// </summary>
+    public virtual void ShowInteractIcon(bool state)
+    {
+        interactIcon.SetActive(!alreadyInteracted && state);
+    }
 
     public void EmitInteractionEvent()
     {

@@ -10,15 +10,8 @@ using UnityEngine;
 public abstract class Pickup : Interactable
 {
     [SerializeField] protected GameObject graphics;
-    [SerializeField] private GameObject interactionIcon;
 
     public override bool canJoinTile => true;
-
-    protected override void Start()
-    {
-        base.Start();
-        interactionIcon.SetActive(false);
-    }
 
     public override IObservable<Unit> InteractObservable()
     {
@@ -30,7 +23,7 @@ public abstract class Pickup : Interactable
             alreadyInteracted = true;
             var pickedUp = PickUp();
             graphics.SetActive(false);
-            interactionIcon.SetActive(false);
+            ShowInteractIcon(false);
             EmitInteractionEvent();
             return pickedUp;
         });
@@ -40,11 +33,6 @@ public abstract class Pickup : Interactable
     /// What taking it gives; the returned stream ends when the pickup is over.
     /// </summary>
     protected abstract IObservable<Unit> PickUp();
-
-    public override void ShowInteractIcon(bool state)
-    {
-        interactionIcon.SetActive(!alreadyInteracted && state);
-    }
 
     protected override void OnStoreTurnData(Hashtable hashtable)
     {

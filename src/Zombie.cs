@@ -27,7 +27,6 @@ public class Zombie : Interactable, IEnemy, IEntity
 
     [SerializeField] private ZombieLoop[] loops = new ZombieLoop[0];
     [SerializeField] private BodyParts m_bodyParts;
-    [SerializeField] private GameObject interactionIcon;
     [SerializeField] private float walkSpeed = 2f;
     [SerializeField] private float turnDuration = 0.3f;
 
@@ -64,18 +63,7 @@ public class Zombie : Interactable, IEnemy, IEntity
         anim = GetComponent<Animator>();
     }
 
-    protected override void Start()
-    {
-        base.Start();
-        interactionIcon.SetActive(false);
-    }
-
     public override IObservable<Unit> InteractObservable() => Observable.ReturnUnit();
-
-    public override void ShowInteractIcon(bool state)
-    {
-        interactionIcon.SetActive(state && !isDead);
-    }
 
     public IObservable<Unit> ProcessTurn()
     {
@@ -295,7 +283,7 @@ public class Zombie : Interactable, IEnemy, IEntity
         isDead = true;
         alreadyInteracted = true;
         // The stun is kept: the player's stab, which kills first, still picks the stunned blow.
-        interactionIcon.SetActive(false);
+        ShowInteractIcon(false);
         anim.SetInteger(dieTypeKey, (int)deathType);
         anim.SetTrigger(onDieKey);
         died.OnNext(deathType);

@@ -28,7 +28,6 @@ namespace Entities.Human
         private const int knifeDieType = 4;
 
         [SerializeField] private BodyParts m_bodyParts;
-        [SerializeField] private GameObject interactionIcon;
         [SerializeField] private int sightRange = 5;
 
         [Inject] private EntityMoveSignal entityMoveSignal;
@@ -49,7 +48,6 @@ namespace Entities.Human
         protected override void Start()
         {
             base.Start();
-            interactionIcon.SetActive(false);
             entityMoveSignal.AsObservable
                 .Where(entity => entity is Player)
                 .Subscribe(_ => WatchPlayer())
@@ -57,11 +55,6 @@ namespace Entities.Human
         }
 
         public override IObservable<Unit> InteractObservable() => Observable.ReturnUnit();
-
-        public override void ShowInteractIcon(bool state)
-        {
-            interactionIcon.SetActive(state && !isDead);
-        }
 
         /// <summary>
         /// It keeps watch; a stun wears off one turn at a time.
@@ -146,7 +139,7 @@ namespace Entities.Human
             isDead = true;
             alreadyInteracted = true;
             stunnedTurns = 0;
-            interactionIcon.SetActive(false);
+            ShowInteractIcon(false);
             anim.SetInteger(dieTypeKey, dieType);
             anim.SetTrigger(onDieKey);
         }
