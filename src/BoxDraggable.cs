@@ -7,13 +7,11 @@ using Zenject;
 
 /// <summary>
 /// A box the player pushes or pulls along a row of free tiles; the player moves it, the box
-/// sounds while dragged. Its place is part of the turn snapshot.
+/// sounds while it is dragged. Its place is part of the turn snapshot.
 /// </summary>
 public class BoxDraggable : Interactable
 {
     [Inject] private AudioManager audioManager;
-
-    public bool isDragging { get; private set; }
 
     /// <summary>
     /// The player drives the push itself, so nothing more happens here.
@@ -22,13 +20,15 @@ public class BoxDraggable : Interactable
 
     public void BeginDrag()
     {
-        isDragging = true;
         audioManager.Play(AudioSystemKeys.moveBox);
     }
 
+    /// <summary>
+    /// The drag's sound stops with the box.
+    /// </summary>
     public void EndDrag()
     {
-        isDragging = false;
+        audioManager.GetAudio(AudioSystemKeys.moveBox)?.audioSource.Stop();
     }
 
     protected override void OnStoreTurnData(Hashtable hashtable)
