@@ -16,35 +16,26 @@ using Zenject;
 /// next two turns. The turn is planned when it begins, so skipping it lands the zombie where the
 /// turn would have left it.
 /// </summary>
-public class Zombie : Interactable, IEnemy, IEntity
+public class Zombie : Enemy, IEnemy, IEntity
 {
     private static readonly int isWalkingKey = Animator.StringToHash("is_walking");
-    private static readonly int onDieKey = Animator.StringToHash("on_die");
-    private static readonly int dieTypeKey = Animator.StringToHash("die_type");
-    private static readonly int isStunnedKey = Animator.StringToHash("is_stunned");
 
     public ZombieType zombieType;
 
     [SerializeField] private ZombieLoop[] loops = new ZombieLoop[0];
-    [SerializeField] private BodyParts m_bodyParts;
     [SerializeField] private float walkSpeed = 2f;
     [SerializeField] private float turnDuration = 0.3f;
 
     [Inject] private EntityMoveSignal entityMoveSignal;
 
     private ZombieAnimation zombieAnimation;
-    private Animator anim;
     private int loopIndex;
-    private int stunnedTurns;
     private TurnPlan currentPlan;
     private readonly Subject<ZombieDeathType> died = new Subject<ZombieDeathType>();
 
     public event Action OnEndTurn;
 
-    public bool isDead { get; private set; }
-    public bool isStunned => stunnedTurns > 0;
     public bool isEating => zombieAnimation.isEating;
-    public BodyParts bodyParts => m_bodyParts;
 
     /// <summary>
     /// Where a turn leaves the zombie, and whom it kills at the end.
@@ -57,13 +48,11 @@ public class Zombie : Interactable, IEnemy, IEntity
         public IZombieEnemy victim;
     }
 
-    private void Awake()
+    protected override void Awake()
     {
+        base.Awake();
         zombieAnimation = GetComponent<ZombieAnimation>();
-        anim = GetComponent<Animator>();
     }
-
-    public override IObservable<Unit> InteractObservable() => Observable.ReturnUnit();
 
     public IObservable<Unit> ProcessTurn()
     {
@@ -72,8 +61,7 @@ public class Zombie : Interactable, IEnemy, IEntity
 
         if (isStunned)
         {
-            stunnedTurns--;
-            anim.SetBool(isStunnedKey, isStunned);
+            WearOffStun();
             return EndTurnObservable();
         }
 
@@ -259,12 +247,6 @@ public class Zombie : Interactable, IEnemy, IEntity
 
     public void GetShot() => Die(null, ZombieDeathType.Pistol);
 
-    public void Stun()
-    {
-        stunnedTurns = 2;
-        anim.SetBool(isStunnedKey, true);
-    }
-
     public void DieByStab() => Die(null, ZombieDeathType.Stab);
 
     /// <summary>
@@ -277,16 +259,9 @@ public class Zombie : Interactable, IEnemy, IEntity
 
     public void Die(GameObject killer, ZombieDeathType deathType)
     {
-        if (isDead)
-            return;
-
-        isDead = true;
-        alreadyInteracted = true;
         // The stun is kept: the player's stab, which kills first, still picks the stunned blow.
-        ShowInteractIcon(false);
-        anim.SetInteger(dieTypeKey, (int)deathType);
-        anim.SetTrigger(onDieKey);
-        died.OnNext(deathType);
+        if (MarkDead((int)deathType))
+            died.OnNext(deathType);
     }
 
     /// <summary>
@@ -303,24 +278,14 @@ public class Zombie : Interactable, IEnemy, IEntity
     protected override void OnStoreTurnData(Hashtable hashtable)
     {
         base.OnStoreTurnData(hashtable);
-        hashtable["zombie.position"] = transform.position;
-        hashtable["zombie.euler"] = transform.eulerAngles;
-        hashtable["zombie.isDead"] = isDead;
-        hashtable["zombie.stunnedTurns"] = stunnedTurns;
         hashtable["zombie.loopIndex"] = loopIndex;
-        SaveTurnUtility.SaveAnimationData(hashtable, anim);
     }
 
     protected override void OnRewindTurn(Hashtable hashtable)
     {
-        base.OnRewindTurn(hashtable);
         currentPlan = null;
         DOTween.Kill(transform);
-        transform.position = (Vector3)hashtable["zombie.position"];
-        transform.eulerAngles = (Vector3)hashtable["zombie.euler"];
-        isDead = (bool)hashtable["zombie.isDead"];
-        stunnedTurns = (int)hashtable["zombie.stunnedTurns"];
+        base.OnRewindTurn(hashtable);
         loopIndex = (int)hashtable["zombie.loopIndex"];
-        SaveTurnUtility.RestoreAnimationState(hashtable, anim);
     }
 }

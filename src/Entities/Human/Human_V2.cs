@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UniRx;
@@ -14,36 +13,20 @@ namespace Entities.Human
     /// shot otherwise. It dies when attacked from behind, knifed while stunned, shot, or caught by a
     /// zombie; a brick stuns it for its next two turns.
     /// </summary>
-    public class Human_V2 : Interactable, IEnemy, IZombieEnemy
+    public class Human_V2 : Enemy, IEnemy, IZombieEnemy
     {
         private static readonly int onShootKey = Animator.StringToHash("on_shoot");
         private static readonly int onHitKey = Animator.StringToHash("on_hit");
-        private static readonly int onDieKey = Animator.StringToHash("on_die");
-        private static readonly int dieTypeKey = Animator.StringToHash("die_type");
-        private static readonly int isStunnedKey = Animator.StringToHash("is_stunned");
 
         /// <summary>
         /// Death animation of a knife, after the values of HumanDeathType.
         /// </summary>
         private const int knifeDieType = 4;
 
-        [SerializeField] private BodyParts m_bodyParts;
         [SerializeField] private int sightRange = 5;
 
         [Inject] private EntityMoveSignal entityMoveSignal;
         [Inject] private Player player;
-
-        private Animator anim;
-        private int stunnedTurns;
-
-        public bool isDead { get; private set; }
-        public bool isStunned => stunnedTurns > 0;
-        public BodyParts bodyParts => m_bodyParts;
-
-        private void Awake()
-        {
-            anim = GetComponent<Animator>();
-        }
 
         protected override void Start()
         {
@@ -54,8 +37,6 @@ namespace Entities.Human
                 .AddTo(this);
         }
 
-        public override IObservable<Unit> InteractObservable() => Observable.ReturnUnit();
-
         /// <summary>
         /// It keeps watch; a stun wears off one turn at a time.
         /// </summary>
@@ -64,10 +45,7 @@ namespace Entities.Human
             return Observable.Defer(() =>
             {
                 if (isStunned)
-                {
-                    stunnedTurns--;
-                    anim.SetBool(isStunnedKey, isStunned);
-                }
+                    WearOffStun();
 
                 WatchPlayer();
                 return Observable.ReturnUnit();
@@ -119,12 +97,6 @@ namespace Entities.Human
 
         public void GetShot() => Die((int)HumanDeathType.Shot);
 
-        public void Stun()
-        {
-            stunnedTurns = 2;
-            anim.SetBool(isStunnedKey, true);
-        }
-
         public void DieBySuffocated() => Die((int)HumanDeathType.Suffocated);
 
         public void DieByKnife() => Die(knifeDieType);
@@ -133,35 +105,8 @@ namespace Entities.Human
 
         private void Die(int dieType)
         {
-            if (isDead)
-                return;
-
-            isDead = true;
-            alreadyInteracted = true;
-            stunnedTurns = 0;
-            ShowInteractIcon(false);
-            anim.SetInteger(dieTypeKey, dieType);
-            anim.SetTrigger(onDieKey);
-        }
-
-        protected override void OnStoreTurnData(Hashtable hashtable)
-        {
-            base.OnStoreTurnData(hashtable);
-            hashtable["human.position"] = transform.position;
-            hashtable["human.euler"] = transform.eulerAngles;
-            hashtable["human.isDead"] = isDead;
-            hashtable["human.stunnedTurns"] = stunnedTurns;
-            SaveTurnUtility.SaveAnimationData(hashtable, anim);
-        }
-
-        protected override void OnRewindTurn(Hashtable hashtable)
-        {
-            base.OnRewindTurn(hashtable);
-            transform.position = (Vector3)hashtable["human.position"];
-            transform.eulerAngles = (Vector3)hashtable["human.euler"];
-            isDead = (bool)hashtable["human.isDead"];
-            stunnedTurns = (int)hashtable["human.stunnedTurns"];
-            SaveTurnUtility.RestoreAnimationState(hashtable, anim);
+            if (MarkDead(dieType))
+                stunnedTurns = 0;
         }
     }
 }
