@@ -390,7 +390,10 @@ public class SettingsAndServicesTests : HostFixture
         RemoteValues($@"{{""show_image_at_main_menu"": ""{images}{Guid.NewGuid():N}.png""}}");
         Inventory.tutorialGameMechanics = Inventory.tutorialMenuNavigation = true;
         Boot();
-        Run("wait 1.5");
+        // The image comes over HTTP, in real time: frames run until it has arrived and the menu,
+        // which applies it when it starts, has started.
+        RunUntil(() => Menu<ShowImageMenu>.instance != null);
+        FrameLoop.RunFrame();
         Assert.That(Run("show"), Does.Contain("[ShowImageMenu]   images: image 4x3"));
 
         Run("back", "scene Main Menu", "wait 1.5");
