@@ -144,7 +144,7 @@ public class GlobalContext : ScriptableObjectInstaller<GlobalContext> {
 
         Container.Bind<IStore>()
 #if UNITY_EDITOR && BYPASS_IAP || DEVELOPMENT_BUILD || ALL_OBJECT_UNLOCKED
-                 .To<MockStore>()
+                 .To<TestStore>()
 #else
                  .To<RealStore>()
 #endif
@@ -152,7 +152,7 @@ public class GlobalContext : ScriptableObjectInstaller<GlobalContext> {
 
         Container.Bind<IAdsManager>()
 #if UNITY_EDITOR && BYPASS_ADS
-                 .To<MockAdsManager>()
+                 .To<AdsManager_NoAds>()
 #else
                  .To<AdsManager_Appodeal>()
 #endif

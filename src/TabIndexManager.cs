@@ -19,8 +19,6 @@ public class TabIndexManager : MonoBehaviour
 
     public event Action<int> OnSelectedIndexChanged;
 
-    public int selectedIndex { get; private set; }
-
     public void CreateTabs(int count)
     {
         for (int i = 0; i < count; i++)
@@ -54,7 +52,6 @@ public class TabIndexManager : MonoBehaviour
 
     public void SelectTab_NoEvent(int index)
     {
-        selectedIndex = index;
         // The selected tab is the one that cannot be pressed.
         for (int i = 0; i < tabs.Count; i++)
             tabs[i].interactable = i != index;

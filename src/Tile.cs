@@ -26,15 +26,6 @@ public class Tile : MonoBehaviour
 
     public Vector3 position => transform.position;
 
-    public bool isShown => mark.activeSelf;
-
-    public Animation currentAnimation { get; private set; }
-
-    /// <summary>
-    /// Where the arrow mark points, for a box push or pull.
-    /// </summary>
-    public Vector3 direction { get; private set; }
-
     protected virtual void OnEnable()
     {
         activeTiles.Add(this);
@@ -168,7 +159,6 @@ public class Tile : MonoBehaviour
 
     public void SetAnimation(Animation animation)
     {
-        currentAnimation = animation;
     }
 
     public void UseDefaultAnimation()
@@ -178,7 +168,6 @@ public class Tile : MonoBehaviour
 
     public void SetDirection(Vector3 direction)
     {
-        this.direction = direction.normalized;
     }
 
     /// <summary>

@@ -214,6 +214,15 @@ public class ClueTests : HostFixture
 
         Run("click Chapter 1/showCluesButton", "back", "wait 1");
         Assert.That(Run("show Chapter 1/clueBadge"), Does.StartWith("no active object"));
+
+        // What was seen stays seen after a restart; a new clue raises the badge again.
+        FrameLoop.Reset();
+        Boot();
+        Run("click storyModeButton", "wait 1");
+        Assert.That(Run("show Chapter 1/clueBadge"), Does.StartWith("no active object"));
+        ProjectContext.Instance.Container.Resolve<Inventory>().AddScoreData(new StageScoreData(6, true, true, false));
+        Run("back", "click storyModeButton", "wait 1");
+        Assert.That(Run("show Chapter 1/clueBadge"), Does.Contain("new clue"));
     }
 
     [Test]
@@ -243,31 +252,5 @@ public class ClueTests : HostFixture
         StringAssert.Contains("Level 3", Header(), "no page past the last");
         Swipe(200, 600);
         StringAssert.Contains("Chapter 1 / Level 1", Header());
-    }
-
-    [Test]
-    public void TheBadgeIsOnWhileAChapterHasAFoundClueNotSeenInItsMenu()
-    {
-        Boot();
-        var inventory = ProjectContext.Instance.Container.Resolve<Inventory>();
-        var notification = ProjectContext.Instance.Container.Resolve<ClueNotification>();
-        var dismissed = new List<int>();
-        notification.OnNotificationDismissObservable.Subscribe(dismissed.Add);
-        Assert.IsFalse(notification.HasNotificationFor(0));
-
-        inventory.AddScoreData(new StageScoreData(4, true, true, false));
-        Assert.IsTrue(notification.HasNotificationFor(0));
-        Assert.IsFalse(notification.HasNotificationFor(1));
-
-        notification.DismissNotificationFor(0);
-        CollectionAssert.AreEqual(new[] { 0 }, dismissed);
-        FrameLoop.Reset();
-        Boot();
-        inventory = ProjectContext.Instance.Container.Resolve<Inventory>();
-        notification = ProjectContext.Instance.Container.Resolve<ClueNotification>();
-        Assert.IsFalse(notification.HasNotificationFor(0), "what was seen stays seen after a restart");
-
-        inventory.AddScoreData(new StageScoreData(5, true, true, false));
-        Assert.IsTrue(notification.HasNotificationFor(0), "a new clue raises it again");
     }
 }

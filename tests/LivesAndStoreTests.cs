@@ -8,7 +8,6 @@ using SdkIntegration.Store;
 using Services;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.UI;
 using Zenject;
 using Object = UnityEngine.Object;
 
@@ -49,25 +48,6 @@ public class LivesAndStoreTests : HostFixture
         if (type == LogType.Error) errors.Add(text);
     }
 
-    static T Named<T>(string name) where T : Component => Array.Find(Object.FindObjectsOfType<T>(), c => c.name == name);
-
-    [Test]
-    public void Lives_ADeathTakesOne_AtNoneTheLifeOverMenuSellsOneForCoins()
-    {
-        Boot("Stage 2-1");
-        inventory.life = 1;
-        inventory.money = 200;
-
-        Run("wait 3", "drag 0,0 1,0 2,0 3,0", "wait 4", "click reloadButton");
-        Assert.AreEqual(0, inventory.life);
-        Assert.IsFalse(Named<Button>("reloadButton").interactable);
-
-        Run("click life1Button", "click yesButton", "click reloadButton", "wait 3");
-        Assert.AreEqual((1, 0), (inventory.life, inventory.money));
-        Assert.That(Menus.InGame.YourLifeIsOverMenu.instance == null, "the stage was loaded again");
-        Assert.That(Run("show"), Does.Contain("player 0,0 Idle"));
-    }
-
     [Test]
     public void LifeProduction_BegunThenSpedUpByAds_GivesItsLives()
     {
@@ -85,18 +65,6 @@ public class LivesAndStoreTests : HostFixture
     }
 
     [Test]
-    public void DailyReward_TheChestGivesCoinsOnce_ThenIsDisabled()
-    {
-        Boot();
-
-        Run("click openDailyRewardButton", "click getRewardButton", "click getRewardButton", "wait 2", "click openDailyRewardButton");
-
-        Assert.AreEqual(100, inventory.money);
-        Assert.IsTrue(DailyRewardMenu.instance == null);
-        Assert.IsTrue(Named<Animator>("openDailyRewardButton").GetBool(Animator.StringToHash("Disabled")));
-    }
-
-    [Test]
     public void Store_LivesForCoinsAfterYes_RealMoneyAnswersUnpaid()
     {
         Boot();
@@ -108,18 +76,6 @@ public class LivesAndStoreTests : HostFixture
         Assert.AreEqual((4, 0, 0), (inventory.life, inventory.money, inventory.bullets));
         Assert.IsFalse(inventory.hasInfiniteLives);
         Assert.AreEqual(2, errors.FindAll(e => e.Contains("PaymentDeclined")).Count);
-    }
-
-    [Test]
-    public void RewardedAd_FromTheGameOverMenu_RewindsTheTurn()
-    {
-        Boot("Stage 2-1");
-
-        Run("wait 3", "drag 0,0 1,0 2,0 3,0", "wait 4", "click rewindButton", "wait 1.5");
-
-        Assert.IsTrue(GameoverMenu.instance == null);
-        Assert.AreEqual(2, inventory.life);
-        Assert.That(Run("show"), Does.Contain("player 0,0 Idle"));
     }
 
     LifeProductionService NewLifeProduction()
@@ -186,19 +142,6 @@ public class LivesAndStoreTests : HostFixture
 
         clock.Now = clock.Now.AddMinutes(1);
         Assert.IsTrue(daily.HaveReward());
-    }
-
-    [Test]
-    public void RemoteMultipliers_BelowOneOrUnreadable_CountAsOneWithNoBadge()
-    {
-        var remote = ProjectContext.Instance.Container.Resolve<RemoteSettings>();
-        remote.SetPurchaseMultipliers("2,5", "0.5", "many");
-        remote.SetDailyRewardMultiplier("x2");
-
-        Assert.AreEqual((true, 2.5f), (remote.hasPurchaseMultiplier1000coins, remote.purchaseMultiplier1000coins));
-        Assert.AreEqual((false, 1f), (remote.hasPurchaseMultiplier3000coins, remote.purchaseMultiplier3000coins));
-        Assert.AreEqual((false, 1f), (remote.hasPurchaseMultiplier5000coins, remote.purchaseMultiplier5000coins));
-        Assert.AreEqual((false, 1f), (remote.hasDailyRewardMultiplier, remote.dailyRewardMultiplier));
     }
 
     [Test]

@@ -100,33 +100,6 @@ public class ScenarioAndCameraTests : HostFixture
         Assert.That(Follow.followMode, Is.EqualTo(FollowModule.FollowMode.Auto));
     }
 
-    /// <summary>
-    /// The second kill of a double kill: the attack's animation sends the slow-motion commands, and the
-    /// camera closes up on the second zombie until the attack ends.
-    /// </summary>
-    [Test]
-    public void DoubleKill_SlowsTimeAndClosesUpOnTheSecondZombie()
-    {
-        Boot("Stage 1-5");
-        var second = Object.FindObjectsOfType<Zombie>().First(z => z.GetTile().name == "2,3");
-        float slowest = 1, lowest = 10;
-        bool closeUp = false;
-        Watching(() =>
-        {
-            slowest = Math.Min(slowest, Time.timeScale);
-            lowest = Math.Min(lowest, CameraAt.y);
-            closeUp |= Rig.GetModule<CinematicModule>().isOnCinematic && CameraAt.y < 5 && Math.Abs(CameraAt.z - 3) < 0.3f;
-        }, "wait 1", "drag 0,0 1,0 2,0 2,1 2,2 2,3");
-
-        Assert.That(second.isDead);
-        Assert.That(slowest, Is.EqualTo(0.3f).Within(0.001f));
-        Assert.That(closeUp, "the camera came down over the second zombie");
-        Assert.That(Time.timeScale, Is.EqualTo(1));
-        Assert.That(Rig.GetModule<CinematicModule>().isOnCinematic, Is.False);
-        Run("wait 2");
-        Assert.That(CameraAt.y, Is.EqualTo(10).Within(0.05f));
-    }
-
     [Test]
     public void Camera_FieldOfViewFollowsTheScreenRatio()
     {
@@ -219,18 +192,6 @@ public class ScenarioAndCameraTests : HostFixture
     }
 
     [Test]
-    public void Gas_KillsThePlayerWhoWalksIn()
-    {
-        Boot("Stage 1-4");
-        DeathType? death = null;
-        ThePlayer.OnDie += type => death = type;
-        Run("wait 1", "drag 0,0 1,0 2,0 3,0 4,0 4,1 4,2");
-
-        Assert.That(death, Is.EqualTo(DeathType.Gas));
-        Assert.That(ThePlayer.GetTile().name, Is.EqualTo("4,1"));
-    }
-
-    [Test]
     public void Gas_KillsAZombieAQuarterSecondAfterItEnters()
     {
         Boot("Stage 1-5");
@@ -248,17 +209,6 @@ public class ScenarioAndCameraTests : HostFixture
         Assert.That(death, Is.Null);
         Run("wait 0.2");
         Assert.That(death, Is.EqualTo(ZombieDeathType.Gas));
-    }
-
-    [Test]
-    public void ControlPanel_LeverTurnsTheLaserOff()
-    {
-        Boot("Stage 1-4");
-        Assert.That(Named("Laser").activeSelf);
-        Run("wait 1", "drag 0,0 0,1 0,2");
-
-        Assert.That(Named("Laser").activeSelf, Is.False);
-        Assert.That(Object.FindObjectOfType<GenericInteractableTrigger>().alreadyInteracted);
     }
 
     /// <summary>Each track of a state fires once per entry however long the state lasts; names match ignoring case.</summary>

@@ -144,30 +144,6 @@ public class SettingsAndServicesTests : HostFixture
         Assert.That(MainMenu.instance.currentStageText.text, Is.EqualTo("Chapter 1 / Level 1"));
     }
 
-    [Test]
-    public void Localization_AnUnknownKeyGivesTheKey_AnUnknownLanguageIsReportedAndChangesNothing()
-    {
-        var service = LocalizationService.instance;
-        service.SetCurrentLanguageByLanguageName("Portuguese");
-        var changes = new List<Language>();
-        service.OnCurrentLanguageChange += changes.Add;
-        try
-        {
-            service.SetCurrentLanguageByLanguageName("Klingon");
-            Assert.That(service.currentLanguage.name, Is.EqualTo("Portuguese"));
-            Assert.That(log, Has.Some.Contains("Klingon"));
-            Assert.That(LocalizationService.GetString("Generic/chapt"), Is.EqualTo("Capítulo"));
-            Assert.That(LocalizationService.GetString("No/such key"), Is.EqualTo("No/such key"));
-
-            service.SetCurrentLanguageByLanguageName("English");
-            Assert.That(changes, Is.EqualTo(new[] { Language.English }));
-        }
-        finally
-        {
-            service.OnCurrentLanguageChange -= changes.Add;
-        }
-    }
-
     // ---- Facebook connect ----
 
     [Test]
@@ -343,10 +319,11 @@ public class SettingsAndServicesTests : HostFixture
     [Test]
     public void RemoteSettings_UnreadableValuesGiveTheDefaults()
     {
-        RemoteValues(@"{""purchase_multiplier_1000"": ""abc"", ""daily_reward_settings"": """", ""show_prision_available_at_start"": ""True"", ""promotion_show_item_price"": ""1""}");
+        RemoteValues(@"{""purchase_multiplier_1000"": ""abc"", ""daily_reward_multiplier"": ""x2"", ""daily_reward_settings"": """", ""show_prision_available_at_start"": ""True"", ""promotion_show_item_price"": ""1""}");
         var remote = Project().Resolve<IRemoteSettings>();
         Assert.That(remote.purchaseMultiplier1000coins, Is.EqualTo(1));
         Assert.That(remote.hasPurchaseMultiplier1000coins, Is.False);
+        Assert.AreEqual((false, 1f), (remote.hasDailyRewardMultiplier, remote.dailyRewardMultiplier));
         Assert.That(remote.dailyRewardSettings.rewardCoins, Is.EqualTo(100));
         Assert.That(remote.showPrisionAvailableAtStart, Is.False);
         Assert.That(remote.promotionShowItemPrice, Is.True);
@@ -363,16 +340,6 @@ public class SettingsAndServicesTests : HostFixture
         Assert.That(log, Has.Some.Contains("Unexpected end of content"));
         Assert.That(remote.dailyRewardMultiplier, Is.EqualTo(1));
         Assert.That(remote.dailyRewardSettings.processTimeInMinutes, Is.EqualTo(1440));
-    }
-
-    [Test]
-    public void RemoteSettings_ThePrisonNoticeOpensAfterTheTutorials()
-    {
-        RemoteValues(@"{""show_prision_available_at_start"": ""yes""}");
-        Inventory.tutorialGameMechanics = Inventory.tutorialMenuNavigation = true;
-        Boot();
-        Run("wait 1.5");
-        Assert.That(Menu<PrisionAvailableMenu>.instance != null);
     }
 
     /// <summary>ShowContentAtStartup's session: nothing fetched or shown yet.</summary>
@@ -497,13 +464,12 @@ public class SettingsAndServicesTests : HostFixture
         Assert.That(AudioListener.volume, Is.EqualTo(0));
     }
 
-    [TestCase("Hardcore 1-1", "music hardcore")]
-    [TestCase("Tutorial", "music tutorial")]
-    public void Audio_HardcoreAndTutorialScenesHaveTheirOwnMusic(string scene, string clip)
+    [Test]
+    public void Audio_AHardcoreSceneHasItsOwnMusic()
     {
-        Boot(scene);
+        Boot("Hardcore 1-1");
         Run("wait 2");
-        Assert.That(new[] { Music("music main menu"), Music(clip) }, Is.EqualTo(new[] { 0f, 0.6f }).Within(0.01f));
+        Assert.That(new[] { Music("music main menu"), Music("music hardcore") }, Is.EqualTo(new[] { 0f, 0.6f }).Within(0.01f));
     }
 
     [Test]

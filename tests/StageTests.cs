@@ -96,8 +96,14 @@ public class StageTests : HostFixture
     {
         Boot(Stage1_5);
         Run("drag 0,0 1,0 2,0");
+        var rig = Object.FindObjectOfType<CameraController>();
         float slowest = 1;
-        Action watch = () => slowest = Math.Min(slowest, Time.timeScale);
+        bool closeUp = false;
+        Action watch = () =>
+        {
+            slowest = Math.Min(slowest, Time.timeScale);
+            closeUp |= rig.GetModule<CinematicModule>().isOnCinematic && rig.transform.position.y < 5 && Math.Abs(rig.transform.position.z - 3) < 0.3f;
+        };
         FrameLoop.Updating += watch;
         try
         {
@@ -110,8 +116,12 @@ public class StageTests : HostFixture
 
         Assert.That(ZombieAt(2, 3).isDead && Object.FindObjectsOfType<Zombie>().Count(z => z.isDead) == 2);
         Assert.That(PlayerTile, Is.EqualTo("2,2"));
-        Assert.That(slowest, Is.LessThan(1));
+        Assert.That(slowest, Is.EqualTo(0.3f).Within(0.001f));
+        Assert.That(closeUp, "the camera came down over the second zombie");
         Assert.That(Time.timeScale, Is.EqualTo(1));
+        Assert.That(rig.GetModule<CinematicModule>().isOnCinematic, Is.False);
+        Run("wait 2");
+        Assert.That(rig.transform.position.y, Is.EqualTo(10).Within(0.05f));
     }
 
     [Test]
@@ -126,10 +136,17 @@ public class StageTests : HostFixture
         Run("click restartButton");
         Assert.That(PlayerTile, Is.EqualTo("0,0"));
         Permanent.life = 1;
+        Permanent.money = 200;
         Run("drag 0,0 0,1 0,2 1,2");
         RunUntil(() => YourLifeIsOverMenu.instance != null, 5);
         Assert.That(GameoverMenu.instance == null);
         Assert.That(Permanent.life, Is.EqualTo(0));
+
+        // It sells a life for coins, and the stage is played again.
+        Run("wait 1", "click life1Button", "click yesButton", "click reloadButton", "wait 3");
+        Assert.That((Permanent.life, Permanent.money), Is.EqualTo((1, 0)));
+        Assert.That(YourLifeIsOverMenu.instance == null);
+        Assert.That(PlayerTile, Is.EqualTo("0,0"));
     }
 
     [Test]
@@ -145,6 +162,8 @@ public class StageTests : HostFixture
         WaitForGameOver();
 
         Rewind();
+        Assert.That(GameoverMenu.instance == null);
+        Assert.That(Permanent.life, Is.EqualTo(2), "the rewind gives back no life");
         Assert.That(PlayerTile, Is.EqualTo("2,3"));
         Assert.That(TileAt(2, 2).GetObject<BoxDraggable>(), Is.Not.Null);
         var zombie = ZombieAt(3, 2);
@@ -303,10 +322,12 @@ public class StageTests : HostFixture
         Boot(Stage1_4);
         var deaths = new List<DeathType>();
         Player.OnDieAsObservable().Subscribe(deaths.Add);
+        var laser = Object.FindObjectsOfType<Transform>().First(t => t.name == "Laser").gameObject;
 
         Run("drag 0,0 0,1 0,2", "wait 2");
         Assert.That(PlayerTile, Is.EqualTo("0,1"));
         Assert.That(Object.FindObjectOfType<GenericInteractableTrigger>().alreadyInteracted);
+        Assert.That(laser.activeSelf, Is.False, "the lever turned the laser off");
 
         Run("drag 0,1 1,1 1,2 2,2 2,1");
         var glass = (BreakableTile)TileAt(2, 2);
@@ -319,6 +340,7 @@ public class StageTests : HostFixture
         Assert.That(glass.isFullyBreaked, Is.False);
         Run("drag 2,1 3,1 4,1", "wait 1");
         Assert.That(deaths, Is.EqualTo(new[] { DeathType.FallInHole, DeathType.Gas }));
+        Assert.That(PlayerTile, Is.EqualTo("4,1"));
     }
 
     [Test]

@@ -1,11 +1,9 @@
 // Stands in for VoxelBusters Native Plugins' cloud key-value store: the store is kept in a local JSON file,
 // <Application.persistentDataPath>/CloudServices.json, written on every change. Initialise reads it and, in
 // the frame's update as a device answers later, raises KeyValueStoreDidInitialiseEvent (a broken file:
-// Debug.LogError and success = false, the store starts empty); Synchronise
-// re-reads it if it changed and raises KeyValueStoreDidSynchroniseEvent. When another writer changes the
-// file (its timestamp is checked each frame and on Synchronise), the store reloads it and raises
-// KeyValueStoreDidChangeExternallyEvent with the changed keys. Values keep their JSON kinds: reading a
-// value as another kind throws InvalidCastException. FrameLoop.Resetting drops the instance and the handlers.
+// Debug.LogError and success = false, the store starts empty); Synchronise raises
+// KeyValueStoreDidSynchroniseEvent; KeyValueStoreDidChangeExternallyEvent is never raised (no other writer
+// here). Values keep their JSON kinds: reading a value as another kind throws InvalidCastException. FrameLoop.Resetting drops the instance and the handlers.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,14 +45,13 @@ namespace VoxelBusters.NativePlugins
 
         string path;
         JObject store = new JObject();
-        DateTime stamp;
         bool initialised;
         bool? answer;
 
         public void Initialise()
         {
             path = Path.Combine(Application.persistentDataPath, "CloudServices.json");
-            answer = Load(out _);
+            answer = Load();
             FrameLoop.Updating -= OnFrame;
             FrameLoop.Updating += OnFrame;
         }
@@ -63,8 +60,7 @@ namespace VoxelBusters.NativePlugins
 
         public void Synchronise()
         {
-            var success = path != null && (Stamp() == stamp || Reload());
-            KeyValueStoreDidSynchroniseEvent?.Invoke(success);
+            KeyValueStoreDidSynchroniseEvent?.Invoke(path != null);
         }
 
         public bool GetBool(string key) => Get<bool>(key);
@@ -106,22 +102,14 @@ namespace VoxelBusters.NativePlugins
             if (path == null)
                 return;
             File.WriteAllText(path, store.ToString(Formatting.None));
-            stamp = Stamp();
         }
 
-        DateTime Stamp() => File.Exists(path) ? File.GetLastWriteTimeUtc(path) : DateTime.MinValue;
-
         /// <summary>Reads the file into the store (a missing file is an empty store); false when it is broken.</summary>
-        bool Load(out string[] changedKeys)
+        bool Load()
         {
-            changedKeys = new string[0];
-            stamp = Stamp();
             try
             {
-                var read = File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
-                changedKeys = store.Properties().Select(p => p.Name).Union(read.Properties().Select(p => p.Name))
-                    .Where(k => !JToken.DeepEquals(store[k], read[k])).ToArray();
-                store = read;
+                store = File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
                 return true;
             }
             catch (Exception e)
@@ -131,15 +119,7 @@ namespace VoxelBusters.NativePlugins
             }
         }
 
-        bool Reload()
-        {
-            var loaded = Load(out var changedKeys);
-            if (changedKeys.Length > 0)
-                KeyValueStoreDidChangeExternallyEvent?.Invoke(changedKeys);
-            return loaded;
-        }
-
-        /// <summary>Answers Initialise, then checks the file for another writer's change.</summary>
+        /// <summary>Answers Initialise.</summary>
         void OnFrame()
         {
             if (answer is bool loaded)
@@ -148,8 +128,6 @@ namespace VoxelBusters.NativePlugins
                 initialised = loaded;
                 KeyValueStoreDidInitialiseEvent?.Invoke(loaded);
             }
-            if (Stamp() != stamp)
-                Reload();
         }
 
         /// <summary>A JSON value as the plain object the getters hand out: string, bool, long, double, list, dictionary.</summary>

@@ -61,12 +61,10 @@ namespace Services.SyncServices
                                     Debug.LogError("Erro ao inicializar cloud save");
 
                                 hasInitialized = true;
-                                MigrateLegacyKeys();
                             };
             }
 
-            if (hasInitialized)
-                MigrateLegacyKeys();
+            MigrateLegacyKeys();
 
             // Every reported progress writes to both cloud and file. This is subscribed before the
             // cloud load may have run.
@@ -145,7 +143,7 @@ namespace Services.SyncServices
         }
 
         /// <summary>
-        /// Once the progress is loaded, the clue keys of the oldest saves join it, and it is saved.
+        /// The clue keys of the oldest saves join the progress read at start, and it is saved.
         /// </summary>
         private void MigrateLegacyKeys()
         {
