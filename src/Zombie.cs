@@ -11,9 +11,9 @@ using Zenject;
 
 /// <summary>
 /// A zombie. Each turn it runs the next of its patrol loops (walk, turn, sleep) and kills the
-/// player or a human that stands next to it in front or at a side, then stays eating. It never
-/// sees behind it. It dies by the player's knife, a pistol shot or gas; a brick stuns it for its
-/// next two turns. The turn is planned when it begins, so skipping it lands the zombie where the
+/// player or a human that stands next to it in front or at a side, then stays eating; the player
+/// arriving there in his own turn is killed at once. It never sees behind it. It dies by the
+/// player's knife, a pistol shot or gas; a brick stuns it for its next two turns. The turn is planned when it begins, so skipping it lands the zombie where the
 /// turn would have left it.
 /// </summary>
 public class Zombie : Enemy, IEnemy, IEntity
@@ -52,6 +52,24 @@ public class Zombie : Enemy, IEnemy, IEntity
     {
         base.Awake();
         zombieAnimation = GetComponent<ZombieAnimation>();
+    }
+
+    protected override void Start()
+    {
+        base.Start();
+        entityMoveSignal.AsObservable
+            .Where(entity => entity is Player)
+            .Subscribe(entity => WatchPlayer((Player)entity))
+            .AddTo(this);
+    }
+
+    /// <summary>
+    /// A living, unstunned zombie that sees the player arrive in front or at a side attacks him there.
+    /// </summary>
+    private void WatchPlayer(Player player)
+    {
+        if (!isDead && !isStunned && !isEating && !player.isDead && Victims(position, transform.eulerAngles).Contains(player))
+            Attack(player);
     }
 
     public IObservable<Unit> ProcessTurn()
@@ -176,9 +194,11 @@ public class Zombie : Enemy, IEnemy, IEntity
     }
 
     /// <summary>
-    /// The player or human next to the given place, in front or at a side, with no wall between.
+    /// The first player or human next to the given place, in front or at a side, with no wall between.
     /// </summary>
-    private IZombieEnemy FindVictim(Vector3 from, Vector3 euler)
+    private IZombieEnemy FindVictim(Vector3 from, Vector3 euler) => Victims(from, euler).FirstOrDefault();
+
+    private IEnumerable<IZombieEnemy> Victims(Vector3 from, Vector3 euler)
     {
         var rotation = Quaternion.Euler(euler);
         foreach (var direction in new[] { Vector3.forward, Vector3.right, Vector3.left })
@@ -190,10 +210,8 @@ public class Zombie : Enemy, IEnemy, IEntity
 
             var victim = tile.GetObject<IZombieEnemy>();
             if (victim != null && !IsDead(victim))
-                return victim;
+                yield return victim;
         }
-
-        return null;
     }
 
     private static bool IsDead(IZombieEnemy victim)

@@ -171,7 +171,7 @@ public class ClueTests : HostFixture
         Assert.That(clue.rotation, Is.Not.EqualTo(turned), "the finger turns it");
         Assert.That(File.ReadAllText(CollectableProgressSyncService.LOCAL_SAVE_PATH), Is.EqualTo("clue 1-5"));
 
-        Run("click closeButton", "drag 1,1 1,2 1,3 1,4 2,4 3,4 4,4", "wait 1", "click quitButton", "wait 1");
+        Run("click closeButton", "drag 1,1 2,1 2,2 2,3", "wait 2", "drag 2,2 2,3 2,4 3,4 4,4", "wait 1", "click quitButton", "wait 1");
         var inventory = ProjectContext.Instance.Container.Resolve<Inventory>();
         Assert.That(inventory.stageData.Single(s => s.levelIndex == 7).clueFound);
     }

@@ -232,6 +232,23 @@ public class StageTests : HostFixture
     // ---- the rules and error paths ----
 
     [Test]
+    public void Zombie_KillsThePlayerArrivingInFrontOfIt_AndIsKilledFromBehind()
+    {
+        Boot(Stage1_1);
+        var deaths = new List<DeathType>();
+        Player.OnDieAsObservable().Subscribe(deaths.Add);
+        Run("wait 4", "click nextButton", "drag 0,0 0,1 0,2 0,3 0,4 1,4 2,4 2,3");
+        Assert.That(deaths, Is.EqualTo(new[] { DeathType.Zombie }));
+        Assert.That(PlayerTile, Is.EqualTo("2,4"));
+        Assert.That(ZombieAt(2, 3).isDead, Is.False);
+
+        WaitForGameOver();
+        Rewind();
+        Run("wait 1", "drag 0,0 1,0 2,0 2,1 2,2 2,3", "wait 1");
+        Assert.That(ZombieAt(2, 3).isDead && !Player.isDead);
+    }
+
+    [Test]
     public void Path_IsNotDrawnOverAWall_AndDraggingBackUndoesItsLastStep()
     {
         Boot(Stage1_2);
@@ -304,15 +321,16 @@ public class StageTests : HostFixture
         Boot(Stage1_2);
         var deaths = new List<DeathType>();
         Player.OnDieAsObservable().Subscribe(deaths.Add);
-        Run("drag 0,0 0,1 0,2 0,3 1,3 2,3 3,3 3,4");
-        WaitForGameOver();
-        Rewind();
         Run("drag 0,0 0,1 0,2 0,3 1,3 1,4");
         WaitForGameOver();
-        Assert.That(deaths, Is.EqualTo(new[] { DeathType.Shot, DeathType.HitByHuman }));
+        Rewind();
+        // The pacing zombie turns its back on 2,1 and 2,3 in its turn.
+        Run("drag 0,0 1,0", "wait 1", "drag 1,0 2,0 2,1 3,1 3,2 3,3 3,4");
+        WaitForGameOver();
+        Assert.That(deaths, Is.EqualTo(new[] { DeathType.HitByHuman, DeathType.Shot }));
 
         Rewind();
-        Run("drag 0,0 0,1 0,2 0,3 0,4", "wait 1");
+        Run("wait 1", "drag 1,0 0,0 0,1 0,2 0,3 0,4", "wait 1");
         Assert.That(Human.isDead && !Player.isDead);
     }
 
@@ -347,11 +365,11 @@ public class StageTests : HostFixture
     public void ScoreReport_RestartReloadsTheStage_QuitKeepsTheScoreAndGoesToTheMainMenu()
     {
         Boot(Stage1_5);
-        Run("drag 0,0 0,1 0,2 0,3 0,4 1,4 2,4 3,4 4,4", "wait 1", "click restartButton");
+        Run("drag 0,0 1,0 2,0 2,1 2,2 2,3", "wait 2", "drag 2,2 2,3 2,4 3,4 4,4", "wait 1", "click restartButton");
         Assert.That(SceneManager.GetActiveScene().buildIndex, Is.EqualTo(Stage1_5));
         Assert.That(PlayerTile, Is.EqualTo("0,0"));
 
-        Run("drag 0,0 1,0 1,1", "wait 1", "drag 1,1 1,2 1,3 1,4 2,4 3,4 4,4", "wait 1", "click quitButton");
+        Run("drag 0,0 1,0 1,1", "wait 1", "drag 1,1 2,1 2,2 2,3", "wait 2", "drag 2,2 2,3 2,4 3,4 4,4", "wait 1", "click quitButton");
         RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2, 10);
         var score = Permanent.stageData.Single(s => s.levelIndex == Stage1_5);
         Assert.That(score.finished && score.clueFound && !score.killedAllEnemies);
