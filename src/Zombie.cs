@@ -13,8 +13,8 @@ using Zenject;
 /// A zombie. Each turn it runs the next of its patrol loops (walk, turn, sleep) and kills the
 /// player or a human that stands next to it in front or at a side, then stays eating; the player
 /// arriving there in his own turn is killed at once. It never sees behind it. It dies by the
-/// player's knife, a pistol shot or gas; a brick stuns it for its next two turns. The turn is planned when it begins, so skipping it lands the zombie where the
-/// turn would have left it.
+/// player's knife, a pistol shot or gas; a brick stuns it for its next two turns. The turn is
+/// planned when it begins, so skipping it lands the zombie where the turn would have left it.
 /// </summary>
 public class Zombie : Enemy, IEnemy, IEntity
 {
