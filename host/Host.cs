@@ -85,7 +85,7 @@ public static class Host
             case "slide":
                 return Slide(words.Skip(1).Take(words.Length - 2).ToArray(), words.Last());
             case "help":
-                return "commands: click <name>, press <name>, release <name>, slide <name> <value>, tap <x,z>, drag <x,z> <x,z> ..., back, "
+                return "commands: click <name>, press <name>, release <name>, slide <name> <value>, tap <x,z>, drag <x,z or x,ypx> ..., back, "
                     + "wait <seconds>, show [name], pause, resume, scene <name or index>, screen <width>x<height>; an object may be named parent/child, the child by name or shown text";
             default:
                 return "unknown command '" + words[0] + "' (try help)";
@@ -111,10 +111,13 @@ public static class Host
         var target = Find(name);
         if (target == null)
             return "no active object named '" + name + "'";
-        bool handled = send(target) || target.GetComponents<IEventSystemHandler>().Length > 0;
-        FrameLoop.Run(Settle);
         var selectable = target.GetComponent<Selectable>();
-        if (selectable != null && !selectable.interactable)
+        bool disabled = selectable != null && !selectable.interactable, handled = false;
+        // Delivered inside the next frame, on the frame loop's scheduler, so the game's ContinueWith comes back to the loop.
+        FrameLoop.Post(() => handled = send(target) || target.GetComponents<IEventSystemHandler>().Length > 0);
+        FrameLoop.RunFrame();
+        FrameLoop.Run(Settle);
+        if (disabled)
             return "'" + name + "' is disabled";
         return handled ? "" : "nothing takes a " + verb + " on '" + name + "'";
     }
@@ -133,30 +136,31 @@ public static class Host
     static Tile FindTile(string name) => Object.FindObjectsOfType<Tile>().FirstOrDefault(t => t.name == name);
 
     /// <summary>
-    /// The finger goes down on the first tile, over each next one, and up on the last, one frame each, aimed
-    /// through the camera as it is at that frame. If that started an action, frames then run until the
-    /// player's turn ends (the enemies' turn goes on), he dies, a menu opens or his aim ends (at most 10 s).
+    /// The finger goes down on the first point, over each next one, and up on the last, one frame each; a point
+    /// is a screen point in pixels ("x,ypx") or a tile ("x,z") seen through the camera as it stands at finger-down.
+    /// If that started an action, frames then run until the player's turn ends (the enemies' turn goes on), he
+    /// dies, a menu opens or his aim ends (at most 10 s).
     /// </summary>
-    static string Drag(string[] tileNames)
+    static string Drag(string[] names)
     {
-        if (tileNames.Length == 0)
-            return "name the tiles as x,z";
-        var tiles = tileNames.Select(FindTile).ToArray();
-        int missing = Array.IndexOf(tiles, null);
+        if (names.Length == 0)
+            return "name the tiles as x,z or the screen points as x,ypx";
+        var points = names.Select(ScreenPoint).ToArray();
+        int missing = Array.IndexOf(points, null);
         if (missing >= 0)
-            return "no tile '" + tileNames[missing] + "'";
+            return "no tile '" + names[missing] + "'";
         var player = Object.FindObjectOfType<Player>();
         bool aiming = player && player.state == PlayerState.UsingRangedWeapon, ended = false;
         int saves = player ? player.turnData.Count : 0, menus = Object.FindObjectsOfType<Menu>().Length;
         Action onEnd = () => ended = true;
         if (player)
             player.OnEndTurn += onEnd;
-        foreach (var tile in tiles.Concat(tiles.Skip(tiles.Length - 1)))
+        foreach (var point in points.Concat(points.Skip(points.Length - 1)))
         {
-            Mouse(tile, true);
+            Input.SetMouse(point.Value, true);
             FrameLoop.RunFrame();
         }
-        Mouse(tiles[tiles.Length - 1], false);
+        Input.SetMouse(points[points.Length - 1].Value, false);
         FrameLoop.RunFrame();
         bool started = player && (aiming || player.turnData.Count != saves || player.state != PlayerState.Idle);
         for (float t = 0; started && t < 10; t += FrameLoop.Step)
@@ -171,10 +175,16 @@ public static class Host
         return "";
     }
 
-    static void Mouse(Tile tile, bool pressed)
+    /// <summary>"x,ypx": that screen point; "x,z": the tile's point on the screen through the camera as it stands now.</summary>
+    static Vector3? ScreenPoint(string name)
     {
+        var xy = name.EndsWith("px") ? name.Substring(0, name.Length - 2).Split(',') : new string[0];
+        if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+            && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+            return new Vector3(x, y);
+        var tile = FindTile(name);
         var camera = Camera.main;
-        Input.SetMouse(camera == null ? Vector3.zero : camera.WorldToScreenPoint(tile.position), pressed);
+        return tile == null ? (Vector3?)null : camera == null ? Vector3.zero : camera.WorldToScreenPoint(tile.position);
     }
 
     static string LoadScene(string nameOrIndex)
@@ -246,8 +256,9 @@ public static class Host
 
     /// <summary>
     /// One line: the name, the non-empty texts under the object, the buttons that take a click, the
-    /// sliders, the images that show a picture (a menu under a root is described on its own line); a
-    /// prefab's copy and an open menu are named even when they show nothing.
+    /// sliders, the images that show a picture, the art that a visible CanvasGroup shows (a page, a notice;
+    /// a menu under a root is described on its own line); a prefab's copy and an open menu are named even
+    /// when they show nothing.
     /// </summary>
     static void Describe(GameObject root, string title, StringBuilder text)
     {
@@ -263,11 +274,14 @@ public static class Host
         var sliders = root.GetComponentsInChildren<Slider>().Where(Own).Select(s => $"{s.name}={s.value:0.##}").ToArray();
         var images = root.GetComponentsInChildren<Image>().Where(i => Own(i) && i.sprite != null && i.sprite.texture != null)
             .Select(i => $"{i.name} {i.sprite.texture.width}x{i.sprite.texture.height}").ToArray();
+        var shown = root.GetComponentsInChildren<CanvasGroup>().Where(g => Own(g) && g.gameObject != root && g.alpha > 0 && g.GetComponent<MonoBehaviour>() == null)
+            .Select(g => g.name).ToArray();
         var line = string.Join(", ", texts);
         if (line.Length == 0 && buttons.Length == 0 && !root.name.EndsWith("(Clone)") && root.GetComponent<Menu>() == null)
             return;
         text.AppendLine($"[{title}] {line}{(buttons.Length > 0 ? "  buttons: " + string.Join(" ", buttons) : "")}"
-            + (sliders.Length > 0 ? "  sliders: " + string.Join(" ", sliders) : "") + (images.Length > 0 ? "  images: " + string.Join(" ", images) : ""));
+            + (sliders.Length > 0 ? "  sliders: " + string.Join(" ", sliders) : "") + (images.Length > 0 ? "  images: " + string.Join(" ", images) : "")
+            + (shown.Length > 0 ? "  showing: " + string.Join(", ", shown) : ""));
     }
 
     static string Name(Tile tile) => tile == null ? "off the grid" : tile.name;

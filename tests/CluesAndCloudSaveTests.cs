@@ -181,15 +181,13 @@ public class ClueTests : HostFixture
     {
         Boot();
         Run("click settingsButton", "click gameTipButton", "wait 1");
-        string Shown() => AvailableCluesMenu.instance.GetComponentsInChildren<CanvasGroup>()
-            .Where(page => page.gameObject != AvailableCluesMenu.instance.gameObject)
-            .Single(page => page.alpha > 0.99f).name;
-        Assert.That(Shown(), Is.EqualTo("Tutorial 1 - Kill Zombies from Behind(Clone)"));
+        string Shown() => Run("show AvailableCluesMenu");
+        Assert.That(Shown(), Does.EndWith("showing: Tutorial 1 - Kill Zombies from Behind(Clone)"));
 
         Run("click previousButton", "wait 1");
-        Assert.That(Shown(), Is.EqualTo("Tutorial 10 - Double action with collectables(Clone)"));
+        Assert.That(Shown(), Does.EndWith("showing: Tutorial 10 - Double action with collectables(Clone)"));
         Run("click nextButton", "wait 1");
-        Assert.That(Shown(), Is.EqualTo("Tutorial 1 - Kill Zombies from Behind(Clone)"));
+        Assert.That(Shown(), Does.EndWith("showing: Tutorial 1 - Kill Zombies from Behind(Clone)"));
     }
 
     /// <summary>A save with the tutorials done and the first three stages finished, the clues of the first and third found.</summary>
@@ -228,13 +226,7 @@ public class ClueTests : HostFixture
         string Header() => Run("show ChapterCluesFoundMenu(Clone)/chapterIndexText");
         StringAssert.Contains("Chapter 1 / Level 1", Header());
 
-        void Swipe(float fromX, float toX)
-        {
-            Input.SetMouse(new Vector3(fromX, 500), true);
-            FrameLoop.RunFrame();
-            Input.SetMouse(new Vector3(toX, 500), false);
-            FrameLoop.RunFrame();
-        }
+        void Swipe(float fromX, float toX) => Run($"drag {fromX},500px {toX},500px");
         Swipe(600, 580);
         StringAssert.Contains("Level 1", Header(), "a move of 20 pixels is a tap");
         Swipe(600, 200);

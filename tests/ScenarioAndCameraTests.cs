@@ -69,10 +69,10 @@ public class ScenarioAndCameraTests : HostFixture
         Boot("Stage 1-1");
         Run("click nextButton", "wait 1", "drag 4,2 3,2 2,2 1,2 0,2");
         Assert.That(Follow.followMode, Is.EqualTo(FollowModule.FollowMode.Manual));
-        Assert.That(CameraAt.x, Is.GreaterThan(2));
+        Assert.That(CameraAt.x, Is.EqualTo(4).Within(0.05f), "the ground stays under the finger");
 
         // The limiter spans x -4.5..8.5, z -13..5; the view is 6.5 wide.
-        Run("drag 1,4 1,3 1,2 1,1 1,0", "wait 3");
+        Run("drag 2,4 1,3 0,2 0,1 0,0", "drag 1,4 1,2", "wait 3");
         Assert.That(CameraAt.x, Is.InRange(4.5f, 5.26f));
         Assert.That(CameraAt.z, Is.EqualTo(5f).Within(0.05f));
 

@@ -40,11 +40,12 @@ public class StageTests : HostFixture
         FrameLoop.RunFrames(2);
     }
 
-    /// <summary>The game-over rewind: the ad is watched, then the turn is undone within a second.</summary>
+    /// <summary>The game-over rewind: the ad is watched, then the turn is undone within a second and the camera glides back to the player.</summary>
     static void Rewind()
     {
         Run("click rewindButton");
         RunUntil(() => !Player.isDead, 2);
+        Run("wait 1");
     }
 
     static void WaitForScene(int index) => RunUntil(() => SceneManager.GetActiveScene().buildIndex == index && Player != null && Player.enabled, 10);
