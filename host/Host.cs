@@ -197,7 +197,8 @@ public static class Host
         var inventory = Inventory();
         if (inventory != null)
             text.AppendLine($"coins {inventory.money}  lives {inventory.life}  bullets {inventory.bullets}{(inventory.gotPistol ? "  pistol" : "")}");
-        var heard = Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying && s.volume > 0.005f).Select(s => $"{s.name} {s.volume:0.##}");
+        var heard = Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying && s.volume > 0.005f)
+            .Select(s => $"{s.name}{(string.IsNullOrEmpty(s.clip.name) || s.name.Contains(s.clip.name) ? "" : $" ({s.clip.name})")} {s.volume:0.##}");
         text.AppendLine($"audio {(AudioListener.volume > 0 ? "on" : "muted")}: {string.Join(", ", heard)}");
         foreach (var menu in Object.FindObjectsOfType<Menu>())
             Describe(menu.gameObject, menu.GetType().Name, text);

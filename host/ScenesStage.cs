@@ -102,9 +102,15 @@ public static partial class Scenes
         Context().ScriptableObjectInstallers.Add(Resources.Load<GameplayContext>("GameplayContext"));
         var level = Level(MapOf(chapter, stage), chapter + "-" + stage);
         var manager = Make("GameManager").AddComponent<GameManager>();
+        var report = Prefab<StageScoreReportMenuInGame>("StageScoreReportMenuInGame");
+        Label(Child<Transform>(report, "levelFinishLineGo").gameObject, "finished");
+        Label(Child<Transform>(report, "clueFoundLineGo").gameObject, "clue found");
+        Label(Child<Transform>(report, "allEnemiesDeadLineGo").gameObject, "all enemies killed");
+        level.Canvas.GetComponent<MenuManager>().menuPrefabs.Add(report);
         if (chapter == 1 && stage == 1)
         {
             Dialog(manager, "Dialog/intro");
+            Ground(level, AudioSystem.Ground.GroundSoundType.Grass, 0);
             var tutorial = Make("FirstStageTutorial").AddComponent<FirstStageTutorial>();
             var trigger = Child<BoxCollider>(tutorial, "killTutorialTrigger");
             trigger.isTrigger = true;
@@ -120,7 +126,15 @@ public static partial class Scenes
         {
             var panel = Make("ControlPanel").AddComponent<ControlPanelLegacyAnimation>();
             var laser = Child<Transform>(panel, "disableGameObject", "Laser").gameObject;
+            // The laser across row 3, shone from the grid's east side: it kills who walks into it, as the gas does.
+            laser.transform.position = new Vector3(5, 0, 3);
+            var beam = laser.AddComponent<BoxCollider>();
+            beam.isTrigger = true;
+            beam.center = new Vector3(-3, 0, 0);
+            beam.size = new Vector3(5, 1, 0.5f);
+            laser.AddComponent<KillOnEnter>();
             level.Levers[0].OnInteract.AddListener(panel.Run);
+            Ground(level, AudioSystem.Ground.GroundSoundType.Metal, 0);
             var rat = Make("Rat", level.Root, typeof(Animator)).AddComponent<Rat>();
             rat.transform.position = new Vector3(-1, 0, 1);
             var path = Child<Transform>(rat, "pathV2");
@@ -147,7 +161,9 @@ public static partial class Scenes
             // The levers in the map's reading order: the ending's at the top, the gates' at the bottom.
             cutscene.alavancaTrigger = level.Levers[1];
             cutscene.zombiesToForceWalk = level.Root.GetComponentsInChildren<Zombie>();
-            var gates = new[] { Child<Transform>(cutscene, "topMetalGridDoorTransform"), Child<Transform>(cutscene, "bottomMetalGridDoorTransform") };
+            // The gates close the front of row 3 (the zombies' cells, the ending's lever) until the cutscene slides each by its
+            // east end to x -1 and 1: the top one (columns 0-3) off the grid, the bottom one (column 4) before the empty cell 1,3.
+            var gates = new[] { Gate(cutscene, "topMetalGridDoorTransform", 0, 3), Gate(cutscene, "bottomMetalGridDoorTransform", 4, 4) };
             var roof = Child<Transform>(cutscene, "roofGameObject").gameObject;
             Shown.Add(() => "[CutscenePrision8] gates " + (gates[0].position.x < 0 && gates[1].position.x > 0 ? "open" : "closed") + ", roof " + (roof.activeSelf ? "on" : "off"));
             var ending = Make("PrisionEnding").AddComponent<PrisionEnding>();
@@ -213,6 +229,22 @@ public static partial class Scenes
         level.Canvas.GetComponent<MenuManager>().menuPrefabs.AddRange(new Menu[] { completed, outOfMoves });
         Make("HardcoreGameManager").AddComponent<HardcoreGameManager>().challengeData =
             Resources.Load<AllStages>("AllStages").chapters[chapter - 1].hardcoreStages[stage - 1].challengeData;
+    }
+
+    /// <summary>A prison gate: a wall between rows 2 and 3 across those columns, moved by its east end.</summary>
+    static Transform Gate(CutscenePrision8 cutscene, string field, int from, int to)
+    {
+        var wall = Solid(field, cutscene.transform, new Vector3(to, 0, 2.5f), new Vector3(to - from + 1, 1, 0.1f), Layers.wall);
+        wall.center = new Vector3((from - to) / 2f, 0, 0);
+        Set(cutscene, field, wall.transform);
+        return wall.transform;
+    }
+
+    /// <summary>The ground of a row's tiles, that the player's steps sound of (placed as GroundSound's Reset places it).</summary>
+    static void Ground(LevelObjects level, AudioSystem.Ground.GroundSoundType type, int row)
+    {
+        foreach (var tile in level.Tiles.Where(t => t.Key.Item2 == row).Select(t => t.Value))
+            Solid(type + " " + tile.name, level.Root, tile.position, new Vector3(1, 0, 1), Layers.groundSound).gameObject.AddComponent<AudioSystem.Ground.GroundSound>().soundType = type;
     }
 
     static void Dialog(GameManager manager, string key)
@@ -401,7 +433,12 @@ public static partial class Scenes
             SlowMotion((0.2f, "timescale 0.3"), (0.8f, "timescale 1")));
         var component = player.AddComponent<Player>();
         Set(component, "waypointMask", (LayerMask)(1 << Layers.tile));
-        Set(component, "defaultWalkSound", ScriptableObject.CreateInstance<AudioSystem.ScriptableAudioGroup>());
+        foreach (var (field, sound) in new[] { ("defaultWalkSound", "step"), ("grassWalkSound", "step on grass"), ("metalWalkSound", "step on metal") })
+        {
+            var walkSound = ScriptableObject.CreateInstance<AudioSystem.ScriptableAudioGroup>();
+            walkSound.audioGroup = Sound(sound);
+            Set(component, field, walkSound);
+        }
         foreach (var sound in new[] { "equipPistolClip", "firePistolClip", "dieByShotClip", "equipBrickClip" })
             Set(component, sound, Sound(sound));
     }
@@ -409,7 +446,7 @@ public static partial class Scenes
     /// <summary>A sound of one blank clip (the game marks its sound types obsolete but plays them).</summary>
 #pragma warning disable CS0612
     static AudioSystem.AudioGroup Sound(string name) =>
-        new AudioSystem.AudioGroup { name = name, audios = new[] { new AudioSystem.Audio { name = name, clip = new AudioClip() } } };
+        new AudioSystem.AudioGroup { name = name, audios = new[] { new AudioSystem.Audio { name = name, clip = new AudioClip { name = name } } } };
 #pragma warning restore CS0612
 
     /// <summary>The animation events of an attack: commands sent to CommandsFromAnimation at points of the state.</summary>

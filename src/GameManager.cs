@@ -398,6 +398,7 @@ public class GameManager : MonoBehaviour, IGameManager
                     default: break;
                     
                     case StageScoreReportMenuInGame.CloseReason.Restart:
+                        permanentInventory.AddScoreData(GetStageScoreData());
                         Restart();
                         break;
                     

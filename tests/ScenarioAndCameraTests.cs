@@ -173,7 +173,7 @@ public class ScenarioAndCameraTests : HostFixture
     public void PrisonEnding_EndingLeverReturnsToTheMainMenu()
     {
         Boot("Stage 5-8");
-        Run("wait 1", "drag 0,0 0,1 1,1 2,1 3,1 4,1 4,2 4,3");
+        Run("wait 1", "drag 0,0 0,1 1,1 2,1 2,0", "drag 2,0 1,0", "wait 3", "drag 2,0 3,0 4,0 4,1 4,2 4,3");
         Assert.That(Object.FindObjectOfType<PrisionEnding>().director.state, Is.EqualTo(PlayState.Playing));
         Assert.That(SceneManager.GetActiveScene().name, Is.EqualTo("Stage 5-8"));
 

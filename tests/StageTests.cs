@@ -334,4 +334,12 @@ public class StageTests : HostFixture
         var score = Permanent.stageData.Single(s => s.levelIndex == Stage1_5);
         Assert.That(score.finished && score.clueFound && !score.killedAllEnemies);
     }
+
+    [Test]
+    public void ScoreReport_RestartKeepsTheFinishedStage()
+    {
+        Boot(Stage1_5);
+        Run("drag 0,0 0,1 0,2 0,3 0,4 1,4 2,4 3,4 4,4", "wait 1", "click restartButton");
+        Assert.That(Permanent.stageData.Single(s => s.levelIndex == Stage1_5).finished);
+    }
 }
