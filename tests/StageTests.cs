@@ -363,12 +363,13 @@ public class StageTests : HostFixture
     }
 
     [Test]
-    public void ScoreReport_RestartReloadsTheStage_QuitKeepsTheScoreAndGoesToTheMainMenu()
+    public void ScoreReport_RestartKeepsTheFinishAndReloadsTheStage_QuitKeepsTheScoreAndGoesToTheMainMenu()
     {
         Boot(Stage1_5);
         Run("drag 0,0 1,0 2,0 2,1 2,2 2,3", "wait 2", "drag 2,2 2,3 2,4 3,4 4,4", "wait 1", "click restartButton");
         Assert.That(SceneManager.GetActiveScene().buildIndex, Is.EqualTo(Stage1_5));
         Assert.That(PlayerTile, Is.EqualTo("0,0"));
+        Assert.That(Permanent.stageData.Single(s => s.levelIndex == Stage1_5).finished);
 
         Run("drag 0,0 1,0 1,1", "wait 1", "drag 1,1 2,1 2,2 2,3", "wait 2", "drag 2,2 2,3 2,4 3,4 4,4", "wait 1", "click quitButton");
         RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2, 10);
