@@ -245,7 +245,7 @@ public class StageTests : HostFixture
 
         WaitForGameOver();
         Rewind();
-        Run("wait 1", "drag 0,0 1,0 2,0 2,1 2,2 2,3", "wait 1");
+        Run("drag 0,0 1,0 2,0 2,1 2,2 2,3", "wait 1");
         Assert.That(ZombieAt(2, 3).isDead && !Player.isDead);
     }
 
@@ -331,7 +331,7 @@ public class StageTests : HostFixture
         Assert.That(deaths, Is.EqualTo(new[] { DeathType.HitByHuman, DeathType.Shot }));
 
         Rewind();
-        Run("wait 1", "drag 1,0 0,0 0,1 0,2 0,3 0,4", "wait 1");
+        Run("drag 1,0 0,0 0,1 0,2 0,3 0,4", "wait 1");
         Assert.That(Human.isDead && !Player.isDead);
     }
 

@@ -45,13 +45,12 @@ namespace VoxelBusters.NativePlugins
 
         string path;
         JObject store = new JObject();
-        bool initialised;
-        bool? answer;
+        bool initialised, loaded;
 
         public void Initialise()
         {
             path = Path.Combine(Application.persistentDataPath, "CloudServices.json");
-            answer = Load();
+            loaded = Load();
             FrameLoop.Updating -= OnFrame;
             FrameLoop.Updating += OnFrame;
         }
@@ -119,15 +118,12 @@ namespace VoxelBusters.NativePlugins
             }
         }
 
-        /// <summary>Answers Initialise.</summary>
+        /// <summary>Answers Initialise, once.</summary>
         void OnFrame()
         {
-            if (answer is bool loaded)
-            {
-                answer = null;
-                initialised = loaded;
-                KeyValueStoreDidInitialiseEvent?.Invoke(loaded);
-            }
+            FrameLoop.Updating -= OnFrame;
+            initialised = loaded;
+            KeyValueStoreDidInitialiseEvent?.Invoke(loaded);
         }
 
         /// <summary>A JSON value as the plain object the getters hand out: string, bool, long, double, list, dictionary.</summary>
