@@ -21,8 +21,9 @@ public class Tile : MonoBehaviour
     }
 
     private static readonly List<Tile> activeTiles = new List<Tile>();
+    private static readonly int animationKey = Animator.StringToHash("animation");
 
-    [SerializeField] private GameObject mark;
+    [SerializeField] private Animator mark;
 
     public Vector3 position => transform.position;
 
@@ -143,12 +144,12 @@ public class Tile : MonoBehaviour
 
     public void Show()
     {
-        mark.SetActive(true);
+        mark.gameObject.SetActive(true);
     }
 
     public void Hide()
     {
-        mark.SetActive(false);
+        mark.gameObject.SetActive(false);
     }
 
     public void ShowWithAnimation(Animation animation)
@@ -159,6 +160,7 @@ public class Tile : MonoBehaviour
 
     public void SetAnimation(Animation animation)
     {
+        mark.SetInteger(animationKey, (int)animation);
     }
 
     public void UseDefaultAnimation()
@@ -168,6 +170,7 @@ public class Tile : MonoBehaviour
 
     public void SetDirection(Vector3 direction)
     {
+        mark.transform.rotation = Quaternion.LookRotation(direction);
     }
 
     /// <summary>

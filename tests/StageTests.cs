@@ -263,6 +263,21 @@ public class StageTests : HostFixture
     }
 
     [Test]
+    public void Path_WhileDrawn_MarksTheTilesAHumanSeesWithTheEye()
+    {
+        Boot(Stage1_2);
+        foreach (var tile in new[] { TileAt(0, 0), TileAt(0, 1), TileAt(0, 2), TileAt(0, 3), TileAt(1, 3), TileAt(1, 4) })
+        {
+            Input.SetMouse(Camera.main.WorldToScreenPoint(tile.position), true);
+            FrameLoop.RunFrame();
+        }
+        Tile.Animation Mark(int x, int z) =>
+            (Tile.Animation)TileAt(x, z).transform.Find("mark").GetComponent<Animator>().GetInteger(Animator.StringToHash("animation"));
+        Assert.That(new[] { Mark(1, 4), Mark(1, 3) }, Is.EqualTo(new[] { Tile.Animation.Eye, Tile.Animation.Selected }));
+        Input.SetMouse(Vector3.zero, false);
+    }
+
+    [Test]
     public void SkippingTheEnemiesTurn_LetsThePlayerActAtOnce_ButIsRefusedWhileAHumanLives()
     {
         Boot(Stage1_5);
