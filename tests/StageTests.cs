@@ -274,7 +274,6 @@ public class StageTests : HostFixture
         Tile.Animation Mark(int x, int z) =>
             (Tile.Animation)TileAt(x, z).transform.Find("mark").GetComponent<Animator>().GetInteger(Animator.StringToHash("animation"));
         Assert.That(new[] { Mark(1, 4), Mark(1, 3) }, Is.EqualTo(new[] { Tile.Animation.Eye, Tile.Animation.Selected }));
-        Input.SetMouse(Vector3.zero, false);
     }
 
     [Test]
