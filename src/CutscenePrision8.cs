@@ -64,7 +64,7 @@ public class CutscenePrision8 : MonoBehaviour
 			source.volume = 0.35f;
 			source.Play();
 			source.hideFlags = HideFlags.HideAndDontSave;
-			Destroy(source.gameObject, openDoorClip.clip.length * (source.pitch));
+			Destroy(source.gameObject, openDoorClip.clip.length / source.pitch);
 			
 			yield return new WaitForSeconds(Random.Range(0f, 0.05f));
 		}

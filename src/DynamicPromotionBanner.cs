@@ -80,6 +80,11 @@ public class DynamicPromotionBanner : MonoBehaviour
         openPromotionButton.onClick.AddListener(CallOpenMenu);
     }
 
+    private void OnDestroy()
+    {
+        promotionService.OnInitialized -= PromotionService_OnInitialized;
+    }
+
     private void CallOpenMenu()
     {
         // The remote value picks the target menu; any unrecognised value opens the promotion menu,

@@ -67,11 +67,10 @@ public class LanguagesMenu : SimpleMenu<LanguagesMenu>
         foreach (var button in buttons)
         {
             var tmPro = button.GetComponentInChildren<TextMeshProUGUI>();
-            // Matches on the button text equalling the language name; other buttons use white, not
-            // defaultColor.
+            // Matches on the button text equalling the language name; other buttons use defaultColor.
             tmPro.color = tmPro.text == language.name
                 ? currentLanguageColor
-                : Color.white;
+                : defaultColor;
         }
     }
 

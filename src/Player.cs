@@ -1326,7 +1326,7 @@ public class Player : Entity, IEntity, IZombieEnemy
                                            // together to give slow motion.
                                            IDisposable slowmotionDisposable = commandsFromAnimation
                                                .OnCommandReceivedAsObservable("timescale")
-                                               .Select(args => float.Parse(args[0]))
+                                               .Select(args => float.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture))
                                                .Do(scale => audioSource.pitch = scale)
                                                .Subscribe(scale => Time.timeScale = scale);
 
@@ -1462,7 +1462,7 @@ public class Player : Entity, IEntity, IZombieEnemy
                 return LookAtAnimatedObservable(tile.transform.position)
                     .Do(_ =>
                     {
-                        Observable.Timer(0.6f)
+                        Observable.Timer(TimeSpan.FromSeconds(0.6f))
                             .Subscribe(__ => audioSystem.PlayGroup("atirar objeto"));
 
                         Observable.Timer(TimeSpan.FromSeconds(0.8f))

@@ -58,9 +58,9 @@ public class SceneLoader : MonoBehaviour {
 		
 		var maxAllowedLevelIndex = 1;
 		if (inventory.stageData.Length > 0) {
-			// Highest stage level index minus 2; with no stage data only tutorials up to level 1
-			// are eligible.
-			maxAllowedLevelIndex = inventory.stageData.Max(data => data.levelIndex) - 2;
+			// Highest stage level index minus 2, but at least 1; with no stage data only tutorials
+			// up to level 1 are eligible.
+			maxAllowedLevelIndex = Mathf.Max(1, inventory.stageData.Max(data => data.levelIndex) - 2);
 		}
 
 		var tutorialsToLoad = GetAllTutorialsToLoad();

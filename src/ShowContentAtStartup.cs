@@ -28,10 +28,6 @@ public class ShowContentAtStartup : MonoBehaviour
             Initialize();
         else
             remoteSettings.OnLocalDataInitialized += this.Initialize;
-
-        // Runs whether or not the settings were ready, so Initialize can run twice. Later runs may
-        // subscribe again until the session flag is set.
-        Initialize();
     }
 
     public void MainMenu_Run() 
@@ -97,11 +93,13 @@ public class ShowContentAtStartup : MonoBehaviour
     {
         return Observable.Create<Unit>(observable =>
         {
-            // Set when subscribed and never cleared in this class.
+            // Set when subscribed and cleared when the fetch ends, fails or is dropped, so a later
+            // instance fetches again if no image came.
             isFetchingContent = true;
 
             return fileCache.Fetch(remoteSettings.imageAtMainMenuUrl)
                 .Do(content => contentToShow = content)
+                .Finally(() => isFetchingContent = false)
                 .AsUnitObservable()
                 .Subscribe(observable);
         });

@@ -18,12 +18,12 @@ public class ShowImageMenu : Menu<ShowImageMenu>
     }
     
     /// <summary>
-    /// The sprite is stored after Open; Start applies it, so it is shown only if Start has not yet
-    /// run.
+    /// The sprite is stored after Open and applied at once, so a menu that has already started
+    /// shows it too.
     /// </summary>
     public static void Show(Sprite imageSprite)
     {
         Open(true);
-        instance.imageSprite = imageSprite;
+        instance.image.sprite = instance.imageSprite = imageSprite;
     }
 }

@@ -155,7 +155,7 @@ public class StoreTest : ZenjectIntegrationTestFixture
     }
 
     [UnityTest]
-    public IEnumerator GetItemPrice_([Values("pack_1000_coins", "pack_3000_coins", "pack_3000_coins")] string itemId)
+    public IEnumerator GetItemPrice_([Values("pack_1000_coins", "pack_3000_coins", "pack_5000_coins")] string itemId)
     {
         // Marks promotions as initialized with no active promotion before the store is ready.
         promotionServiceMock.hasInitialized = true;

@@ -244,5 +244,13 @@ public class ClueTests : HostFixture
         StringAssert.Contains("Level 3", Header(), "no page past the last");
         Swipe(200, 600);
         StringAssert.Contains("Chapter 1 / Level 1", Header());
+
+        // Shown again, for chapter 2, while it is open: only that chapter's pages, headed by their level.
+        var inventory = ProjectContext.Instance.Container.Resolve<Inventory>();
+        inventory.AddScoreData(new StageScoreData(12, true, true, false));
+        ChapterCluesFoundMenu.Show(ProjectContext.Instance.Container.Resolve<ApplicationSetup.Stages.AllStages>().chapters[1], inventory);
+        FrameLoop.RunFrame();
+        CollectionAssert.AreEqual(new[] { "Clue 2-2" }, menu.GetComponentsInChildren<ChapterClueDisplay>().Select(page => page.clueFile.titleText));
+        StringAssert.Contains("Chapter 2 / Level 2", Header());
     }
 }

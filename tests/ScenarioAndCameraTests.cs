@@ -121,8 +121,16 @@ public class ScenarioAndCameraTests : HostFixture
     public void PrisonCutscene_LeverOpensTheGatesAndTheZombiesWalkOn()
     {
         Boot("Stage 5-8");
-        Run("wait 1", "drag 0,0 1,0", "wait 3");
+        // The door sounds' own objects, with how far each has played while it lives.
+        var doorSounds = new Dictionary<AudioSource, float>();
+        Watching(() =>
+        {
+            foreach (var sound in Object.FindObjectsOfType<AudioSource>().Where(s => s.hideFlags == HideFlags.HideAndDontSave))
+                doorSounds[sound] = sound.time;
+        }, "wait 1", "drag 0,0 1,0", "wait 3");
 
+        Assert.That(doorSounds.Count, Is.EqualTo(8));
+        Assert.That(doorSounds.Keys.All(sound => sound == null) && doorSounds.Values.All(played => played > 0.9f), "each slowed door sound plays out before it goes");
         var zombies = Object.FindObjectsOfType<Zombie>().Select(z => z.GetTile().name).OrderBy(n => n);
         Assert.That(zombies, Is.EqualTo(new[] { "0,2", "2,2" }));
         var cutscene = Object.FindObjectOfType<CutscenePrision8>();

@@ -121,6 +121,18 @@ public class SettingsAndServicesTests : HostFixture
         Run("click settingsButton");
         Assert.That(Run("show"), Does.Contain("buildInfoText \"v1.0.0 - December 2026\""));
 
+        // The credits scroll by themselves until the player drags them: then they stay where he puts them.
+        var credits = Menu<Menus.MainMenu.SettingsMenu>.instance.transform.Find("creditsScrollRect").GetComponent<UnityEngine.UI.ScrollRect>();
+        Run("wait 3");
+        float scrolled = credits.verticalNormalizedPosition;
+        Run("wait 1");
+        Assert.That(credits.verticalNormalizedPosition, Is.LessThan(scrolled));
+        foreach (var drag in credits.GetComponents<UnityEngine.EventSystems.IBeginDragHandler>())
+            drag.OnBeginDrag(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        credits.verticalNormalizedPosition = 0.8f;
+        Run("wait 1");
+        Assert.That(credits.verticalNormalizedPosition, Is.EqualTo(0.8f));
+
         Run("slide soundOnOffSlider 0", "slide musicOnOffSlider 0", "slide notificationsOnOffSlider 0", "wait 2", "click openLifeProductionButton");
 
         Assert.That(Run("show"), Does.Contain("audio muted: " + Environment.NewLine));
@@ -274,7 +286,7 @@ public class SettingsAndServicesTests : HostFixture
         promotion = Project().Resolve<IPromotionService>();
         RunUntil(() => log.Any(l => l.Contains("404")));
         FrameLoop.RunFrames(10);
-        Assert.That(promotion.hasInitialized, Is.False);
+        Assert.That((promotion.hasInitialized, promotion.hasPromotion), Is.EqualTo((true, false)));
     }
 
     [Test]
@@ -296,6 +308,13 @@ public class SettingsAndServicesTests : HostFixture
         cache.Fetch(nobody + name).Subscribe(s => fromDisk = s);
         RunUntil(() => fromDisk != null);
         Assert.That(fromDisk.texture.height, Is.EqualTo(3));
+
+        // Fetched twice at once to be kept in memory: both get the image.
+        string twice = images + Guid.NewGuid().ToString("N") + ".png";
+        Sprite first = null, second = null;
+        cache.Fetch(twice, true).Subscribe(s => first = s);
+        cache.Fetch(twice, true).Subscribe(s => second = s);
+        RunUntil(() => first != null && second != null);
     }
 
     [Test]
@@ -355,13 +374,24 @@ public class SettingsAndServicesTests : HostFixture
     {
         NewSession();
         RemoteValues($@"{{""show_image_at_main_menu"": ""{images}{Guid.NewGuid():N}.png""}}");
-        Inventory.tutorialGameMechanics = Inventory.tutorialMenuNavigation = true;
         Boot();
-        // The image comes over HTTP, in real time: frames run until it has arrived and the menu,
-        // which applies it when it starts, has started.
-        RunUntil(() => Menu<ShowImageMenu>.instance != null);
-        FrameLoop.RunFrame();
+        // The image comes over HTTP, in real time: frames run until it has arrived. The tutorials
+        // are not done, so it waits.
+        RunUntil(() => ShowContentAtStartup.contentToShow != null);
+        Run("wait 2");
+        Assert.That(Menu<ShowImageMenu>.instance == null);
+
+        // On the main menu's next start after them, it is shown once, when the menu has started.
+        Inventory.tutorialGameMechanics = Inventory.tutorialMenuNavigation = true;
+        int opened = 0;
+        ProjectContext.Instance.Container.Resolve<MenuStateChangedSignal>().AsObservable.Where(change => change.Item1 is ShowImageMenu && change.Item2).Subscribe(_ => opened++);
+        Run("scene Main Menu", "wait 1.5");
+        Assert.That(opened, Is.EqualTo(1));
         Assert.That(Run("show"), Does.Contain("[ShowImageMenu]   images: image 4x3"));
+
+        // Shown again while open, with another image: that one is shown.
+        ShowImageMenu.Show(FileCache.ConvertToSprite(new Texture2D(2, 2)));
+        Assert.That(Run("show"), Does.Contain("[ShowImageMenu]   images: image 2x2"));
 
         Run("back", "scene Main Menu", "wait 1.5");
         Assert.That(Menu<ShowImageMenu>.instance == null);

@@ -84,8 +84,8 @@ namespace AudioSystem
         AudioSource DetectAudioToScene(Scene scene)
         {
             const int LOAD_SCREEN = 2;
-            // Scenes at build index 2 or lower all use the main menu music.
-            if (scene.buildIndex <= LOAD_SCREEN)
+            // Scenes at build index 2 or lower, but the load screen, use the main menu music.
+            if (scene.buildIndex <= LOAD_SCREEN && scene.name != "load screen")
             {
                 return mainMenu;
             }

@@ -27,8 +27,6 @@ namespace UniRx
 
         public static IObservable<long> Timer(TimeSpan dueTime) => Rx.Timer(dueTime, FrameScheduler.Instance);
 
-        public static IObservable<long> Timer(float seconds) => Timer(TimeSpan.FromSeconds(seconds));
-
         /// <summary>First value after one period.</summary>
         public static IObservable<long> Interval(TimeSpan period) => Rx.Interval(period, FrameScheduler.Instance);
 
@@ -86,6 +84,9 @@ namespace UniRx
         public static IObservable<T> DoOnTerminate<T>(this IObservable<T> source, Action onTerminate) =>
             Rx.Do(source, _ => { }, _ => onTerminate(), onTerminate);
 
+        /// <summary>Runs once the source ends or the subscription is disposed.</summary>
+        public static IObservable<T> Finally<T>(this IObservable<T> source, Action finallyAction) => Rx.Finally(source, finallyAction);
+
         /// <summary>Runs when the subscription is disposed before the source ended.</summary>
         public static IObservable<T> DoOnCancel<T>(this IObservable<T> source, Action onCancel) =>
             Rx.Create<T>(observer =>
@@ -107,8 +108,6 @@ namespace UniRx
             });
 
         public static IObservable<T> Delay<T>(this IObservable<T> source, TimeSpan dueTime) => Rx.Delay(source, dueTime, FrameScheduler.Instance);
-
-        public static IObservable<T> Delay<T>(this IObservable<T> source, float seconds) => source.Delay(TimeSpan.FromSeconds(seconds));
 
         public static IObservable<T> Throttle<T>(this IObservable<T> source, TimeSpan dueTime) => Rx.Throttle(source, dueTime, FrameScheduler.Instance);
 
@@ -132,5 +131,8 @@ namespace UniRx
         public static IDisposable Subscribe<T>(this IObservable<T> source) => ObservableExtensions.Subscribe(source);
 
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => ObservableExtensions.Subscribe(source, onNext);
+
+        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) =>
+            ObservableExtensions.Subscribe(source, onNext, onError);
     }
 }

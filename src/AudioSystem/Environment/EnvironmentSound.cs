@@ -240,7 +240,7 @@ namespace AudioSystem.Environment
 
         public override void Dispose()
         {
-            disposable.Dispose();
+            disposable?.Dispose();
         }
 
         public void Quack(Mode activatedMode)

@@ -17,7 +17,7 @@ namespace DynamicPromotion.Cache
     {
         public static readonly string SAVE_PATH = Path.Combine(Application.persistentDataPath, "cachero");
 
-        private static readonly Dictionary<int, Sprite> memoryCachedSprites = new Dictionary<int, Sprite>();
+        private static readonly Dictionary<string, Sprite> memoryCachedSprites = new Dictionary<string, Sprite>();
 
         public IObservable<Sprite> Fetch(string url, bool keepInMemory = false)
         {
@@ -113,6 +113,8 @@ namespace DynamicPromotion.Cache
                 Debug.LogException(exception);
                 fetchObserver.OnError(exception);
             }
+
+            www.Dispose();
         }
 
         public static IObservable<Sprite> FetchFromDisk(string fileName)
@@ -152,9 +154,12 @@ namespace DynamicPromotion.Cache
                 var exception = new Exception(www.error);
                 Debug.LogException(exception);
                 loadObserver.OnError(exception);
+                www.Dispose();
+                yield break;
             }
 
             var texture = www.texture;
+            www.Dispose();
             var sprite = ConvertToSprite(texture);
 
             loadObserver.OnNext(sprite);
@@ -163,14 +168,13 @@ namespace DynamicPromotion.Cache
 
         private static void KeepInMemory(string name, Sprite sprite)
         {
-            // Keys are hash codes of the file name, not the name itself.
-            var key = name.GetHashCode();
-            memoryCachedSprites.Add(key, sprite);
+            // Keyed by the file name itself; a second fetch of the same name replaces the entry.
+            memoryCachedSprites[name] = sprite;
         }
 
         private static Sprite FetchFromMemory(string fileName)
         {
-            if (memoryCachedSprites.TryGetValue(fileName.GetHashCode(), out var value))
+            if (memoryCachedSprites.TryGetValue(fileName, out var value))
             {
                 Debug.LogFormat("Arquivo \"{0}\" carregado a partir da Memoria RAM", fileName);
                 return value;
@@ -182,7 +186,7 @@ namespace DynamicPromotion.Cache
 
         public static bool HasCacheOnMemory(string fileName)
         {
-            return memoryCachedSprites.ContainsKey(fileName.GetHashCode());
+            return memoryCachedSprites.ContainsKey(fileName);
         }
 
         public static bool HasCacheOnDisk(string fileName)

@@ -71,11 +71,11 @@ namespace Menus.MainMenu {
 			initialScrollPosition = creditsScrollRect.verticalNormalizedPosition;
 			autoScrollCoroutine = StartCoroutine(AutoScrollRoutine());
 
-			// Do runs before Take, so the coroutine is stopped on the first drag; Take(1) then
-			// completes the subscription.
+			// Do runs before Take, so the coroutine and its scroll tween are stopped on the first
+			// drag; Take(1) then completes the subscription.
 			creditsScrollRect
 				.OnBeginDragAsObservable()
-				.Do(_ => StopCoroutine(autoScrollCoroutine))
+				.Do(_ => { StopCoroutine(autoScrollCoroutine); DOTween.Kill(creditsScrollRect); })
 				.Take(1)
 				.Subscribe(_ => playerOnControll = true)
 				.AddTo(this);

@@ -37,13 +37,13 @@ namespace Tutorial.Modules
                   })
                   .AddTo(disposable);
 
-            player.OnDieAsObservable().Delay(2).Subscribe(_ =>
+            player.OnDieAsObservable().Delay(TimeSpan.FromSeconds(2)).Subscribe(_ =>
             {
                 tutorialGameManager.Restart();
             }).AddTo(disposable);
 
             // Waits after the zombie's death before moving to the next step.
-            zombie.OnDieAsObservable().Delay(3.5f).Subscribe(_ =>
+            zombie.OnDieAsObservable().Delay(TimeSpan.FromSeconds(3.5f)).Subscribe(_ =>
             {
                 NextTutorial();
             }).AddTo(disposable);

@@ -1,6 +1,7 @@
 using System;
 using Newtonsoft.Json;
 using Sirenix.OdinInspector;
+using UnityEngine;
 
 namespace DynamicPromotion.Parse.Implementation
 {
@@ -44,12 +45,12 @@ namespace DynamicPromotion.Parse.Implementation
         public string bodySubText { get; set; }
 
         /// <summary>
-        /// Returns the Android product id on every platform; PID_iOS is not read here.
+        /// Returns the iOS product id on iPhone and the Android one elsewhere.
         /// </summary>
         [JsonIgnore]
         public string productID
         {
-            get => PID_android;
+            get => Application.platform == RuntimePlatform.IPhonePlayer ? PID_iOS : PID_android;
         }
     }
 }

@@ -72,7 +72,7 @@ namespace DynamicPromotion.Service.Implementation
 
                 // Both banners are fetched one after the other and kept in memory. Initialization
                 // is reported only after the inside banner emits, so listeners can read both
-                // sprites from memory.
+                // sprites from memory; a failed fetch initializes with no promotion.
                 fileCache.Fetch(promoData.outsideBannerImage, true)
                     .ContinueWith(_ => fileCache.Fetch(promoData.insideBannerImage, true))
                     .Subscribe(_ =>
@@ -80,7 +80,7 @@ namespace DynamicPromotion.Service.Implementation
                         Debug.Log("Promotion Service Initialized with promotion");
                         this.hasInitialized = true;
                         OnInitialized?.Invoke();
-                    });
+                    }, error => ProcessPromotion(null));
             }
             else
             {

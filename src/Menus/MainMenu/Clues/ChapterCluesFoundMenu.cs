@@ -53,6 +53,7 @@ namespace Menus.MainMenu.Clues
 			this.inventory = inventory;
 			// Clears children from any previous chapter before rebuilding the pages.
 			cluesContainer.RemoveChildren();
+			clueDisplayList.Clear();
 
 
 		    for (int i = 0; i < chapter.stages.Length; i++)
