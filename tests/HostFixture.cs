@@ -18,6 +18,14 @@ public abstract class HostFixture : GameFixture
     protected static string Run(params string[] commands) =>
         string.Join("\n", commands.Select(Host.Execute).Where(output => output.Length > 0));
 
+    /// <summary>Runs the commands while calling <paramref name="watch"/> every frame.</summary>
+    protected static void Watching(System.Action watch, params string[] commands)
+    {
+        FrameLoop.Updating += watch;
+        try { Run(commands); }
+        finally { FrameLoop.Updating -= watch; }
+    }
+
     /// <summary>The container of the scene's context.</summary>
     protected static DiContainer Container => Object.FindObjectOfType<SceneContext>().Container;
 

@@ -26,14 +26,6 @@ public class ScenarioAndCameraTests : HostFixture
     static GameObject Named(string name) =>
         Object.FindObjectsOfType<Transform>().SelectMany(t => t.GetComponentsInChildren<Transform>(true)).First(t => t.name == name).gameObject;
 
-    /// <summary>Runs the commands while calling <paramref name="watch"/> every frame.</summary>
-    static void Watching(Action watch, params string[] commands)
-    {
-        FrameLoop.Updating += watch;
-        try { Run(commands); }
-        finally { FrameLoop.Updating -= watch; }
-    }
-
     // ---- the camera ----
 
     [Test]

@@ -100,20 +100,11 @@ public class StageTests : HostFixture
         var rig = Object.FindObjectOfType<CameraController>();
         float slowest = 1;
         bool closeUp = false;
-        Action watch = () =>
+        Watching(() =>
         {
             slowest = Math.Min(slowest, Time.timeScale);
             closeUp |= rig.GetModule<CinematicModule>().isOnCinematic && rig.transform.position.y < 5 && Math.Abs(rig.transform.position.z - 3) < 0.3f;
-        };
-        FrameLoop.Updating += watch;
-        try
-        {
-            Run("drag 2,0 2,1 2,2 2,3");
-        }
-        finally
-        {
-            FrameLoop.Updating -= watch;
-        }
+        }, "drag 2,0 2,1 2,2 2,3");
 
         Assert.That(ZombieAt(2, 3).isDead && Object.FindObjectsOfType<Zombie>().Count(z => z.isDead) == 2);
         Assert.That(PlayerTile, Is.EqualTo("2,2"));
