@@ -142,7 +142,7 @@ public class Player : Entity, IEntity, IZombieEnemy
     [SerializeField] ScriptableAudioGroup grassWalkSound;
     [FoldoutGroup(KEY_EDITOR_AUDIO_GROUP)]
     [SerializeField] ScriptableAudioGroup metalWalkSound;
-    private AudioGroup walkClip => m_walkClipOverride ?? (AudioGroup)defaultWalkSound;
+    private AudioGroup walkClip => m_walkClipOverride ?? defaultWalkSound;
 
     [Title("Pistol")]
     [FoldoutGroup(KEY_EDITOR_AUDIO_GROUP)]
@@ -175,7 +175,7 @@ public class Player : Entity, IEntity, IZombieEnemy
     public event Action OnBeginTurn;
     public event Action OnEndTurn;
     public event Action<PlayerMovementPreviewData> OnBeginMove;
-    [System.Obsolete]
+    [Obsolete]
     public event Action OnChangeTile;
     public event Action OnEndMove;
     public event Action<PlayerUsedItem> OnItemUsed;
@@ -207,10 +207,10 @@ public class Player : Entity, IEntity, IZombieEnemy
 
     [ShowInInspector]
     [Sirenix.OdinInspector.ReadOnly]
-    Interactables.IInteractable firstInteractable;
+    IInteractable firstInteractable;
     [ShowInInspector]
     [Sirenix.OdinInspector.ReadOnly]
-    Interactables.IInteractable secondInteractable;
+    IInteractable secondInteractable;
 
     #endregion
 
@@ -424,7 +424,7 @@ public class Player : Entity, IEntity, IZombieEnemy
                 newHandObject = knife;
                 break;
             default:
-                Debug.LogError(new System.ArgumentOutOfRangeException("handObject"));
+                Debug.LogError(new ArgumentOutOfRangeException("handObject"));
                 return;
         }
 
@@ -446,7 +446,7 @@ public class Player : Entity, IEntity, IZombieEnemy
                 clip = dieBySuffocatedClip;
                 break;
             case DeathType.Shot:
-                clip = (AudioClip)dieByShotClip;
+                clip = dieByShotClip;
                 break;
             case DeathType.FallInHole:
                 clip = dieByFallInHoleClip;
@@ -507,44 +507,44 @@ public class Player : Entity, IEntity, IZombieEnemy
     {
 		// dieType is set after Die has fired its triggers; the values pick the death animation.
 		Die(DeathType.Gas);
-        anim.SetInteger(Player.Keys.dieType, 1);
+        anim.SetInteger(Keys.dieType, 1);
     }
 
     public void DieByHumanSuffocated()
     {
         Die(DeathType.Suffocated);
-        anim.SetInteger(Player.Keys.dieType, 2);
+        anim.SetInteger(Keys.dieType, 2);
     }
 
     public void DieByZombie(Zombie zombie)
     {
         Die(DeathType.Zombie);
-        anim.SetInteger(Player.Keys.dieType, 0);
+        anim.SetInteger(Keys.dieType, 0);
         LookAtAnimated(zombie.transform.position);
     }
 
     public void DieByFallOnHole()
     {
         Die(DeathType.FallInHole);
-        anim.SetInteger(Player.Keys.dieType, 3);
+        anim.SetInteger(Keys.dieType, 3);
     }
 
     public void DieByShot()
     {
         Die(DeathType.Shot);
-        anim.SetInteger(Player.Keys.dieType, 1);
+        anim.SetInteger(Keys.dieType, 1);
     }
 
     public void DieByHumanHit()
     {
         Die(DeathType.HitByHuman);
-        anim.SetInteger(Player.Keys.dieType, 1);
+        anim.SetInteger(Keys.dieType, 1);
     }
     
     public void DieByOutOfMoves()
     {
         Die(DeathType.OutOfMoves);
-        anim.SetInteger(Player.Keys.dieType, 4);
+        anim.SetInteger(Keys.dieType, 4);
     }
 
     #endregion
@@ -598,7 +598,7 @@ public class Player : Entity, IEntity, IZombieEnemy
     {
         // Tiles seen by any human are cached when input starts, so tiles on the path can be shown
         // with the eye mark.
-        enemyVisibleTiles = FindObjectsOfType<Entities.Human.Human_V2>()
+        enemyVisibleTiles = FindObjectsOfType<Human_V2>()
             .SelectMany(h => h.GetVisibleTiles())
             .Distinct()
             .ToArray();
@@ -666,7 +666,7 @@ public class Player : Entity, IEntity, IZombieEnemy
             return;
         }
 
-        Interactables.IInteractable hitInteractable = hitTile.GetObject<IEnemy>() ?? (Interactables.IInteractable)hitTile.GetInteractable();
+        IInteractable hitInteractable = hitTile.GetObject<IEnemy>() ?? hitTile.GetInteractable();
         
         if (waypointList.Contains(hitTile) ||
            !lastWaypoint.HasNeighbor(hitTile) ||
@@ -770,7 +770,7 @@ public class Player : Entity, IEntity, IZombieEnemy
         }
         tile.Show();
 
-        Interactables.IInteractable interactable;
+        IInteractable interactable;
         if(tile.TryGetInteractable(out interactable) && !interactable.alreadyInteracted)
         {
             if(firstInteractable == null)
@@ -810,7 +810,7 @@ public class Player : Entity, IEntity, IZombieEnemy
             // default.
             int secondTargetDistance   = waypointList.Skip(enemyWaypointIndex).Count();
             bool canPerformDoubleAction = true;
-            Interactables.IInteractable interactable;
+            IInteractable interactable;
             if (tile.TryGetInteractable(out interactable))
             {
                 canPerformDoubleAction = interactable.canJoinTile || IsValidForDoubleAction(interactable);
@@ -822,7 +822,7 @@ public class Player : Entity, IEntity, IZombieEnemy
         return true;
     }
 
-    bool IsValidForDoubleAction(Interactables.IInteractable interactable)
+    bool IsValidForDoubleAction(IInteractable interactable)
     {
         return interactable is IEnemy ||
                interactable is Brick ||
@@ -832,7 +832,7 @@ public class Player : Entity, IEntity, IZombieEnemy
 
     void RemoveWaypoint(Tile tile)
     {
-        Interactables.IInteractable interactable;
+        IInteractable interactable;
         if(tile.TryGetInteractable(out interactable))
         {
             if (ReferenceEquals(interactable, firstInteractable))
@@ -916,7 +916,7 @@ public class Player : Entity, IEntity, IZombieEnemy
                                                // A human is not stepped over after the first kill,
                                                // so the second leg starts one tile later than for a
                                                // zombie.
-                                               if (firstEnemy is Entities.Human.Human_V2) ignoredStartTiles++;
+                                               if (firstEnemy is Human_V2) ignoredStartTiles++;
 
                                                int tilesCount = restOfWaypoints.Length - ignoredStartTiles;
 
@@ -960,10 +960,10 @@ public class Player : Entity, IEntity, IZombieEnemy
                                            
                                            if (firstInteractable != null)
                                            {
-                                               // An enemy target walks up to its tile and attacks,
-                                               // with a stab on stunned enemies. The non-enemy
-                                               // branch below also runs afterwards, on the same
-                                               // observer.
+                                               // An enemy target not yet attacked: the player walks
+                                               // to the tile before it and attacks, with a stab on
+                                               // stunned enemies. Any other target is walked to and
+                                               // interacted with below.
                                                if(firstInteractable is IEnemy && !firstInteractable.alreadyInteracted)
                                                {
                                                    var enemy = (IEnemy)firstInteractable;
@@ -979,14 +979,14 @@ public class Player : Entity, IEntity, IZombieEnemy
                                                                                         ? AttackZombieStab(zombie)
                                                                                         : AttackZombieRandomAnimation(zombie);
                                                                          }
-                                                                         if(enemy is Entities.Human.Human_V2)
+                                                                         if(enemy is Human_V2)
                                                                          {
-                                                                             var human = (Entities.Human.Human_V2)enemy;
+                                                                             var human = (Human_V2)enemy;
                                                                              return human.isStunned
                                                                                         ? AttackHumanStab(human)
                                                                                         : AttackHumanFromBehind(human);
                                                                          }
-                                                                         throw new System.Exception($"Não há uma acao definita para atacar \"{enemy.GetType().Name}\"");
+                                                                         throw new Exception($"Não há uma acao definita para atacar \"{enemy.GetType().Name}\"");
                                                                      })
                                                        .Subscribe(observer);
                                                }
@@ -1068,10 +1068,9 @@ public class Player : Entity, IEntity, IZombieEnemy
     {
         RaycastHit hit;
         AudioGroup audioGroup = null;
-        // 32768 is a layer mask for layer 15, where ground colliders are expected. If the ray
-        // misses or the hit has no GroundSound, the override becomes null and the default walk
-        // sound is used.
-        if (Physics.Raycast(transform.position + Vector3.up, Vector3.down, out hit, float.MaxValue, 32768))
+        // Ground colliders are expected on the ground sound layer. If the ray misses or the hit
+        // has no GroundSound, the override becomes null and the default walk sound is used.
+        if (Physics.Raycast(transform.position + Vector3.up, Vector3.down, out hit, float.MaxValue, 1 << Layers.groundSound))
         {
             var groundSound = hit.collider.GetComponent<GroundSound>();
             if(groundSound != null)
@@ -1080,13 +1079,13 @@ public class Player : Entity, IEntity, IZombieEnemy
                 {
                     case GroundSoundType.Default:
                     case GroundSoundType.Concrete:
-                        audioGroup = (AudioGroup)defaultWalkSound;
+                        audioGroup = defaultWalkSound;
                         break;
                     case GroundSoundType.Grass:
-                        audioGroup = (AudioGroup)grassWalkSound;
+                        audioGroup = grassWalkSound;
                         break;
                     case GroundSoundType.Metal:
-                        audioGroup = (AudioGroup)metalWalkSound;
+                        audioGroup = metalWalkSound;
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();
@@ -1256,14 +1255,14 @@ public class Player : Entity, IEntity, IZombieEnemy
             // This expects at least one direction to be free. An empty list makes the indexing
             // throw.
             int index = UnityEngine.Random.Range(0, availableDirections.Count);
-            int result = (int) availableDirections[index];
-            zombie.DieWithCombo(gameObject, result);
+            int comboDirection = (int) availableDirections[index];
+            zombie.DieWithCombo(gameObject, comboDirection);
             playerKillsSignal.Fire(zombie);
-            return RunAttackAnim(1, result, 3f).Subscribe(observer);
+            return RunAttackAnim((int)Keys.AttackType.Combo, comboDirection, 3f).Subscribe(observer);
         });
     }
 
-    IObservable<Unit> AttackHumanFromBehind(Entities.Human.Human_V2 human)
+    IObservable<Unit> AttackHumanFromBehind(Human_V2 human)
     {
         return Observable.Create<Unit>(observer =>
                                        {
@@ -1282,7 +1281,7 @@ public class Player : Entity, IEntity, IZombieEnemy
                                        });
     }
 
-    IObservable<Unit> AttackHumanStab(Entities.Human.Human_V2 human)
+    IObservable<Unit> AttackHumanStab(Human_V2 human)
     {
         return Observable.Create<Unit>(observer =>
                                        {
@@ -1308,7 +1307,7 @@ public class Player : Entity, IEntity, IZombieEnemy
                                            {
                                                return AttackZombieStab((Zombie)enemy, false).Subscribe(observer);
                                            }
-                                           var human = (Entities.Human.Human_V2)enemy;
+                                           var human = (Human_V2)enemy;
                                            if (human.isStunned)
                                            {
                                                return AttackHumanStab(human).Subscribe(observer);
@@ -1340,7 +1339,7 @@ public class Player : Entity, IEntity, IZombieEnemy
                                            }
                                            else
                                            {
-                                               var human = (Entities.Human.Human_V2)secondInteractable;
+                                               var human = (Human_V2)secondInteractable;
                                                attackObservable = human.isStunned ? AttackHumanStab(human) : AttackHumanFromBehind(human);
                                            }
                                            // Runs on the first value of the attack: the cinematic
@@ -1393,10 +1392,10 @@ public class Player : Entity, IEntity, IZombieEnemy
         // The turn is handed over at once, so path input stops while aiming. Every cancel branch
         // gives it back.
         isMyTurn = false;
-        audioSource.PlayOneShot((AudioClip)equipPistolClip);
+        audioSource.PlayOneShot(equipPistolClip);
         anim.SetTrigger(Keys.onAttack);
-        anim.SetInteger(Keys.attackType,  0);
-        anim.SetInteger(Keys.attackIndex, 0);
+        anim.SetInteger(Keys.attackType,  (int)Keys.AttackType.Ranged);
+        anim.SetInteger(Keys.attackIndex, (int)Keys.RangedAttackType.Pistol);
         state = PlayerState.UsingRangedWeapon;
         ChangeHandObject(HandObjectType.Pistol);
         PrepareForRangedAttack()
@@ -1417,7 +1416,7 @@ public class Player : Entity, IEntity, IZombieEnemy
                     .Do(_ =>
                     {	
                         inventory.SpendBullet(1);
-                        audioSource.PlayOneShot((AudioClip)firePistolClip);
+                        audioSource.PlayOneShot(firePistolClip);
                         enemy.GetShot();
 						
                         anim.SetTrigger(Keys.onConfirmAttack);
@@ -1443,8 +1442,8 @@ public class Player : Entity, IEntity, IZombieEnemy
         isMyTurn = false;
         equipBrickClip.Play();
         anim.SetTrigger(Keys.onAttack);
-        anim.SetInteger(Keys.attackType,  0);
-        anim.SetInteger(Keys.attackIndex, 1);
+        anim.SetInteger(Keys.attackType,  (int)Keys.AttackType.Ranged);
+        anim.SetInteger(Keys.attackIndex, (int)Keys.RangedAttackType.Brick);
         state = PlayerState.UsingRangedWeapon;
         ChangeHandObject(HandObjectType.Stone);
         PrepareForRangedAttack()
@@ -1640,20 +1639,20 @@ public class Player : Entity, IEntity, IZombieEnemy
 
                                            return Observable.Create<bool>(secondObserver =>
                                                                           {
-                                                                              Vector3 playerEndPoint = tile.transform.position;
-                                                                              // Forward: the player ends on the chosen tile and
-                                                                              // the box one step behind it, toward the player.
+                                                                              Vector3 boxEndPoint = tile.transform.position;
+                                                                              // Forward: the box ends on the chosen tile and the
+                                                                              // player one step behind it, toward the player.
                                                                               // Backward: both shift one step toward the box, so
-                                                                              // the player lands where pulling leaves room.
-                                                                              Vector3 boxEndPoint = tile.transform.position - directionToBox;
-                                                                              // Uses the box height so the player path is not
-                                                                              // lifted or dropped by the tile height.
-                                                                              playerEndPoint.y = box.transform.position.y;
+                                                                              // the player ends on the chosen tile and the box one
+                                                                              // step after him.
+                                                                              Vector3 playerEndPoint = tile.transform.position - directionToBox;
+                                                                              // Keeps the box at its own height, not the tile's.
+                                                                              boxEndPoint.y = box.transform.position.y;
 
                                                                               if(backwardAvailableTiles.Contains(tile))
                                                                               {
-                                                                                  playerEndPoint += directionToBox;
                                                                                   boxEndPoint += directionToBox;
+                                                                                  playerEndPoint += directionToBox;
                                                                               }
 
                                                                               // The blend value is 1 for a push and -1 for a pull.
@@ -1663,11 +1662,7 @@ public class Player : Entity, IEntity, IZombieEnemy
                                                                               allAvailableTiles.ForEach(t => t.Hide());
 
                                                                               tileUnderPlayer.Hide();
-                                                                              // The arguments are given as box end point then
-                                                                              // player end point. The method parameters are named
-                                                                              // the other way round, so the core gets the box
-                                                                              // target as its second value.
-                                                                              var disposable = MoveBoxToPositionAsObservable(box, boxEndPoint, playerEndPoint)
+                                                                              var disposable = MoveBoxToPositionAsObservable(box, playerEndPoint, boxEndPoint)
                                                                                   .Select(unit => true)
                                                                                   .Subscribe(secondObserver);
                                                                               return Disposable.Create(() =>
@@ -1692,7 +1687,7 @@ public class Player : Entity, IEntity, IZombieEnemy
     }
 
     [EditorBrowsable(EditorBrowsableState.Never)]
-    System.Collections.IEnumerator MoveBoxToPositionCore(BoxDraggable box, Vector3 playerEndPoint, Vector3 boxEndPoint, IObserver<Unit> observer, CancellationToken cancellationToken)
+    IEnumerator MoveBoxToPositionCore(BoxDraggable box, Vector3 playerEndPoint, Vector3 boxEndPoint, IObserver<Unit> observer, CancellationToken cancellationToken)
     {
         state = PlayerState.MovingBox;
         box.EmitInteractionEvent();
@@ -1707,8 +1702,8 @@ public class Player : Entity, IEntity, IZombieEnemy
         // Skip(1) drops the tile the player already stands on, so the first target is the next
         // tile along the drag and an empty path ends the loop at once.
         var path = Tile.GetTilesBetweenPoints(position, playerEndPoint).Skip(1).Select(t => t.position).ToArray();
-        int currentPath = 0;
-        while(currentPath < path.Length)
+        int waypointIndex = 0;
+        while(waypointIndex < path.Length)
         {
             // Death or cancellation kills the box tween, which calls EndDrag through OnKill, and
             // still reports one value so that callers go on.
@@ -1721,7 +1716,7 @@ public class Player : Entity, IEntity, IZombieEnemy
                 observer.OnCompleted();
                 yield break;
             }
-            Vector3 pos = path[currentPath];
+            Vector3 pos = path[waypointIndex];
 
             transform.position = Vector3.MoveTowards(transform.position, pos, walkSpeed * Time.deltaTime);
 
@@ -1731,7 +1726,7 @@ public class Player : Entity, IEntity, IZombieEnemy
             // only holds on the frame the player lands.
             if(Mathf.Approximately(distanceLeft, 0f))
             {
-                currentPath++;
+                waypointIndex++;
 
                 entityMoveSignal.Fire(this);
                 if(OnChangeTile != null)
@@ -1772,8 +1767,7 @@ public class Player : Entity, IEntity, IZombieEnemy
                                RaycastHit hit;
                                if(Physics.Raycast(ray, out hit, float.PositiveInfinity, waypointMask))
                                {
-                                   Tile tile = hit.collider.GetComponent<Tile>();
-                                   return tile;
+                                   return hit.collider.GetComponent<Tile>();
                                }
                                return null;
                            });
@@ -1792,8 +1786,7 @@ public class Player : Entity, IEntity, IZombieEnemy
                                RaycastHit hit;
                                if(Physics.Raycast(ray, out hit, float.PositiveInfinity, waypointMask))
                                {
-                                   Tile tile = hit.collider.GetComponent<Tile>();
-                                   return tile;
+                                   return hit.collider.GetComponent<Tile>();
                                }
                                return null;
                            });
