@@ -6,7 +6,7 @@ using Zenject;
 
 public class EntityMovementStateMachine : StateMachineBehaviour
 {
-    public event System.Action OnCompleted;
+    public event Action OnCompleted;
 
     public EntityMoveSignal entityMoveSignal;
 
@@ -23,10 +23,10 @@ public class EntityMovementStateMachine : StateMachineBehaviour
 
     public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
-        this.completed = false;
-        this.transform = animator.transform;
-        this.hostEntity = transform.GetComponent<IEntity>();
-        this.initialPos = lastPos = transform.position;
+        completed = false;
+        transform = animator.transform;
+        hostEntity = transform.GetComponent<IEntity>();
+        initialPos = lastPos = transform.position;
 
         if (entityMoveSignal == null)
         {
@@ -36,7 +36,7 @@ public class EntityMovementStateMachine : StateMachineBehaviour
 
     public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
-        if (this.completed)
+        if (completed)
             return;
 
         transform.position = Vector3.MoveTowards(transform.position, targetPosition,
@@ -54,8 +54,8 @@ public class EntityMovementStateMachine : StateMachineBehaviour
         // final signal.
         if (distance <= 0.01f)
         {
-            this.completed = true;
-            this.OnCompleted?.Invoke();
+            completed = true;
+            OnCompleted?.Invoke();
             entityMoveSignal.Fire(hostEntity);
             Debug.Log("Path Completed", transform);
         }
@@ -67,5 +67,5 @@ public class EntityMovementStateMachine : StateMachineBehaviour
     /// Completes after the first OnCompleted and then unsubscribes.
     /// </summary>
     public IObservable<Unit> OnCompletedAsObservable() =>
-        Observable.FromEvent(e => this.OnCompleted += e, e => this.OnCompleted -= e).Take(1);
+        Observable.FromEvent(e => OnCompleted += e, e => OnCompleted -= e).Take(1);
 }

@@ -47,7 +47,7 @@ public class FollowModule : CameraModule {
     public bool isOnPanoramaMode => currentPanoramaPercent > 0.01f;
 
     public FollowMode followMode { get; private set; }
-    private IObservable<bool> panoramaStageChangeStream;
+    private IObservable<bool> panoramaStateChangeStream;
     
     public FollowModule(BoxCollider camLimiter, float cameraHeight, Vector3 panoramaPosition) {
         this.camLimiter = camLimiter;
@@ -70,7 +70,7 @@ public class FollowModule : CameraModule {
 
         CentralizePlayer();
         
-        var dragModule = this.GetModule<DragModule>();
+        var dragModule = GetModule<DragModule>();
         dragModule.OnDragBegin += delegate {
                                        turnsWithoutPlayerMoveCamera = 0;
                                        followMode = FollowMode.Manual;
@@ -124,15 +124,15 @@ public class FollowModule : CameraModule {
         // Frames the midpoint between the player and the path end, so both stay in view during the
         // walk.
         Vector3 centerAB = (player.position + playerLastMovementPath.Last()) / 2f;
-        this.targetPointToMove = GetCameraPointToCentralize(centerAB);
-        this.targetPointToMove.y = cameraHeight;
-        DebugExtension.DebugWireSphere(this.targetPointToMove, Color.magenta, 1f);
+        targetPointToMove = GetCameraPointToCentralize(centerAB);
+        targetPointToMove.y = cameraHeight;
+        DebugExtension.DebugWireSphere(targetPointToMove, Color.magenta, 1f);
         DebugExtension.DebugWireSphere(centerAB, Color.magenta, 1f);
     }
 
     public void CentralizePlayer() {
-        this.targetPointToMove = ClampInsideCameraBounds(GetCameraPointToCentralize(player.position));
-        this.targetPointToMove.y = cameraHeight;
+        targetPointToMove = ClampInsideCameraBounds(GetCameraPointToCentralize(player.position));
+        targetPointToMove.y = cameraHeight;
     }
 
     public bool IsPlayerInsideCameraBounds() {
@@ -170,10 +170,10 @@ public class FollowModule : CameraModule {
     public Vector3 GetCameraPointToCentralize(Vector3 targetPointToCentralize) {
         // World point at the viewport centre at the target's distance; the offset from it to the
         // target is what moves the camera.
-        var playerViewportPoint = camera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f,
-                                                                          Vector3.Distance(targetPointToCentralize,
-                                                                                           camera.transform.position)));
-        var cameraTarget = targetPointToCentralize - playerViewportPoint;
+        var viewportCenterWorldPoint = camera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f,
+                                                                               Vector3.Distance(targetPointToCentralize,
+                                                                                                camera.transform.position)));
+        var cameraTarget = targetPointToCentralize - viewportCenterWorldPoint;
         // The offset is horizontal only; height is always fixed elsewhere to cameraHeight or the
         // panorama height.
         cameraTarget.y = 0;
@@ -237,25 +237,20 @@ public class FollowModule : CameraModule {
         }
         var viewArea = (camLimiter.bounds.min, camLimiter.bounds.max);
 
-        var camY = cameraHeight;
-        var camDistance = camY;
+        var camDistance = cameraHeight;
 
         // Size of view due cutted.
-        var a = 2f * (camDistance) *
+        var cameraSizeY = 2f * camDistance *
              Mathf.Tan(camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
-        var cameraSizeY = a;
-        var cameraSizeX = a * camera.aspect;
-        var s = cameraSizeY;
-        var cameraBounds = (cameraSizeX / 2f);
+        var cameraSizeX = cameraSizeY * camera.aspect;
+        var halfCameraSizeX = cameraSizeX / 2f;
 
         var min = viewArea.min;
         var max = viewArea.max;
         // X keeps half the view width from each side. Z's lower limit is raised by the full view
         // height, and its upper limit is not inset at all.
-        var ret = (new Vector3(Mathf.Clamp(curPos.x, min.x + cameraBounds, max.x - cameraBounds),
-                                     curPos.y, Mathf.Clamp(curPos.z, min.z + s, max.z)));
-        
-        return ret;
+        return new Vector3(Mathf.Clamp(curPos.x, min.x + halfCameraSizeX, max.x - halfCameraSizeX),
+                           curPos.y, Mathf.Clamp(curPos.z, min.z + cameraSizeY, max.z));
     }
 
     public void SetPanoramaMode(bool panoramaState) {
@@ -272,7 +267,7 @@ public class FollowModule : CameraModule {
     /// check.
     /// </summary>
     public IObservable<bool> OnPanoramaStateChangeAsObservable() {
-        return panoramaStageChangeStream ??
-               (panoramaStageChangeStream = this.ObserveEveryValueChanged(a => a.isOnPanoramaMode));
+        return panoramaStateChangeStream ??
+               (panoramaStateChangeStream = this.ObserveEveryValueChanged(a => a.isOnPanoramaMode));
     }
 }
