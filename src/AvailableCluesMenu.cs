@@ -42,12 +42,12 @@ public class AvailableCluesMenu : Menu<AvailableCluesMenu>
 	[Inject]
 	private Inventory inventory;
 	
-	private List<Canvas> fuck;
+	private List<Canvas> clueCanvases;
 
 	[CanBeNull]
 	private Canvas currentCanvas;
 
-	private int fuckIndex;
+	private int clueIndex;
 
 	private void Start()
 	{
@@ -55,7 +55,7 @@ public class AvailableCluesMenu : Menu<AvailableCluesMenu>
 
 		// Every prefab is instantiated up front and kept hidden at alpha 0; paging only changes
 		// which one is faded in.
-		fuck = new List<Canvas>();
+		clueCanvases = new List<Canvas>();
 
 		KeyValuePair<int, string>[] allTutorialsToLoad = SceneLoader.GetAllTutorialsToLoad();
 		foreach (var cluePair in allTutorialsToLoad)
@@ -72,11 +72,11 @@ public class AvailableCluesMenu : Menu<AvailableCluesMenu>
 			}
 
 			canvasGroup.alpha = 0;
-			fuck.Add(clue);
+			clueCanvases.Add(clue);
 		}
 
 		// Assumes at least one tutorial; an empty list throws here.
-		currentCanvas = fuck[0];
+		currentCanvas = clueCanvases[0];
 
 
 		// The first canvas is both current and target, so it only fades in, since the hide fade
@@ -95,29 +95,29 @@ public class AvailableCluesMenu : Menu<AvailableCluesMenu>
 	[Button(ButtonSizes.Medium)]
 	public void Previous()
 	{
-		fuckIndex -= 1;
+		clueIndex -= 1;
 
 		// Wraps to the last page, e.g. index 0 becomes Count - 1.
-		if (fuckIndex < 0)
+		if (clueIndex < 0)
 		{
-			fuckIndex = fuck.Count - 1;
+			clueIndex = clueCanvases.Count - 1;
 		}
 
-		Show(fuck[fuckIndex]);
+		Show(clueCanvases[clueIndex]);
 	}
 
 	[Button(ButtonSizes.Medium)]
 	public void Next()
 	{
-		fuckIndex += 1;
+		clueIndex += 1;
 
 		// Wraps to the first page after the last.
-		if (fuckIndex >= fuck.Count)
+		if (clueIndex >= clueCanvases.Count)
 		{
-			fuckIndex = 0;
+			clueIndex = 0;
 		}
 
-		Show(fuck[fuckIndex]);
+		Show(clueCanvases[clueIndex]);
 	}
 
 

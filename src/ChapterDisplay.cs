@@ -101,7 +101,7 @@ public class ChapterDisplay : MonoBehaviour
     private void Start()
     {
 	    showCluesButton.onClick.AddListener(ShowClues);
-	    toggleHardcoreModeButton.onClick.AddListener(ToggleHarcoreModePressed);
+	    toggleHardcoreModeButton.onClick.AddListener(ToggleHardcoreModePressed);
 	    // Restores the clue badge state at startup; the dismiss handler below keeps it current.
 	    anim.SetBool("hasClue", clueNotification.HasNotificationFor(chapter.index));
 	    hardcoreModeChanged.AsObservable.Subscribe(_SetGameMode).AddTo(this);
@@ -117,9 +117,8 @@ public class ChapterDisplay : MonoBehaviour
 	    titleText.text = chapter.title;
 	    preTitleText.text = chapter.indexName;
 	    
-	    // A chapter counts as complete for hardcore only when every story stage has its clue
-	    // found; the local name notwithstanding, this is not a purchase check.
-	    bool isPlayerPurchased = chapter.stages.All(stage => stage.GetScoreData(inventory).clueFound);
+	    // A chapter counts as complete for hardcore only when every story stage has its clue found.
+	    bool allCluesFound = chapter.stages.All(stage => stage.GetScoreData(inventory).clueFound);
 	    HardcoreStage lastHardcoreStageCompleted = chapter.hardcoreStages.LastOrDefault(stage => stage.IsCompleted(inventory));
 	    
 	    // The count is fixed at eight, so chapter.stages must have at least eight entries, or the
@@ -142,15 +141,15 @@ public class ChapterDisplay : MonoBehaviour
 
 			// With no finalized stage, every non-null stage is available; otherwise only stages up
 			// to the last finalized build index are.
-			bool isStageAvailable = (stage != null) && ((lastFinalizedStage == null || stage.buildIndex <= lastFinalizedStage.buildIndex));
+			bool isStageAvailable = (stage != null) && (lastFinalizedStage == null || stage.buildIndex <= lastFinalizedStage.buildIndex);
 			// Slot 0 opens as soon as the chapter is complete. Each later slot opens when its
 			// build index is at most one past the last completed one, e.g. last completed 41
 			// unlocks up to 42.
-			bool isHardcoreStageAvailable = isPlayerPurchased && (i == 0 || (lastHardcoreStageCompleted != null && hardcoreStage != null && hardcoreStage.buildIndex <= (lastHardcoreStageCompleted.buildIndex + 1)));
+			bool isHardcoreStageAvailable = allCluesFound && (i == 0 || (lastHardcoreStageCompleted != null && hardcoreStage != null && hardcoreStage.buildIndex <= (lastHardcoreStageCompleted.buildIndex + 1)));
 
 			// Without saved score data, it shows 0 moves at the stage's full time limit. An empty
 			// slot gets a placeholder of 99 moves and 23:59:59.
-			HardcoreScoreData hardcoreScore = hardcoreStage != null ? (hardcoreStage.GetScoreData(inventory) ?? new HardcoreMode.HardcoreScoreData(hardcoreStage.buildIndex, 0, TimeSpan.FromSeconds(hardcoreStage.challengeData.maxTimeInSeconds))) : new HardcoreMode.HardcoreScoreData(-1, 99, new System.TimeSpan(hours: 23, minutes: 59, seconds: 59));
+			HardcoreScoreData hardcoreScore = hardcoreStage != null ? (hardcoreStage.GetScoreData(inventory) ?? new HardcoreScoreData(hardcoreStage.buildIndex, 0, TimeSpan.FromSeconds(hardcoreStage.challengeData.maxTimeInSeconds))) : new HardcoreScoreData(-1, 99, new TimeSpan(hours: 23, minutes: 59, seconds: 59));
 			// The story slot gets its zero-based index i, while the hardcore slot below gets i + 1
 			// as a one-based level number.
 			stageDisplayInstance.Constructor(stage, chapter, lastFinalizedStage, chapterIndex, i, isStageAvailable);
@@ -195,7 +194,7 @@ public class ChapterDisplay : MonoBehaviour
 	    }
     }
 
-    private void ToggleHarcoreModePressed()
+    private void ToggleHardcoreModePressed()
     {
 	    if (isHardcoreModeEnabled)
 	    {

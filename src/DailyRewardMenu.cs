@@ -39,7 +39,7 @@ public class DailyRewardMenu : Menu<DailyRewardMenu>
         this.remoteSettings = remoteSettings;
         this.dailyRewardService = dailyRewardService;
         // Unsubscribed in OnDestroy so the service does not call a destroyed menu.
-        this.dailyRewardService.OnGiveReward += DailyRewardSystem_OnGiveReward;
+        this.dailyRewardService.OnGiveReward += DailyRewardService_OnGiveReward;
 
         RewardMultipler();
     }
@@ -61,10 +61,10 @@ public class DailyRewardMenu : Menu<DailyRewardMenu>
     {
         base.OnDestroy();
 
-        dailyRewardService.OnGiveReward -= DailyRewardSystem_OnGiveReward;
+        dailyRewardService.OnGiveReward -= DailyRewardService_OnGiveReward;
     }
 
-    private void DailyRewardSystem_OnGiveReward()
+    private void DailyRewardService_OnGiveReward()
     {
         giveRewardSound.Play();
         Menu<MainMenu>.instance.PlayCoinsParticles();

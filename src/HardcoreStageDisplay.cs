@@ -52,7 +52,7 @@ public class HardcoreStageDisplay : MonoBehaviour, IPointerClickHandler
     /// </summary>
     private void Start()
     {
-	    int turnsAmount = this.hardcoreStage != null ? this.hardcoreStage.challengeData.maxTurns : 99;
+	    int turnsAmount = hardcoreStage != null ? hardcoreStage.challengeData.maxTurns : 99;
 
 	    timerText.text = HardcoreStringFormatter.TimeToString(hardcoreScore.time);
 	    turnsText.text = $"{hardcoreScore.movesCounter}/{turnsAmount} {LocalizationService.GetString("Generic/turns")}";

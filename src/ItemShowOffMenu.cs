@@ -40,8 +40,8 @@ public class ItemShowOffMenu : Menu<ItemShowOffMenu>
     {
         return Observable.Create<Unit>(observer =>
         {
-            var camera = Camera.main.transform;
-            var item = Instantiate(prefab, camera.position + camera.forward * 2f, Quaternion.identity);
+            var cameraTransform = Camera.main.transform;
+            var item = Instantiate(prefab, cameraTransform.position + cameraTransform.forward * 2f, Quaternion.identity);
             var closed = OnClosedAsObservable().Subscribe(observer);
             DOTween.Sequence()
                 .AppendInterval(showTime)

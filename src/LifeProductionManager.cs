@@ -41,7 +41,7 @@ public class LifeProductionManager : MonoBehaviour
 		// flips, not on every frame.
 		this.ObserveEveryValueChanged(_ => lifeProduction.isProducing && !lifeProduction.hasProductionFinalized)
 			.DistinctUntilChanged()
-			.Subscribe(a => lifeProductionAnimation.Play((a ? showAnimationClip : hideAnimationClip).name))
+			.Subscribe(isShowing => lifeProductionAnimation.Play((isShowing ? showAnimationClip : hideAnimationClip).name))
 			.AddTo(this);
 		
 		// Clears the counter at once, because the first observed value arrives a frame later.

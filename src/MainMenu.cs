@@ -22,33 +22,33 @@ using Menus;
 
 public class MainMenu : Menu<MainMenu>
 {
-    [Title("Navigation", null, TitleAlignments.Left, true, true)]
+    [Title("Navigation")]
     [SerializeField] private Button storyModeButton;
     [SerializeField] private Button openAccountButton;
     public NavigationButtonList navigationButtons;
 
-    [Title("Actions", null, TitleAlignments.Left, true, true)]
+    [Title("Actions")]
     [SerializeField] private Button openDailyRewardButton;
     [SerializeField] private Button openStoreButton;
     [SerializeField] private Button openLifeProductionButton;
 
-    [Title("Whats New", null, TitleAlignments.Left, true, true)]
+    [Title("Whats New")]
     [SerializeField] private Button whatsNewButton;
     [SerializeField] private Image notificationCountImage;
     [SerializeField] private TextMeshProUGUI notificationCountText;
 
-    [Title("Coming Soon", null, TitleAlignments.Left, true, true)]
+    [Title("Coming Soon")]
     [SerializeField] private Button creationModeButton;
     [SerializeField] private CanvasGroup creationModeSomingSoonImageCanvasGroup;
 
-    [Title("NavBar Actions", null, TitleAlignments.Left, true, true)]
+    [Title("NavBar Actions")]
     [SerializeField] private Button facebookLoginButton;
     [SerializeField] private Button settingsButton;
 
-    [Title("Audios", null, TitleAlignments.Left, true, true)]
+    [Title("Audios")]
     [SerializeField] private AudioGroup rewardNotAvailableSound;
 
-    [Title("Localization", null, TitleAlignments.Left, true, true)]
+    [Title("Localization")]
     [SerializeField] private LocalizedString chaptString;
     [SerializeField] private LocalizedString levelString;
 
@@ -110,7 +110,7 @@ public class MainMenu : Menu<MainMenu>
         currentStage = 8;
         currentChapter = chapter.index + 1;
         currentStageText.text =
-            $"{chaptString} {chapter.index + 1} / {levelString} {8}";
+            $"{chaptString} {chapter.index + 1} / {levelString} 8";
         currentStageImage.sprite = chapter.thumbnailImage;
     }
 
@@ -232,7 +232,7 @@ public class MainMenu : Menu<MainMenu>
     /// Rebuilds the label from the stored values so the localized chapter and level words follow
     /// the new language.
     /// </summary>
-    private void OnCurrentLanguageChange(Language obj)
+    private void OnCurrentLanguageChange(Language language)
     {
         currentStageText.text =
             $"{chaptString} {currentChapter} / {levelString} {currentStage}";

@@ -109,14 +109,14 @@ public abstract class Menu<T> : Menu where T : Menu<T>
     {
         // A legacy Animation clip whose name ends in show is preferred; otherwise the menu fades
         // in over 0.25 s.
-        var animator = gameObject.GetComponent<Animation>();
-        if (animator != null)
+        var legacyAnimation = gameObject.GetComponent<Animation>();
+        if (legacyAnimation != null)
         {
-            foreach (AnimationState state in animator)
+            foreach (AnimationState state in legacyAnimation)
             {
                 if (state.name.EndsWith("show", StringComparison.OrdinalIgnoreCase))
                 {
-                    animator.Play(state.name);
+                    legacyAnimation.Play(state.name);
                     return;
                 }
             }
@@ -134,16 +134,16 @@ public abstract class Menu<T> : Menu where T : Menu<T>
         RunCloseAnimation(null);
     }
 
-    protected virtual void RunCloseAnimation([CanBeNull] System.Action onCompleted)
+    protected virtual void RunCloseAnimation([CanBeNull] Action onCompleted)
     {
-        var animator = gameObject.GetComponent<Animation>();
-        if (animator != null)
+        var legacyAnimation = gameObject.GetComponent<Animation>();
+        if (legacyAnimation != null)
         {
-            foreach (AnimationState state in animator)
+            foreach (AnimationState state in legacyAnimation)
             {
                 if (state.name.EndsWith("hide", StringComparison.OrdinalIgnoreCase))
                 {
-                    animator.Play(state.name);
+                    legacyAnimation.Play(state.name);
 
                     // Completion is scheduled after the clip length.
                     Observable

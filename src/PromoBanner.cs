@@ -30,10 +30,10 @@ public class PromoBanner : MonoBehaviour {
 		disposable.AddTo(this);
 		
 		IObservable<PointerEventData> onPointerUp = horizontalScrollSnap._scroll_rect.OnPointerUpAsObservable();
-		IObservable<PointerEventData> onPointedDown = horizontalScrollSnap._scroll_rect.OnPointerDownAsObservable();
+		IObservable<PointerEventData> onPointerDown = horizontalScrollSnap._scroll_rect.OnPointerDownAsObservable();
 		
 		Vector2 pointerDownClickPosition = Vector2.zero;
-		onPointedDown.Subscribe(p => { pointerDownClickPosition = p.position; });
+		onPointerDown.Subscribe(p => { pointerDownClickPosition = p.position; });
 		onPointerUp.Subscribe(p => {
 			var pointerUpClickPosition = p.position;
 			// A press that moves no more than clickMaxDistance pixels counts as a tap; anything
@@ -48,7 +48,7 @@ public class PromoBanner : MonoBehaviour {
 		IObservable<long> onTimer =
 			Observable.Interval(TimeSpan.FromSeconds(carouselInterval))
 			          .Do(_ => Next())
-			          .TakeUntil(onPointedDown);
+			          .TakeUntil(onPointerDown);
 		onTimer.Subscribe().AddTo(disposable);
 		
 		// Each pointer-up starts a fresh timer subscription, restarting the carousel after the

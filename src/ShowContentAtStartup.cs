@@ -91,7 +91,7 @@ public class ShowContentAtStartup : MonoBehaviour
 
     public IObservable<Unit> FetchContent()
     {
-        return Observable.Create<Unit>(observable =>
+        return Observable.Create<Unit>(observer =>
         {
             // Set when subscribed and cleared when the fetch ends, fails or is dropped, so a later
             // instance fetches again if no image came.
@@ -101,7 +101,7 @@ public class ShowContentAtStartup : MonoBehaviour
                 .Do(content => contentToShow = content)
                 .Finally(() => isFetchingContent = false)
                 .AsUnitObservable()
-                .Subscribe(observable);
+                .Subscribe(observer);
         });
     }
 

@@ -56,7 +56,7 @@ public class StageDisplay : MonoBehaviour, IPointerClickHandler
 				Observable.Interval(TimeSpan.FromSeconds(0.5)).First(_ => chapter.HasPlayerPurchaced(inventory))
 					.Subscribe(_ =>
 					{
-						UpdateIU();
+						UpdateUI();
 					}).AddTo(this);
 			}
 		}
@@ -67,7 +67,7 @@ public class StageDisplay : MonoBehaviour, IPointerClickHandler
 
 		redRingTransform.gameObject.SetActive(chapterLevelStruct.chapterIndex == chapterIndex && chapterLevelStruct.levelIndex == levelIndex);
 
-		UpdateIU();
+		UpdateUI();
 	}
 
 	private void Update()
@@ -80,7 +80,7 @@ public class StageDisplay : MonoBehaviour, IPointerClickHandler
 		}
 	}
 
-	private void UpdateIU()
+	private void UpdateUI()
 	{
 		// chapter is dereferenced here without a null check, despite CanBeNull. Both availability
 		// and purchase are required to hide the lock.

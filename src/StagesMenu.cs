@@ -193,11 +193,11 @@ public class StagesMenu : Menu<StagesMenu>
         bool canSwype = distance >= .2f;
         // Any upward component counts as next; everything else, including sideways swipes, goes to
         // the previous tab.
-        bool isVertical = direction.y > 0;
+        bool isUpward = direction.y > 0;
 
 
         if (!canSwype) return;
-        if (isVertical) NextTab();
+        if (isUpward) NextTab();
         else PreviousTab();
     }
 
