@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class CollectableProgress : ICollectableProgress
 {
-    public event System.Action<string> OnProgressReported;
+    public event Action<string> OnProgressReported;
 
     public const string SAVE_KEY = "collectableProgress";
     public List<string> keyList = new List<string>();

@@ -22,7 +22,7 @@ public class CutscenePrision8 : MonoBehaviour
 	[Title("Dialogo pós cutscene")]
 	public DialogData dialog;
 	
-	[Inject(Id = "audio.porta grade metal")] AudioSystemV2.IAudioClipV2 openDoorClip;
+	[Inject(Id = "audio.porta grade metal")] IAudioClipV2 openDoorClip;
 	[Inject] Player player;
 	[Space]
 	public bool dontHideRoofInEditor = true;

@@ -123,8 +123,8 @@ public class GameManager : MonoBehaviour, IGameManager
     {
         // The keys are per build index, so each level remembers its own intro. Build index 5 gives
         // "dialog:5".
-        this.KEY_DIALOG = "dialog:" + SceneManager.GetActiveScene().buildIndex;
-        this.KEY_CUTSCENE = "cutscene:" + SceneManager.GetActiveScene().buildIndex;
+        KEY_DIALOG = "dialog:" + SceneManager.GetActiveScene().buildIndex;
+        KEY_CUTSCENE = "cutscene:" + SceneManager.GetActiveScene().buildIndex;
 
         instance = this;
 
@@ -193,7 +193,7 @@ public class GameManager : MonoBehaviour, IGameManager
             
                 // The key is set on any end of the intro, timer or skip, so a later load of this
                 // level takes the skip branch.
-                var c = OnInitialCutsceneEndAsObservable().Do(_ =>
+                var introEnd = OnInitialCutsceneEndAsObservable().Do(_ =>
                 {
                     SessionPlayerPrefs.SetKey(KEY_CUTSCENE);
                 });
@@ -202,12 +202,12 @@ public class GameManager : MonoBehaviour, IGameManager
                 {
                     // The dialog opens only after the cutscene ends, and its key is set only when
                     // the dialog closes.
-                    c = c
+                    introEnd = introEnd
                         .ContinueWith(_ => DialogMenu.ShowAsObservable(dialogData))
                         .Do(_ => SessionPlayerPrefs.SetKey(KEY_DIALOG));
                 }
                 
-                c.Subscribe(_ => player.enabled = true)
+                introEnd.Subscribe(_ => player.enabled = true)
                     .AddTo(this);
             }
             else
@@ -281,8 +281,8 @@ public class GameManager : MonoBehaviour, IGameManager
            .TakeUntil(OnInitialCutsceneEndAsObservable())
            .Subscribe(_ =>
            {
-               this.InitialCutsceneEndEvent.Invoke();
-               this.OnInitialCutsceneEnd?.Invoke();
+               InitialCutsceneEndEvent.Invoke();
+               OnInitialCutsceneEnd?.Invoke();
            })
            .AddTo(this);
     }
@@ -444,26 +444,20 @@ public class GameManager : MonoBehaviour, IGameManager
 
     public StageScoreData GetStageScoreData()
     {
-        var finished = isStageCompleted;
-
         // This counts only active objects, not the enemies list. With no enemies left in the
         // scene, All returns true.
         var killedAllEnemies =
-            FindObjectsOfType<UnityEngine.MonoBehaviour>()
+            FindObjectsOfType<MonoBehaviour>()
                 .FilterCast<IEnemy>()
                 .All(enemy => enemy.isDead);
 
-        var clueFound = temporaryInventory.clueFound;
-
-        var data = new StageScoreData
+        return new StageScoreData
         {
-            finished = finished,
+            finished = isStageCompleted,
             levelIndex = SceneManager.GetActiveScene().buildIndex,
-            clueFound = clueFound,
+            clueFound = temporaryInventory.clueFound,
             killedAllEnemies = killedAllEnemies
         };
-
-        return data;
     }
 
     /// <summary>
@@ -475,9 +469,7 @@ public class GameManager : MonoBehaviour, IGameManager
     #region ODIN
     static ValueDropdownList<int> GetStages()
     {
-        var vlist = new ValueDropdownList<int>();
-
-        return vlist;
+        return new ValueDropdownList<int>();
     }
 
     

@@ -23,7 +23,7 @@ public static class GamePlayerSettings
     static GamePlayerSettings()
     {
         language = new StringReactiveProperty(
-            PlayerPrefs.GetString(K.LANGUAGE, null) //e.g. "pt-BR" "en-US" "es-ES"
+            PlayerPrefs.GetString(K.LANGUAGE, null) //e.g. "English" "Portuguese"
         );
 
         disableAudio = new BoolReactiveProperty(PlayerPrefs.GetInt(K.DISABLE_AUDIO, 0) == 1);

@@ -23,7 +23,7 @@ using Object = System.Object;
 
 [CreateAssetMenu(fileName = "GlobalContext", menuName = "Installers/GlobalContext")]
 public class GlobalContext : ScriptableObjectInstaller<GlobalContext> {
-    [SerializeField] private AudioSystem.AudioManager audioSystem;
+    [SerializeField] private AudioManager audioSystem;
     [SerializeField] private AllStages allStages;
 
     [Header("Prefabs")]
@@ -37,7 +37,7 @@ public class GlobalContext : ScriptableObjectInstaller<GlobalContext> {
                  .FromInstance(allStages)
                  .AsSingle();
 
-        Container.BindInterfacesAndSelfTo<AudioSystem.BackgroundMusicSystem>()
+        Container.BindInterfacesAndSelfTo<BackgroundMusicSystem>()
                  .AsSingle()
                  .NonLazy();
         Container.BindInterfacesAndSelfTo<RateMyFuckingAppMessageFixer>()

@@ -10,8 +10,7 @@ public interface IRemoteSettings
     bool isInitialized { get; }
 
     /// <summary>
-    /// Names such as showPrisionAvailableAtStart are contract members, so renaming one breaks every
-    /// implementer.
+    /// Whether the main menu tells the player at start that the prison chapter is available.
     /// </summary>
     bool showPrisionAvailableAtStart {  get; }
     bool hasPurchaseMultiplier1000coins { get; }

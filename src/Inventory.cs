@@ -11,7 +11,7 @@ using Zenject;
 /// Serializable player progress record. Each setter that changes state raises its subject, where
 /// one exists, and requests a save through OnSave while autoSave is on.
 /// </summary>
-[System.Serializable]
+[Serializable]
 public class Inventory : IInventory
 {
     /// <summary>
@@ -55,7 +55,7 @@ public class Inventory : IInventory
     readonly Subject<int> bulletsSubject;
     readonly Subject<bool> gotPistolSubject;
 
-    public event System.Action OnSave;
+    public event Action OnSave;
 
     public const string DefaultPlayerPrefsKey = "inventory";
 
@@ -97,7 +97,7 @@ public class Inventory : IInventory
     public DateTime lastDailyReward
     {
         // An empty or unparsable stored value reads as the current local time.
-        get => DateTime.TryParse(m_lastDailyReward, out DateTime date) ? date : System.DateTime.Now;
+        get => DateTime.TryParse(m_lastDailyReward, out DateTime date) ? date : DateTime.Now;
         set
         {
             // Stored as text in the current culture's default format, which TryParse reads back.
@@ -289,9 +289,7 @@ public class Inventory : IInventory
         var json = PlayerPrefs.GetString(playerPrefsKey);
 
         Debug.Log("Inventario inicializado: " + json);
-        var inventory = JsonUtility.FromJson<Inventory>(json);
-
-        return inventory;
+        return JsonUtility.FromJson<Inventory>(json);
     }
 
     public void AddMoney(int amount)

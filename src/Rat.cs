@@ -38,7 +38,7 @@ public class Rat : MonoBehaviour {
 	private float timeToIdle = 5f;
 	private float timeWalking = 0f;
 
-  private Vector3[] quacks;
+  private Vector3[] waypoints;
 
   /// <summary>
   /// Waypoints are captured once as world positions, so moving the path objects at runtime has no
@@ -46,11 +46,11 @@ public class Rat : MonoBehaviour {
   /// </summary>
   private void Awake() {
 		if (useLegacyPathMode) {
-      quacks = obsoletePaths.Select(p => p.position).ToArray();
+      waypoints = obsoletePaths.Select(p => p.position).ToArray();
 		} else {
-			quacks = new Vector3[pathV2.childCount];
+			waypoints = new Vector3[pathV2.childCount];
 			for (int i = 0; i < pathV2.childCount; i++) {
-				quacks[i] = pathV2.GetChild(i).position;
+				waypoints[i] = pathV2.GetChild(i).position;
 			} 
 		}
 	}
@@ -62,7 +62,7 @@ public class Rat : MonoBehaviour {
 
   private void Update() {
   	// With no waypoints the rat stays still, avoiding a modulo by zero below.
-  	if (idle || quacks.Length == 0)
+  	if (idle || waypoints.Length == 0)
 			return;
 
 		timeWalking += Time.deltaTime;
@@ -78,12 +78,12 @@ public class Rat : MonoBehaviour {
 	    idle = true;
 			
 			timeWalking = 0f;
-			timeToIdle = Random.Range(3, 15);;
+			timeToIdle = Random.Range(3, 15);
 		} else {
 			isMovingAnim.Set(true);
 		}
 
-    Vector3 nextPosition = quacks[pathIndex % quacks.Length];
+    Vector3 nextPosition = waypoints[pathIndex % waypoints.Length];
 
     // Faces the current waypoint every frame, including the frame the pause starts.
     transform.forward = (nextPosition - transform.position).normalized;
@@ -94,7 +94,7 @@ public class Rat : MonoBehaviour {
     if (Mathf.Approximately(0f, Vector3.Distance(newPlace, nextPosition))) {
       // PingPong over length-1 turns an ever-growing counter into 0,1,2,1,0,... e.g. with 3
       // waypoints the counter 1,2,3,4 gives indices 1,2,1,0.
-      pathIndex = Mathf.RoundToInt(Mathf.PingPong(++currentPathIndex, quacks.Length-1));
+      pathIndex = Mathf.RoundToInt(Mathf.PingPong(++currentPathIndex, waypoints.Length-1));
     }
 
   }
@@ -104,25 +104,25 @@ public class Rat : MonoBehaviour {
   }
 
   private void DrawGizmos() {
-    Vector3[] quacksToDrawGizmos;
+    Vector3[] waypointsToDraw;
     // In play mode draws the cached positions; in edit mode reads the path objects live so edits
     // show immediately.
     if (Application.isPlaying) {
-	    quacksToDrawGizmos = quacks;
+	    waypointsToDraw = waypoints;
     } else {
 			if (useLegacyPathMode)
-				quacksToDrawGizmos = obsoletePaths.Select(p => p.position).ToArray();
+				waypointsToDraw = obsoletePaths.Select(p => p.position).ToArray();
 			else if (pathV2 != null) {
-				quacksToDrawGizmos = Enumerable.Range(0, pathV2.childCount).Select(i => pathV2.GetChild(i).position).ToArray();
+				waypointsToDraw = Enumerable.Range(0, pathV2.childCount).Select(i => pathV2.GetChild(i).position).ToArray();
 			} else {
-				quacksToDrawGizmos = new Vector3[0];
+				waypointsToDraw = new Vector3[0];
 			}
 	  }
 
 	  // Draws one arrow per consecutive pair, so fewer than two points draw nothing.
-	  for (int i = 0; i < quacksToDrawGizmos.Length-1; i++) {
-		  var p1 = quacksToDrawGizmos[i];
-		  var p2 = quacksToDrawGizmos[i + 1];
+	  for (int i = 0; i < waypointsToDraw.Length-1; i++) {
+		  var p1 = waypointsToDraw[i];
+		  var p2 = waypointsToDraw[i + 1];
 		  var direction = p2 - p1;
 		  DebugExtension.DrawArrow(p1, direction.normalized * direction.magnitude);
 	  }

@@ -100,7 +100,7 @@ public class Zombie : Enemy, IEnemy, IEntity
         {
             var plan = currentPlan = Plan(loop);
             return plan.steps
-                .Select(step => (IObservable<Unit>)Observable.Defer(step))
+                .Select(step => Observable.Defer(step))
                 .Concat()
                 .AsSingleUnitObservable()
                 .ContinueWith(_ => EndTurnObservable())
