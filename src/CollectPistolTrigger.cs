@@ -49,7 +49,7 @@ public class CollectPistolTrigger : Interactable {
 
                                            return ItemShowOffMenu.Show()
                                                .SetPrefab(dummyPistolPrefab)
-                                               .SetFinalUIPos(() => Menu<InGameUI>.instance.usePistolButton
+                                               .SetFinalUIPos(() => InGameUI.instance.usePistolButton
                                                                                                   .transform.position)
                                                .RunAsObservable()
                                                .ContinueWith(_ => DialogMenu.ShowAsObservable(dialog))

@@ -67,7 +67,7 @@ public class DailyRewardMenu : Menu<DailyRewardMenu>
     private void DailyRewardService_OnGiveReward()
     {
         giveRewardSound.Play();
-        Menu<MainMenu>.instance.PlayCoinsParticles();
+        MainMenu.instance.PlayCoinsParticles();
         // Delay lets the sound and particles play before closing; AddTo cancels it if the menu is
         // destroyed first.
         Observable.Timer(TimeSpan.FromSeconds(1.5f))

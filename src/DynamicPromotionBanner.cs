@@ -92,10 +92,10 @@ public class DynamicPromotionBanner : MonoBehaviour
         switch (remoteSettings.promotionMenuToOpen)
         {
             case "store":
-                SimpleMenu<StoreMenu>.Show();
+                StoreMenu.Show();
                 break;
             case "life production":
-                SimpleMenu<LifeProductionMenu>.Show();
+                LifeProductionMenu.Show();
                 break;
             case "facebook connect":
                 break;
@@ -103,7 +103,7 @@ public class DynamicPromotionBanner : MonoBehaviour
                 SimpleMenu<Menus.MainMenu.SettingsMenu>.Show();
                 break;
             default:
-                SimpleMenu<DynamicPromotionMenu>.Show();
+                DynamicPromotionMenu.Show();
                 break;
         }
     }

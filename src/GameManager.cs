@@ -256,11 +256,11 @@ public class GameManager : MonoBehaviour, IGameManager
     {
         if (inventory.life > 0)
         {
-            SimpleMenu<GameoverMenu>.Show();
+            GameoverMenu.Show();
         }
         else
         {
-            SimpleMenu<YourLifeIsOverMenu>.Show();
+            YourLifeIsOverMenu.Show();
         }
     }
     
@@ -423,7 +423,7 @@ public class GameManager : MonoBehaviour, IGameManager
         // With no lives left, restarting opens the store instead of reloading.
         if (inventory.life <= 0)
         {
-            SimpleMenu<StoreMenu>.Show();
+            StoreMenu.Show();
         }
         else
         {

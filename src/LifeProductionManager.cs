@@ -111,7 +111,7 @@ public class LifeProductionManager : MonoBehaviour
 		{
 			if (lifeProduction.isProducing)
 			{
-				SimpleMenu<LifeProductionMenu>.Show();
+				LifeProductionMenu.Show();
 			}
 			else
 			{
@@ -122,7 +122,7 @@ public class LifeProductionManager : MonoBehaviour
 				// the tutorial's flow isn't interrupted.
 				if (tutorialMainMenu == null || tutorialMainMenu.isRunningTutorial == false)
 				{
-					SimpleMenu<LifeProductionMenu>.Show();
+					LifeProductionMenu.Show();
 				}
 			}
 		}

@@ -36,7 +36,7 @@ public class LifeProductionMenu : SimpleMenu<LifeProductionMenu>
 
     private void Start()
     {
-    	buyLifeButton.onClick.AddListener(SimpleMenu<StoreMenu>.Show);
+    	buyLifeButton.onClick.AddListener(StoreMenu.Show);
 
         showAdButton.onClick.AddListener(() => { adsManager.RequestAdvanceLifeProduction(lifeProductionService); }); 
         closeButton.onClick.AddListener(Close);

@@ -166,18 +166,18 @@ public class MainMenu : Menu<MainMenu>
             inventory.life <= 2
         )
         {
-            SimpleMenu<PremiumPackBannerMenu>.Show();
+            PremiumPackBannerMenu.Show();
         }
 
         creationModeSomingSoonImageCanvasGroup.alpha = 0f;
         // Set the chest state once now, then again each time a reward is given.
         CheckDailyRewardChestAnimation();
         dailyRewardService.OnGiveReward += CheckDailyRewardChestAnimation;
-        openStoreButton.onClick.AddListener(SimpleMenu<StoreMenu>.Show);
+        openStoreButton.onClick.AddListener(StoreMenu.Show);
         storyModeButton.onClick.AddListener(OpenStoryMode);
-        facebookLoginButton.onClick.AddListener(SimpleMenu<FacebookConnectMenu>.Show);
-        settingsButton.onClick.AddListener(SimpleMenu<SettingsMenu>.Show);
-        whatsNewButton.onClick.AddListener(SimpleMenu<WhatIsNewMenu>.Show);
+        facebookLoginButton.onClick.AddListener(FacebookConnectMenu.Show);
+        settingsButton.onClick.AddListener(SettingsMenu.Show);
+        whatsNewButton.onClick.AddListener(WhatIsNewMenu.Show);
         creationModeButton.onClick.AddListener(OpenCreationMode);
         openLifeProductionButton.onClick.AddListener(lifeProductionManager.LifeProductionButtonInteracted);
 

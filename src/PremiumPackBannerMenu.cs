@@ -10,8 +10,8 @@ public class PremiumPackBannerMenu : SimpleMenu<PremiumPackBannerMenu>
         // Hides this banner before opening the store.
         button.onClick.AddListener(() =>
         {
-            SimpleMenu<PremiumPackBannerMenu>.Hide();
-            SimpleMenu<StoreMenu>.Show();
+            Hide();
+            StoreMenu.Show();
         });
     }
 }

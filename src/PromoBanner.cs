@@ -40,7 +40,7 @@ public class PromoBanner : MonoBehaviour {
 			// longer is a swipe and does not open the menu.
 			var distance = (pointerDownClickPosition - pointerUpClickPosition).magnitude;
 			if (distance <= clickMaxDistance)
-				SimpleMenu<DynamicPromotionMenu>.Show();
+				DynamicPromotionMenu.Show();
 		}).AddTo(disposable);
 
 		// TakeUntil stops auto-advance as soon as the user touches the banner, so the timer never

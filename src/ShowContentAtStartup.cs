@@ -117,7 +117,7 @@ public class ShowContentAtStartup : MonoBehaviour
         ShowImageMenu.Show(contentToShow);
 
         // Clears the static sprite on close, dropping the cached asset reference.
-        Menu<ShowImageMenu>.instance.OnClosedAsObservable()
+        ShowImageMenu.instance.OnClosedAsObservable()
             .Subscribe(_ => Dispose()); //Destruir referencia do asset na cache
     }
 
