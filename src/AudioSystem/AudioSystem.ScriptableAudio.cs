@@ -6,10 +6,10 @@ namespace AudioSystem
     {
         public AudioClip audioClip;
 
-        public static implicit operator AudioClip(ScriptableAudioClip audioGroup)
+        public static implicit operator AudioClip(ScriptableAudioClip scriptableAudioClip)
         {
             // A null asset throws here instead of giving a null clip.
-            return audioGroup.audioClip;
+            return scriptableAudioClip.audioClip;
         }
     }
 
@@ -17,10 +17,10 @@ namespace AudioSystem
     {
         public AudioGroup audioGroup;
 
-        public static implicit operator AudioGroup(ScriptableAudioGroup audioGroup)
+        public static implicit operator AudioGroup(ScriptableAudioGroup scriptableAudioGroup)
         {
             // The group is shared, so its index advances for every user of the asset.
-            return audioGroup.audioGroup;
+            return scriptableAudioGroup.audioGroup;
         }
     }
 }

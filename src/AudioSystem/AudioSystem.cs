@@ -165,7 +165,7 @@ namespace AudioSystem
 
             // The subscription lives as long as the created source; when syncPitchWithTimeScale is
             // on it overrides the per-audio pitch every frame.
-            this.m_audioSource
+            m_audioSource
                 .UpdateAsObservable()
                 .Where(_ => syncPitchWithTimeScale)
                 .Subscribe(_ => { m_audioSource.pitch = Time.timeScale; })
@@ -244,11 +244,11 @@ namespace AudioSystem
                 if (audioGroups[i].name == clipName)
                 {
                     //if found, return first not-empty clip
-                    var clip = audioGroups[i].audios
-                        .FirstOrDefault(c => c.clip != null);
+                    var audio = audioGroups[i].audios
+                        .FirstOrDefault(a => a.clip != null);
 
-                    if (clip != null)
-                        return clip.clip;
+                    if (audio != null)
+                        return audio.clip;
                     Debug.LogErrorFormat("AudioGroup com nome \"{0}\" encontado, mas não há clips na lista ou todos estão vazios", clipName);
                 }
             }

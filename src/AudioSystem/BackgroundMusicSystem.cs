@@ -59,7 +59,7 @@ namespace AudioSystem
         public void Initialize()
         {
             // This handler is never removed, so the system must live for the whole session.
-            SceneManager.sceneLoaded += (a, b) => { FadeAudioToScene(a); };
+            SceneManager.sceneLoaded += (scene, mode) => { FadeAudioToScene(scene); };
             FadeToActiveScene();
 
             // Skip(1) ignores the current value on subscribe, since the fade above already applied
@@ -83,9 +83,9 @@ namespace AudioSystem
 
         AudioSource DetectAudioToScene(Scene scene)
         {
-            const int LOAD_SCREEN = 2;
+            const int MAIN_MENU = 2;
             // Scenes at build index 2 or lower, but the load screen, use the main menu music.
-            if (scene.buildIndex <= LOAD_SCREEN && scene.name != "load screen")
+            if (scene.buildIndex <= MAIN_MENU && scene.name != "load screen")
             {
                 return mainMenu;
             }
@@ -151,16 +151,16 @@ namespace AudioSystem
         /// </summary>
         static AudioSource Create(IAudioClipV2 clip)
         {
-            var go = new GameObject($"BackgroundMusic ({clip.clip.name})").AddComponent<AudioSource>();
+            var source = new GameObject($"BackgroundMusic ({clip.clip.name})").AddComponent<AudioSource>();
 
-            go.clip = clip.clip;
-            go.loop = true;
-            go.volume = 0;
-            go.Play();
+            source.clip = clip.clip;
+            source.loop = true;
+            source.volume = 0;
+            source.Play();
 
             // Sources survive scene loads so the fades can continue across them.
-            Object.DontDestroyOnLoad(go.gameObject);
-            return go;
+            Object.DontDestroyOnLoad(source.gameObject);
+            return source;
         }
     }
 }

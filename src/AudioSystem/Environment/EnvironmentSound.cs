@@ -223,18 +223,18 @@ namespace AudioSystem.Environment
             // Each Init makes a fresh container; Dispose ends both enter and exit subscriptions.
             disposable = new CompositeDisposable();
 
-            var onTarget1 = this.collider
+            var onEnter = this.collider
                 .OnTriggerEnterAsObservable()
                 .Select(_ => Mode.Enter)
                 ;
 
-            var onTarget2 = this.collider
+            var onExit = this.collider
                 .OnTriggerExitAsObservable()
                 .Select(_ => Mode.Exit)
                 ;
 
-            Observable.Merge(onTarget1, onTarget2)
-                .Subscribe(activatedMode => { Quack(activatedMode); })
+            Observable.Merge(onEnter, onExit)
+                .Subscribe(activatedMode => { OnColliderEvent(activatedMode); })
                 .AddTo(disposable);
         }
 
@@ -243,7 +243,7 @@ namespace AudioSystem.Environment
             disposable?.Dispose();
         }
 
-        public void Quack(Mode activatedMode)
+        public void OnColliderEvent(Mode activatedMode)
         {
             // Only the event matching the configured mode fires the trigger.
             if (mode == activatedMode)

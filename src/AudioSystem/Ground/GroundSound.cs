@@ -8,7 +8,7 @@ namespace AudioSystem.Ground
 
         void Reset()
         {
-            gameObject.layer = 15; //Ground Layer
+            gameObject.layer = Layers.groundSound;
             var collider = GetComponent<BoxCollider>();
             if (collider == null)
                 collider = gameObject.AddComponent<BoxCollider>();
