@@ -10,19 +10,19 @@ namespace DefaultNamespace
 
         void Start()
         {
-            horizontalScrollSnap.onPageChange += Call;
+            horizontalScrollSnap.onPageChange += OnPageChange;
         }
 
         /// <summary>
-        /// arg0 is the new page index; exactly the child with that index is turned on.
+        /// pageIndex is the new page index; exactly the child with that index is turned on.
         /// </summary>
-        void Call(int arg0)
+        void OnPageChange(int pageIndex)
         {
             for (var i = 0; i < pagination.childCount; i++)
             {
                 var page = pagination.GetChild(i).GetComponent<PaginationShit>();
                 if (page != null)
-                    page.isOn = i == arg0;
+                    page.isOn = i == pageIndex;
                 else
                     Debug.LogErrorFormat(this, "Transform {0} não tem componente {1}", i, typeof(PaginationShit));
             }

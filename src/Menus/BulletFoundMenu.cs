@@ -11,12 +11,12 @@ namespace Menus
 		[SerializeField] private Image hearthImage;
 		[SerializeField] private Transform hearthEndTrasnform;
 
-		void Quack(Vector3 screenPoint)
+		void PlayFoundAnimation(Vector3 screenPoint)
 		{
 			hearthImage.transform.position = screenPoint;
 
 			// It waits 1.7 s, then moves for 1 s while scaling for 0.5 s, holds for 0.5 s and
-			// fades for 0.5 s. The menu closes about 2.7 s after it opens.
+			// fades for 0.5 s. The menu closes about 3.2 s after it opens.
 			Sequence bulletInMapSequence = DOTween.Sequence()
 				.AppendInterval(1.7f)
 				.Append(hearthImage.transform.DOMove(hearthEndTrasnform.position, 1))
@@ -32,8 +32,8 @@ namespace Menus
 			Open();
 			// The image is placed in screen space, so the world point is converted through the
 			// main camera.
-			var coinSpawnedScreenPoint = Camera.main.WorldToScreenPoint(wpos);
-			instance.Quack(coinSpawnedScreenPoint);
+			var screenPoint = Camera.main.WorldToScreenPoint(wpos);
+			instance.PlayFoundAnimation(screenPoint);
 		}
 	}
 }

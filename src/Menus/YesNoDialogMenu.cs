@@ -79,7 +79,7 @@ namespace Menus
 			var noClickObservable = noButton.OnClickAsObservable().Select(_ => false);
 			
 			return yesClickObservable.Merge(noClickObservable)
-				.Do(sucess => (sucess ? yesSound : noSound).Play())
+				.Do(isYes => (isYes ? yesSound : noSound).Play())
 				.Take(1);
 		}
 

@@ -20,12 +20,12 @@ using TMPro;
 
 namespace Menus.MainMenu {
 	public class SettingsMenu : SimpleMenu<SettingsMenu> {
-		[Title("Sliders", null, TitleAlignments.Left, true, true)]
+		[Title("Sliders")]
 		[SerializeField] private Slider soundOnOffSlider;
 		[SerializeField] private Slider musicOnOffSlider;
 		[SerializeField] private Slider notificationsOnOffSlider;
 
-		[Title("Actions", null, TitleAlignments.Left, true, true)]
+		[Title("Actions")]
 		[SerializeField] private Button gameTipButton;
 		[SerializeField] private Button helpSupportButton;
 		[SerializeField] private Button languagesButton;

@@ -29,7 +29,7 @@ namespace Menus.MainMenu.Clues
 		/// </summary>
 		public int stageIndex { get; private set; }
 
-		public void Contructor(ClueFile clueFile, int stageIndex)
+		public void Constructor(ClueFile clueFile, int stageIndex)
 		{
 			this.clueFile = clueFile;
 			this.stageIndex = stageIndex;

@@ -47,7 +47,7 @@ namespace Menus.MainMenu.Clues
 		private Chapter chapter;
 		private Inventory inventory;
 
-		public void Contructor(Chapter chapter, Inventory inventory )
+		public void Constructor(Chapter chapter, Inventory inventory )
 		{
 			this.chapter = chapter;
 			this.inventory = inventory;
@@ -66,7 +66,7 @@ namespace Menus.MainMenu.Clues
                 ChapterClueDisplay clueDisplay = Instantiate(chapterClueDisplayPrefab, cluesContainer, false);
 		        // Passes the loop index, not a counter of found clues, so the header shows the
 		        // real level number.
-		        clueDisplay.Contructor(stage.clueFile, i);
+		        clueDisplay.Constructor(stage.clueFile, i);
 
 		        clueDisplayList.Add(clueDisplay);
 		    }
@@ -150,7 +150,7 @@ namespace Menus.MainMenu.Clues
 		public static void Show(Chapter chapter, Inventory inventory)
 		{
 			ChapterCluesFoundMenu.Open(true);
-			instance.Contructor(chapter, inventory);
+			instance.Constructor(chapter, inventory);
 		}
 
 	}
