@@ -105,8 +105,8 @@ namespace HardcoreMode {
                 Container.Bind<TextMeshProUGUI>().WithId("timerText").FromMethod(context => context.Container.Resolve<HardcoreGameUI>().timerText);
                 Container.Bind<TextMeshProUGUI>().WithId("moveCounterText").FromMethod(context => context.Container.Resolve<HardcoreGameUI>().moveCounterText);
                 
-                Container.BindInterfacesAndSelfTo<Project.HardcoreMode.StopWatch>().AsSingle();
-                Container.BindInterfacesAndSelfTo<Project.HardcoreMode.MovementCounter>().AsSingle();
+                Container.BindInterfacesAndSelfTo<StopWatch>().AsSingle();
+                Container.BindInterfacesAndSelfTo<MovementCounter>().AsSingle();
                 Container.DeclareSignal<EntityMoveSignal>();
                 Container.DeclareSignal<TurnChangedSignal>();
                 Container.DeclareSignal<PlayerDieSignal>();

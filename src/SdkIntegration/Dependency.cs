@@ -16,8 +16,7 @@ namespace SdkIntegration
 
             if (!PlayerPrefs.HasKey("inventory"))
             {
-                var createdInventory = new Inventory("inventory", true);
-                return createdInventory;
+                return new Inventory("inventory", true);
             }
 
 

@@ -137,8 +137,8 @@ namespace Services
         public TimeSpan GetRemainingTime()
         {
             DateTime now = dateTime.Now;
-            TimeSpan elapsedTime = productionEndTime - (now + totalAdvancedTime);
-            return (elapsedTime > TimeSpan.Zero) ? elapsedTime : TimeSpan.Zero;
+            TimeSpan remainingTime = productionEndTime - (now + totalAdvancedTime);
+            return (remainingTime > TimeSpan.Zero) ? remainingTime : TimeSpan.Zero;
         }
 
         public void SetCustomBeginProductionDuration(TimeSpan customDuration)

@@ -45,7 +45,7 @@ namespace Tutorial
 
         public void NextTutorial()
         {
-            StartCoroutine(NextTutorialRoroutine());
+            StartCoroutine(NextTutorialRoutine());
         }
 
         void DisableTiles(Tile[] tiles)
@@ -63,7 +63,7 @@ namespace Tutorial
             }
         }
 
-        IEnumerator NextTutorialRoroutine()
+        IEnumerator NextTutorialRoutine()
         {
             // Input is off during the fade-out so no moves are made mid-transition.
             player.enabled = false;

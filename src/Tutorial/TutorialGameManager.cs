@@ -31,9 +31,9 @@ namespace Tutorial
 
         public bool isStageCompleted { get; private set; }
 
-        public event System.Action OnInitialCutsceneEnd;
+        public event Action OnInitialCutsceneEnd;
 
-        public event System.Action OnStageCompleted;
+        public event Action OnStageCompleted;
 
         [ShowInInspector] [ReadOnly] List<IEnemy> enemies = new List<IEnemy>();
 

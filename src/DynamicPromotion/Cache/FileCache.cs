@@ -144,7 +144,7 @@ namespace DynamicPromotion.Cache
                          Application.platform == RuntimePlatform.IPhonePlayer
                 ? "file:///"
                 : "file://";
-            var www = new UnityEngine.WWW(prefix + path);
+            var www = new WWW(prefix + path);
 
             while (!www.isDone)
                 yield return null;

@@ -56,10 +56,10 @@ namespace HardcoreMode.Internal {
         [Inject]
         public void Constructor(DiContainer container) {
             var monoBehaviours = FindObjectsOfType<MonoBehaviour>();
-            var interactables = monoBehaviours.FilterCast<IEnemy>().ToArray();
+            var enemies = monoBehaviours.FilterCast<IEnemy>().ToArray();
             var rewindables = monoBehaviours.FilterCast<ITurnRewindable>().ToArray();
             
-            turnManager = new GameTurnManager(player, rewindables, interactables);
+            turnManager = new GameTurnManager(player, rewindables, enemies);
             container.Inject(turnManager);
             turnManager.Initialize();
         }
@@ -104,8 +104,8 @@ namespace HardcoreMode.Internal {
         }
 
         void GameoverByOutOfMoves() {
-            // DieByOutOfMoves presumably raises OnDie with OutOfMoves, which GameoverByPlayerDeath
-            // ignores so a life is not lost here.
+            // DieByOutOfMoves raises OnDie with OutOfMoves, which GameoverByPlayerDeath ignores so
+            // a life is not lost here.
             player.DieByOutOfMoves();
             timer.Stop();
             // With lives left, the out-of-moves menu shows after 2 s and the scene reloads 1.5 s

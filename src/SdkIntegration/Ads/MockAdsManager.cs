@@ -12,7 +12,7 @@ namespace SdkIntegration.Ads
             this.lifeProductionService = lifeProductionService;
         }
 
-        public void RequestAdvanceLifeProduction(LifeProductionService lifeProduction1)
+        public void RequestAdvanceLifeProduction(LifeProductionService lifeProduction)
         {
             lifeProductionService.Advance();
             if (Menu<MainMenu>.instance != null) Menu<MainMenu>.instance.PlayCoinsParticles();

@@ -40,7 +40,7 @@ namespace Services.SyncServices
             {
                 hasInitialized = true;
             }
-            else if (LocalFromLocal())
+            else if (LoadFromLocal())
             {
                 hasInitialized = true;
             }
@@ -94,7 +94,7 @@ namespace Services.SyncServices
         /// Save stored locally
         /// </summary>
         /// <returns></returns>
-        public bool LocalFromLocal()
+        public bool LoadFromLocal()
         {
             if (File.Exists(LOCAL_SAVE_PATH))
             {

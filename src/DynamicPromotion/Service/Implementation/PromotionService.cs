@@ -78,7 +78,7 @@ namespace DynamicPromotion.Service.Implementation
                     .Subscribe(_ =>
                     {
                         Debug.Log("Promotion Service Initialized with promotion");
-                        this.hasInitialized = true;
+                        hasInitialized = true;
                         OnInitialized?.Invoke();
                     }, error => ProcessPromotion(null));
             }
@@ -99,8 +99,7 @@ namespace DynamicPromotion.Service.Implementation
         {
             if (!string.IsNullOrEmpty(json))
             {
-                var data = JsonConvert.DeserializeObject<PromoData>(json);
-                return data;
+                return JsonConvert.DeserializeObject<PromoData>(json);
             }
 
             return new PromoData();
