@@ -18,7 +18,7 @@ namespace Menus
 			openStoreButton.onClick.AddListener(() =>
 			{
 				Close();
-				SimpleMenu<StoreMenu>.Show();
+				StoreMenu.Show();
 			});
 		}
 

@@ -114,7 +114,7 @@ namespace HardcoreMode.Internal {
                 Observable.Timer(TimeSpan.FromSeconds(2))
                           .Do(_ =>
                               {
-                                  SimpleMenu<HardcoreOutOfMovesMenu>.Show();
+                                  HardcoreOutOfMovesMenu.Show();
                               })
                           .Delay(TimeSpan.FromSeconds(1.5))
                           .Subscribe(_ => Restart())
@@ -123,7 +123,7 @@ namespace HardcoreMode.Internal {
                 Observable.Timer(TimeSpan.FromSeconds(2))
                           .Subscribe(_ =>
                                      {
-                                         SimpleMenu<YourLifeIsOverMenu>.Show();
+                                         YourLifeIsOverMenu.Show();
                                      })
                           .AddTo(this);
             OnOutOfMoves?.Invoke();
@@ -138,8 +138,8 @@ namespace HardcoreMode.Internal {
             Observable.Timer(TimeSpan.FromSeconds(2))
                       .Subscribe(_ =>
                                  {
-                                     if (inventory.life > 0) SimpleMenu<GameoverMenu>.Show();
-                                     else SimpleMenu<YourLifeIsOverMenu>.Show();
+                                     if (inventory.life > 0) GameoverMenu.Show();
+                                     else YourLifeIsOverMenu.Show();
                                  })
                       .AddTo(this);
         }
@@ -215,7 +215,7 @@ namespace HardcoreMode.Internal {
         /// </summary>
         public void Restart() {
             if(inventory.life <= 0)
-                SimpleMenu<StoreMenu>.Show();
+                StoreMenu.Show();
             else{
                 SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
             }

@@ -111,7 +111,7 @@ namespace Menus.MainMenu {
 
 			languagesButton
 				.onClick
-				.AddListener(SimpleMenu<LanguagesMenu>.Show);
+				.AddListener(LanguagesMenu.Show);
 
 			restorePurchasesButton
 				.onClick

@@ -106,12 +106,12 @@ namespace SdkIntegration.Ads
             switch (requestedReward)
             {
                 case RequestedReward.TurnRewind:
-                    SimpleMenu<GameoverMenu>.Hide();
+                    GameoverMenu.Hide();
                     gameManager.UndoLastTurn();
                     break;
                 case RequestedReward.AdvanceLifeProduction:
                     lifeProductionService.Advance();
-                    if (Menu<MainMenu>.instance != null) Menu<MainMenu>.instance.PlayCoinsParticles();
+                    if (MainMenu.instance != null) MainMenu.instance.PlayCoinsParticles();
                     break;
                 default:
                     Debug.LogException(new ArgumentOutOfRangeException());

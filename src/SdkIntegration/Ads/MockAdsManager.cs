@@ -15,13 +15,13 @@ namespace SdkIntegration.Ads
         public void RequestAdvanceLifeProduction(LifeProductionService lifeProduction)
         {
             lifeProductionService.Advance();
-            if (Menu<MainMenu>.instance != null) Menu<MainMenu>.instance.PlayCoinsParticles();
+            if (MainMenu.instance != null) MainMenu.instance.PlayCoinsParticles();
         }
 
         public void RequestRewindTurn(IGameManager gameManager)
         {
             gameManager.UndoLastTurn();
-            SimpleMenu<GameoverMenu>.Hide();
+            GameoverMenu.Hide();
         }
     }
 }
