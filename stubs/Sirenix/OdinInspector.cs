@@ -4,7 +4,6 @@ using System;
 
 namespace Sirenix.OdinInspector
 {
-    public enum TitleAlignments { Left, Centered, Right, Split }
     public enum ButtonSizes { Small, Medium, Large, Gigantic }
     public enum InlineEditorModes { GUIOnly, GUIAndHeader, GUIAndPreview, SmallPreview, LargePreview, FullEditor }
 
@@ -13,8 +12,7 @@ namespace Sirenix.OdinInspector
 
     public class TitleAttribute : InspectorAttribute
     {
-        public TitleAttribute(string title, string subtitle = null, TitleAlignments titleAlignment = TitleAlignments.Left,
-            bool horizontalLine = true, bool bold = true) { }
+        public TitleAttribute(string title) { }
     }
 
     public class FoldoutGroupAttribute : InspectorAttribute { public FoldoutGroupAttribute(string groupName) { } }
