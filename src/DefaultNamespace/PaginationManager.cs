@@ -14,7 +14,7 @@ namespace DefaultNamespace
         }
 
         /// <summary>
-        /// pageIndex is the new page index; exactly the child with that index is turned on.
+        /// Exactly the child at the new page index is turned on.
         /// </summary>
         void OnPageChange(int pageIndex)
         {
